@@ -1,0 +1,6 @@
+public enum AchievementGoalType
+{
+    Numeric,
+    Distance,
+    Time
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class AreaTypeTagMask : PropertyAttribute
+{
+    public AreaTypeTagMask()
+    {
+    }
+}

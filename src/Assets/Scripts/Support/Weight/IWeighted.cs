@@ -1,0 +1,7 @@
+namespace Assets.Scripts.Support.Weight
+{
+    public interface IWeighted
+    {
+        float Weight { get; }
+    }
+}

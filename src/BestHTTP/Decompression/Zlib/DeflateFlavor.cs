@@ -1,0 +1,8 @@
+namespace BestHTTP.Decompression.Zlib
+{
+    enum DeflateFlavor {
+        Store,
+        Fast,
+        Slow
+    }
+}

@@ -1,0 +1,6 @@
+using BestHTTP.SignalR.Messages;
+
+namespace BestHTTP.SignalR.Hubs
+{
+    public delegate void OnMethodCallCallbackDelegate(Hub hub, MethodCallMessage methodCall);
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace BestHTTP.SignalR.Messages
+{
+    public interface IServerMessage
+    {
+        MessageTypes Type { get; }
+
+        void Parse(object data);
+    }
+}

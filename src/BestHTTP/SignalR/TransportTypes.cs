@@ -1,0 +1,9 @@
+namespace BestHTTP.SignalR
+{
+    public enum TransportTypes
+    {
+        WebSocket,
+        ServerSentEvent,
+        LongPoll
+    }
+}

@@ -1,0 +1,4 @@
+namespace BestHTTP.SocketIO.Events
+{
+    public delegate void SocketIOAckCallback(Socket socket, Packet packet, params object[] args);
+}

@@ -1,0 +1,11 @@
+namespace BestHTTP.SocketIO.Transports
+{
+    public enum TransportStates
+    {
+        Connecting,
+        Opening,
+        Open,
+        Closed,
+        Paused
+    }
+}

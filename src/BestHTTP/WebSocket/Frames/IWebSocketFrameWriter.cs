@@ -1,0 +1,9 @@
+namespace BestHTTP.WebSocket.Frames
+{
+    public interface IWebSocketFrameWriter
+    {
+        WebSocketFrameTypes Type { get; }
+
+        byte[] Get();
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CheckpointLaser : MonoBehaviour {
+
+    void OnTriggerEnter(Collider c) {
+        GetComponentInParent<CheckpointMarker>().TriggerEnter(c);
+    }
+
+}

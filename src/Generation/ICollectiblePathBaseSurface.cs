@@ -1,0 +1,4 @@
+namespace Generation {	public interface ICollectiblePathBaseSurface {
+		SurfaceVertex SurfaceVertexAtX(float x);
+	}
+}

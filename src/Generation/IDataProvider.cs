@@ -1,0 +1,7 @@
+namespace Generation
+{
+	public interface IDataProvider<out T> : IProvider
+	{
+		T DataFor(int segmentIndex);
+	}
+}

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using MeshHelpers;
+using UnityEngine;
+
+namespace Generation
+{
+	public interface IShapeProvider
+	{
+		List<IList<SurfaceVertex>> GetOptimisedVertexData(int segmentIndex);
+		ShapeType GetShapeType();
+		Bounds GetShapeBounds(int segmentIndex);
+	}
+}

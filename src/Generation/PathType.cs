@@ -1,0 +1,9 @@
+namespace Generation
+{
+	public enum PathType
+	{
+		Ground,
+		Island,
+		Custom,
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Generation {
+    [Serializable]
+    public class PillarParameters : ObstacleParameters {
+        public PillarParameters() { }
+    }
+}

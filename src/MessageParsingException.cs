@@ -1,0 +1,8 @@
+using System;
+
+public class MessageParsingException : Exception
+{
+    public MessageParsingException()
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace PlayerPhysics
+{
+	public enum EffortMode
+	{
+		Gliding,
+		Flying,
+		Uphill
+	}
+}

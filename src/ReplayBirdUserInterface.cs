@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class ReplayBirdUserInterface
+{
+	public GameObject replayBirdNameContainer;
+	public ReplayBirdName replayBirdNamePrefab;
+}

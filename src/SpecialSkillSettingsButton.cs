@@ -1,0 +1,26 @@
+using JetBrains.Annotations;
+using UnityEngine;
+
+public class SpecialSkillSettingsButton : ToggleButton
+{
+    protected override bool InitialState()
+    {
+        return SingletonManager.Settings.SpecialSkillPosition == UIScreenPosition.Right;
+    }
+
+    void OnEnable()
+    {
+        toggled = InitialState();
+        UpdateView(true);
+    }
+
+    protected override void Toggle()
+    {
+        toggled = !toggled;
+        UIScreenPosition position = toggled ? UIScreenPosition.Left : UIScreenPosition.Right;
+        SingletonManager.Settings.SetSpecialSkillPosition(position);
+        SingletonManager.StateManager.MenuManager.gameplayPanel.SetSpecialSkillPosition(position);
+
+        UpdateView(false);
+    }
+}

@@ -1,0 +1,3 @@
+namespace SponsorPay {
+    public delegate void BrandEngageResultHandler(string message);
+}

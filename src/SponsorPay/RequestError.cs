@@ -1,0 +1,3 @@
+namespace SponsorPay {
+    public delegate void ErrorHandler(RequestError error);
+}

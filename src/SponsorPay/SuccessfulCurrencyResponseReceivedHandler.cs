@@ -1,0 +1,3 @@
+namespace SponsorPay {
+    public delegate void SuccessfulCurrencyResponseReceivedHandler(SuccessfulCurrencyResponse response);
+}

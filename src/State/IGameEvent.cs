@@ -1,0 +1,7 @@
+namespace State
+{
+	public interface IGameEvent
+	{
+		GameEventType type { get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace State
+{
+	internal interface IValueEvent<T> : IGameEvent
+	{
+		T value { get; }
+	}
+}

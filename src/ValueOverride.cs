@@ -1,0 +1,15 @@
+using System;
+
+
+
+[Serializable]
+
+public class ValueOverride
+
+{
+
+	public LanguageType language;
+
+	public float value;
+
+}
