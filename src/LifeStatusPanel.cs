@@ -2,7 +2,7 @@ using DarkTonic.MasterAudio;
 using SponsorPay;
 using System.Collections;
 using JetBrains.Annotations;
-using SponsorPayPlugin;
+//using SponsorPayPlugin;
 using TouchScript.Gestures;
 using UnityEngine;
 

@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.DisallowMultipleComponent (the engine is not available here): an editor hint with no effect here.
+using System;
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class DisallowMultipleComponent : Attribute
+    {
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for UnityEngine.Gizmos (the engine is not available here): editor drawing, which does nothing here.
+namespace UnityEngine
+{
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+
+        public static void DrawCube(Vector3 center, Vector3 size)
+        {
+        }
+
+        public static void DrawLine(Vector3 from, Vector3 to)
+        {
+        }
+    }
+}

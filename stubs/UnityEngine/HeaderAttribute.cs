@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.HeaderAttribute (the engine is not available here): an inspector heading.
+namespace UnityEngine
+{
+    public class HeaderAttribute : PropertyAttribute
+    {
+        public readonly string header;
+
+        public HeaderAttribute(string header)
+        {
+            this.header = header;
+        }
+    }
+}

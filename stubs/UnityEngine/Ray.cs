@@ -1,0 +1,18 @@
+// Stand-in for UnityEngine.Ray (the engine is not available here): an origin and a unit direction, written from the game's calls.
+namespace UnityEngine
+{
+    public struct Ray
+    {
+        private Vector3 m_Origin;
+        private Vector3 m_Direction;
+
+        public Ray(Vector3 origin, Vector3 direction)
+        {
+            m_Origin = origin;
+            m_Direction = direction.normalized;
+        }
+
+        public Vector3 origin { get { return m_Origin; } }
+        public Vector3 direction { get { return m_Direction; } }
+    }
+}

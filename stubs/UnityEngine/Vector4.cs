@@ -1,0 +1,33 @@
+// Stand-in for UnityEngine.Vector4 (the engine is not available here): Unity's math, written from the game's calls.
+namespace UnityEngine
+{
+    public struct Vector4
+    {
+        public float x;
+        public float y;
+        public float z;
+        public float w;
+
+        public Vector4(float x, float y, float z, float w)
+        {
+            this.x = x;
+            this.y = y;
+            this.z = z;
+            this.w = w;
+        }
+
+        public Vector4(float x, float y, float z) : this(x, y, z, 0f)
+        {
+        }
+
+        public Vector4(float x, float y) : this(x, y, 0f, 0f)
+        {
+        }
+
+        public static Vector4 operator *(Vector4 a, float d) { return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d); }
+
+        public static implicit operator Vector4(Vector2 v) { return new Vector4(v.x, v.y, 0f, 0f); }
+        public static implicit operator Vector4(Vector3 v) { return new Vector4(v.x, v.y, v.z, 0f); }
+        public static implicit operator Vector2(Vector4 v) { return new Vector2(v.x, v.y); }
+    }
+}
