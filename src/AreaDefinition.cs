@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-public class AreaDefinitionData
+public partial class AreaDefinitionData
 {
 
     public AreaTypeTag  type;

@@ -13,6 +13,7 @@ public class DialogManager : MonoBehaviour
 		ShowNextMessage,
 		SelectCurrentProfile,
 		SelectOtherProfile,
+		Yes = Yes_OK,
 	}
 
 	public enum DialogId

@@ -218,7 +218,7 @@ public class GameProgress
         get { return Math.Max(videosSharedCount, 0); }
     }
 
-    public static GameProgress ReadAsProgress(JSONObject jsonObject, bool fromServer)
+    public static GameProgress ReadAsProgress(JSONObject jsonObject, bool fromServer = false)
     {
         GameProgress readProgress = new GameProgress(jsonObject, fromServer);
         if (!readProgress.completedTutorials.Contains(TutorialType.Energy))
@@ -540,7 +540,7 @@ public class GameProgress
         }
     }
 
-    public bool ConsumeLives(int livesToConsume)
+    public bool ConsumeLives(int livesToConsume = 1)
     {
         return lifeManager.ConsumeResources(livesToConsume);
     }

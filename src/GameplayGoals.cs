@@ -65,7 +65,7 @@ public class GameplayGoals : MonoBehaviour
 
         if (!SingletonManager.TutorialManager.IsTutorialCompleted(TutorialType.GameplayGoals))
         {
-            if (SingletonManager.Player.speciality == Speciality.Balanced ||
+            if (SingletonManager.Player.speciality == EffectType.None ||
                 SingletonManager.TutorialManager.IsTutorialCompleted(TutorialType.FirstSpecialSkill))
             {
                 StartCoroutine(ShowGoalsHelper());

@@ -9,7 +9,8 @@ public enum EffectType
     SuperMagnet,
     Teleport,
     Revival,
-    ExtraEnergy
+    ExtraEnergy,
+    EnergyTheft
 }
 
 public enum EnergyUpdateType
@@ -17,7 +18,10 @@ public enum EnergyUpdateType
     Collected,
     Warning,
     OutOfEnergy,
-    HeartAttack
+    HeartAttack,
+    Pickup = Collected,
+    EnergyRegenerationStarted = Collected,
+    EnergyFull = Collected
 }
 
 public enum GoalType

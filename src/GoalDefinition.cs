@@ -36,7 +36,7 @@ public class GoalDefinition
         switch(type)
         {
             case GoalType.FinishWithinTime:
-                return new TextKey("goal.beattime", Language.GetFormattedTimespan(seconds, shortForm: true, withUnits: false));
+                return new TextKey("goal.beattime", Language.GetFormattedTimespan(seconds, true, false));
             case GoalType.AvoidAllItems:
                 return new TextKey("goal.avoidall." + itemType.ToString().ToLower());
             case GoalType.AvoidAllHazards:
@@ -63,7 +63,7 @@ public class GoalDefinition
         switch(type)
         {
             case GoalType.FinishWithinTime:
-                return new TextKey("goal.beattime", Language.GetFormattedTimespan(seconds, shortForm: true, withUnits: false));
+                return new TextKey("goal.beattime", Language.GetFormattedTimespan(seconds, true, false));
             case GoalType.AvoidAllHazards:
                 return new TextKey("goal.avoidhazards.short");
             case GoalType.AvoidGround:

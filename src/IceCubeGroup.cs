@@ -39,11 +39,11 @@ class IceCubeGroup : ObstacleCubeGroup<IceCubeParameters> {
     }
   }
 
-  protected override GameObject GetContainer(Level.Prefabs prefabs) {
+  protected override GameObject GetContainer(Generation.Level.Prefabs prefabs) {
     return prefabs.iceCubeContainer;
   }
 
-  protected override GameObject GetCube(Level.Prefabs prefabs, bool endCube, bool softCube) {
+  protected override GameObject GetCube(Generation.Level.Prefabs prefabs, bool endCube, bool softCube) {
     return endCube ? (softCube ? prefabs.iceCubeSoftEnd : prefabs.iceCubeHardEnd) : softCube ? prefabs.iceCubeSoft : prefabs.iceCubeHard;
   }
 }

@@ -41,7 +41,7 @@ public class LightweightFireworks : MonoBehaviour
 		RebuildMesh();
 	}
 
-    public void Trigger(System.Action onFinished)
+    public void Trigger(System.Action onFinished = null)
 	{
 		var delay = initialDelay;
 		MasterAudio.PlaySoundAndForget(explosionSound, 1f, null, delay);

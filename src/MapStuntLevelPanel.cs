@@ -98,7 +98,7 @@ public class MapStuntLevelPanel : MapLevelPanel
 
             if (!enought && notEnoughStars && !SingletonManager.TutorialManager.IsTutorialCompleted(TutorialType.ContinueOnEndless))
             {
-                if (endlessLevelIdentifier.world == World.Sunrise)
+                if (endlessLevelIdentifier.world == Generation.World.Tropic)
                 {
                     SingletonManager.StateManager.MenuManager.dialogs.ShowSimpleSpeechDialog(SpeechCharacter.Franky, UIScreenPosition.Left, null, new TextKey("tutorial.endless"));
                     SingletonManager.TutorialManager.CompleteTutorial(TutorialType.ContinueOnEndless);

@@ -24,7 +24,7 @@ public abstract class ObstacleCubeData<T> : AbstractMovableHazardData, IPointDat
 
   protected abstract ObstacleCubeGroup<T> CreateObstacleGroup(SurfaceVertex surfaceVertex, ProviderPoint centerPoint, int cubeCount, T obstacleParameters);
 
-  public List<GameObject> Generate(Object owner, Level.Prefabs prefabs, List<ProviderPoint> nonValidPoints) {
+  public List<GameObject> Generate(Object owner, Generation.Level.Prefabs prefabs, List<ProviderPoint> nonValidPoints) {
     var estimatedCount = 0;
     foreach (var a in obstacleCubes) {
       estimatedCount += a.cubeCount + 1;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Generation;
-using Generation.Debug;
+using Level = Generation.Level;
 using Generation.Randomness;
 using Generation.Text;
 using UnityEngine;

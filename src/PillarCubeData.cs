@@ -26,11 +26,11 @@ class PillarCubeGroup : ObstacleCubeGroup<PillarParameters> {
 
     protected override void OnInstantiate(PillarParameters parameters, GameObject container, IRandomizer randomizer) { }
 
-    protected override GameObject GetContainer(Level.Prefabs prefabs) {
+    protected override GameObject GetContainer(Generation.Level.Prefabs prefabs) {
         return prefabs.pillarCubeContainer;
     }
 
-    protected override GameObject GetCube(Level.Prefabs prefabs, bool endCube, bool softCube) {
+    protected override GameObject GetCube(Generation.Level.Prefabs prefabs, bool endCube, bool softCube) {
         return endCube ? (softCube ? prefabs.pillarCubeSoftEnd : prefabs.pillarCubeHardEnd) : (softCube ? prefabs.pillarCubeSoft : prefabs.pillarCubeHard);
     }
 }

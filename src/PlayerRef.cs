@@ -24,7 +24,7 @@ public class PlayerRef
 		playerId = SelfId;
 		rawName = name;
 		this.ids = ids;
-		this.name = (Language.Current == Language.LanguageId.Arabic) ? Language.FixArabicText("", rawName) : rawName;
+		this.name = (Language.Current == LanguageType.Arabic) ? Language.FixArabicText("", rawName) : rawName;
 	}
 
 	public PlayerRef(JSONObject jsonObject)
@@ -46,7 +46,7 @@ public class PlayerRef
 			ids.Add(PlatformId.GameCenter(gameCenterId, rawName));
 		}
 
-		name = (Language.Current == Language.LanguageId.Arabic) ? Language.FixArabicText("", rawName) : rawName;
+		name = (Language.Current == LanguageType.Arabic) ? Language.FixArabicText("", rawName) : rawName;
 	}
 
 	public PlayerRef(BinaryReader reader, ushort format)
@@ -66,7 +66,7 @@ public class PlayerRef
 				ids.Add(PlatformId.GameCenter(reader.ReadString(), rawName));
 				break;
 			case EndMarker:
-				name = (Language.Current == Language.LanguageId.Arabic) ? Language.FixArabicText("", rawName) : rawName;
+				name = (Language.Current == LanguageType.Arabic) ? Language.FixArabicText("", rawName) : rawName;
 				return;
 			}
 		}

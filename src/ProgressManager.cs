@@ -19,6 +19,12 @@ public class ProgressManager : MonoBehaviour
 		ResolvingConflict
 	}
 
+	// Flags that GameProgress.TrackChanges ORs into the low 4 bits of the save's timestamp; 1 marks a tampered save file (UpdateTimestamp).
+	public enum Cheat
+	{
+		TimeScale = 2
+	}
+
 	readonly List<string> unsentLogEvents = new List<string>();
 	readonly List<string> pendingLogEvents = new List<string>();
 

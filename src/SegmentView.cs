@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Generation;
 using Generation.Decorations;
-using Generation.Level;
+using Level = Generation.Level;
 
 public partial class SegmentView : MonoBehaviour {
     public delegate GameObject CreateObjectDelegate();

@@ -71,6 +71,16 @@ public class SerializationUtils
 		}
 	}
 
+	public static void DeserializeToDictionary<TKey, TValue>(JSONObject source, Dictionary<TKey, TValue> target, Func<string, TKey> parseKey) where TValue : ISerializeJSON<TValue>, new()
+	{
+		DeserializeToValueDictionary(source, target, parseKey, delegate(JSONObject elem)
+		{
+			TValue value = new TValue();
+			value.Deserialize(elem);
+			return value;
+		});
+	}
+
 	public static JSONObject SerializeFromValueDictionary<TKey, TValue>(Dictionary<TKey, TValue> source, Func<TValue, JSONObject> serializeElem)
 	{
 		return SerializeDiffFromValueDictionary(source, null, serializeElem);

@@ -21,7 +21,7 @@ internal class SlowMotionEffectLogic : AbstractEffectLogic {
 		this.slowMotion.Enable();
 		messenger.SlowMotionStarted();
 
-		SingletonManager.TimeManager.ShiftTime(TimeScale, SecondsToSlowDown, null, useRealTime: true);
+		SingletonManager.TimeManager.ShiftTime(TimeScale, SecondsToSlowDown, null);
 	}
 
 	protected override void Restarted() {
@@ -49,7 +49,7 @@ internal class SlowMotionEffectLogic : AbstractEffectLogic {
 	protected override void Expired() {
 		messenger.SlowMotionEnded();
 		if (!SingletonManager.StateManager.Collided) {
-			SingletonManager.TimeManager.ShiftTime(1.0f, SecondsToSpeedUp, null, useRealTime: true);
+			SingletonManager.TimeManager.ShiftTime(1.0f, SecondsToSpeedUp, null);
 		}
 		this.slowMotion.Expired();
 	}

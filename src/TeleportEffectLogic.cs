@@ -92,7 +92,7 @@ public class TeleportEffectLogic : AbstractEffectLogic {
 		transform.localScale = teleportScale;
 
 		// Zoom out just before jump
-		SingletonManager.MainCamera.GetComponent<SmartZoom>().ModifiedProjectionSize(2f, useRealTime: false);
+		SingletonManager.MainCamera.GetComponent<SmartZoom>().ModifiedProjectionSize(2f, false);
 
 		// Gather coins on the path of teleport
 		float distanceToGather = actualTeleportDistance;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using MeshHelpers;
+using static MeshHelpers;
 using UnityEngine;
 
 namespace Generation

@@ -65,7 +65,7 @@ namespace Generation {
 
         private T Create<T>(T provider) where T : IProvider {
             if (allProviders.Count > 0) {
-                provider.AddExtraDependencies(allProviders[allProviders.Count - 1]);
+                provider.AddExtraDependencies(new[] { allProviders[allProviders.Count - 1] });
             }
             allProviders.Add(provider);
             return provider;

@@ -643,7 +643,7 @@ namespace PlayerPhysics
             }
             if (jumpWaitTime > 0)
             {
-                Vector3 normal = SingletonManager.LevelManager.currentLevel.ClosestGroundNormal(jumpGroundPoint);
+                Vector3 normal = SingletonManager.LevelManager.currentLevel.ClosestGroundNormal(jumpGroundPoint, false);
                 transform.rotation = Quaternion.FromToRotation(new Vector3(0, 1, 0), normal);
                 transform.position = jumpGroundPoint + (normal * 5);
                 jumpWaitTime = jumpWaitTime - Time.deltaTime;

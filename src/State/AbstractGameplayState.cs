@@ -41,7 +41,7 @@ namespace State {
                     // XP is 1 XP / 2 coins in a group without boosts
                     int xpGainedFromCoinGroup = Mathf.RoundToInt(coinGroupSize * 0.5f) * SingletonManager.Progress.CoinMultiplier;
 					
-					SingletonManager.Progress.AddCoins(xpGainedFromCoinGroup, countAsXp: true);
+					SingletonManager.Progress.AddCoins(xpGainedFromCoinGroup, true);
 					
 					messenger.CoinGroupCollected(coinGroupSize);
 
@@ -50,7 +50,7 @@ namespace State {
 
 				case GameEventType.MultiCoinsCollected: {
 					int xpGainedFromCoins = ReadValue<int>(gameEvent) * SingletonManager.Progress.CoinMultiplier;
-					SingletonManager.Progress.AddCoins(xpGainedFromCoins, countAsXp: true);
+					SingletonManager.Progress.AddCoins(xpGainedFromCoins, true);
 
 					messenger.MultiCoinsCollected(xpGainedFromCoins);
 

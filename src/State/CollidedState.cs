@@ -52,7 +52,7 @@ namespace State
 
             if (sessionParameters.levelIdentifier.IsChallengeLevel)
             {
-                SingletonManager.Progress.AddCoins(-levelManager.currentLevel.CoinsCollected, transaction: true);
+                SingletonManager.Progress.AddCoins(-levelManager.currentLevel.CoinsCollected, true);
                 var level = levelManager.currentLevel.levelParameters.Identifier;
                 SingletonManager.Progress.ReturnKeys(level, levelManager.currentLevel.collectedKeyIds);
                 var distance = SingletonManager.DistanceTracker.MaxDistanceThisRun;
@@ -72,18 +72,18 @@ namespace State
                     stopGameCancellable = SingletonManager.TimeManager.NotifyAfter(1.0f, () =>
                     {
                         // Speed up to the next state
-                        SingletonManager.TimeManager.ShiftTime(0f, 2f, null, useRealDeltaTime: true);
+                        SingletonManager.TimeManager.ShiftTime(0f, 2f, null);
                     });
 
                     menuManager.ShowView(MenuManager.View.CrashedStunt);
-                }, useRealDeltaTime: true);
+                });
             }
             else
             {
                 // Stay in the collided dialog for 8.3 seconds if we requested so
                 float collidedStateDuration = DebugManager.delayedGameOver ? 8.3f : CollidedStateDuration;
 
-                SingletonManager.TimeManager.ShiftTime(0.5f, 0.5f, null, useRealDeltaTime: true);
+                SingletonManager.TimeManager.ShiftTime(0.5f, 0.5f, null);
                 SingletonManager.TimeManager.NotifyAfter(collidedStateDuration, () => SingletonManager.StateManager.TriggerEvent(GameEventType.Continue));
                 menuManager.ShowView(MenuManager.View.Collided);
             }

@@ -31,7 +31,7 @@ namespace State
             {
                 SingletonManager.StateManager.TriggerEvent(GameEventType.Continue);
                 SingletonManager.StateManager.gameSession.justFinishedStuntLevel = true;
-                SingletonManager.TimeManager.ShiftTime(0f, 2f, null, useRealDeltaTime: true);
+                SingletonManager.TimeManager.ShiftTime(0f, 2f, null);
             });
 
             menuManager.ShowView(MenuManager.View.Collided);

@@ -174,7 +174,7 @@ namespace State
 
             if (!SingletonManager.TutorialManager.IsTutorialCompleted(TutorialType.BrakingTutorialStarted))
             {
-                if (newLevelIdentifier.world != World.Tutorial && newLevelIdentifier.levelType != LevelType.Tutorial || 
+                if (newLevelIdentifier.levelType != LevelType.Tutorial || 
                     newLevelIdentifier.IsChallengeLevel && ConfigurationManager.MapData.GetChallengeLevelIndex(newLevelIdentifier) >= 7)
                 {
                     SingletonManager.TutorialManager.SetTutorialCompletion(TutorialType.BrakingTutorialStarted, true);

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using Connection;
 using DarkTonic.MasterAudio;
+using Generation;
 using UnityEngine;
 
 #endregion
@@ -156,7 +157,7 @@ namespace State
             GA_Queue.ForceSubmit();
             GoogleAnalyticsHelper.ForceSubmit();
             
-            SingletonManager.ProgressManager.UpdateProgress(alwaysSubmit:true);
+            SingletonManager.ProgressManager.UpdateProgress(true);
 
             // Wait a bit until the animation starts before stopping the game
             stopGameCancellable = SingletonManager.TimeManager.NotifyAfter(1f, StopGame);
@@ -165,7 +166,7 @@ namespace State
         private void StopGame()
         {
             // Speed up to the next state
-            SingletonManager.TimeManager.ShiftTime(0f, 2f, null, useRealDeltaTime: true);
+            SingletonManager.TimeManager.ShiftTime(0f, 2f, null);
         }
 
         public override Transition OnEvent(IGameEvent gameEvent)

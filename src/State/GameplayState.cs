@@ -494,7 +494,7 @@ namespace State
                     break;
             }
 
-            return Transition.Immediate(isDead ? StateId.Dead : StateId.Score);
+            return Transition.Immediate(isDead ? StateId.Collided : StateId.Finished);
         }
     }
 }

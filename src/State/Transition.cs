@@ -10,7 +10,8 @@ namespace State
             Immediate,
             FadeOut,
             FadeIn,
-            FadeOutAndIn
+            FadeOutAndIn,
+            None = Immediate
         }
 
         private float totalTime;

@@ -35,7 +35,7 @@ namespace State {
 					if (SingletonManager.Progress.ConsumeLives()) {
 						pendingDelayedGameStart = true;
 						menuManager.lifeLevelIndicator.ShowLostLives(1);
-                        SingletonManager.ProgressManager.SaveProgressState(saveToStash: true);
+                        SingletonManager.ProgressManager.SaveProgressState(true);
 						SingletonManager.TimeManager.NotifyAfter(0.25f, () => {
 							SingletonManager.StateManager.TriggerEvent(GameEventType.DelayedContinue);
 						});
@@ -77,7 +77,7 @@ namespace State {
 
 		public override void Exit() {
 			base.Exit();
-			SingletonManager.ProgressManager.SaveProgressState(saveToStash: false);
+			SingletonManager.ProgressManager.SaveProgressState(false);
 			// Stop background sound of upgrade screen which may still be going on when we exit the state through the back button
 			MasterAudio.StopBus("UpgradeSounds");
 		}

@@ -14,6 +14,7 @@ public class UILabel : UIWidget
     public int spacingX;
     public Crispness keepCrispWhenShrunk;
     public Effect effectStyle;
+    public Color effectColor = Color.black;
     public Overflow overflowMethod;
     public NGUIText.Alignment alignment;
 

@@ -11,6 +11,7 @@ public abstract class UITweener : MonoBehaviour
 
     public Style style = Style.Once;
     public float duration = 1f;
+    public int tweenGroup;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
     private float factor;
     private int direction = 1;

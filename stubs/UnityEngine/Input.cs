@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input and KeyCode (the engine is not available here): the touches, mouse and keys that the host sets between frames (SetTouches, mousePosition, SetMouseButton, SetKey). A press or release set before a frame is seen as Down/Up during that frame only.
+// Stand-in for UnityEngine.Input and KeyCode (the engine is not available here): the touches, mouse, keys, gamepads and axes that the host sets between frames (SetTouches, mousePosition, SetMouseButton, SetKey, SetJoystickNames, SetAxis). A press or release set before a frame is seen as Down/Up during that frame only.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -6,7 +6,12 @@ namespace UnityEngine
     public enum KeyCode
     {
         Escape = 27,
-        P = 112
+        P = 112,
+        JoystickButton0 = 330,
+        JoystickButton1 = 331,
+        JoystickButton4 = 334,
+        JoystickButton5 = 335,
+        JoystickButton7 = 337
     }
 
     public static class Input
@@ -16,6 +21,8 @@ namespace UnityEngine
         private static readonly HashSet<int> held = new HashSet<int>();
         private static readonly Dictionary<int, int> downFrame = new Dictionary<int, int>();
         private static readonly Dictionary<int, int> upFrame = new Dictionary<int, int>();
+        private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+        private static string[] joystickNames = new string[0];
 
         public static Vector3 mousePosition { get; set; }
 
@@ -44,6 +51,22 @@ namespace UnityEngine
             return InThisFrame(upFrame, Mouse0 + button);
         }
 
+        public static bool GetKey(KeyCode key)
+        {
+            return held.Contains((int)key);
+        }
+
+        public static string[] GetJoystickNames()
+        {
+            return (string[])joystickNames.Clone();
+        }
+
+        public static float GetAxis(string axisName)
+        {
+            float value;
+            return axes.TryGetValue(axisName, out value) ? value : 0f;
+        }
+
         public static bool GetKeyDown(KeyCode key)
         {
             return InThisFrame(downFrame, (int)key);
@@ -58,6 +81,16 @@ namespace UnityEngine
         public static void SetTouches(params Touch[] touches)
         {
             current = touches != null ? (Touch[])touches.Clone() : new Touch[0];
+        }
+
+        public static void SetJoystickNames(params string[] names)
+        {
+            joystickNames = names != null ? (string[])names.Clone() : new string[0];
+        }
+
+        public static void SetAxis(string axisName, float value)
+        {
+            axes[axisName] = value;
         }
 
         public static void SetMouseButton(int button, bool pressed)

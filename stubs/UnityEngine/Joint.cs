@@ -3,5 +3,6 @@ namespace UnityEngine
 {
     public class Joint : Component
     {
+        public Vector3 axis { get; set; } = Vector3.right;
     }
 }

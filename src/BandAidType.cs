@@ -1,0 +1,23 @@
+public enum BandAidType
+{
+	Energy,
+	Boost,
+	Bombs,
+	Bush,
+	Rock,
+	Poison,
+	BlackHole,
+	IceCubes,
+	Pillar,
+	Balloon,
+	Shield,
+	SlowMotion,
+	Teleport,
+	Coin,
+	Key,
+	SuperMagnet,
+	BigCoin,
+	AntiCollectible,
+	Wind,
+	Zoom
+}

@@ -1,0 +1,8 @@
+public enum BirdAttribute
+{
+	Rotation,
+	Speed,
+	Energy,
+	Magnetism,
+	Speciality
+}

@@ -1,0 +1,5 @@
+public enum BirdSoundType
+{
+	Success,
+	CloseCall
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class BirdSpecialSkill
+{
+	public BirdType bird;
+	public EffectType specialSkill;
+}

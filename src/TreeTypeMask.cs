@@ -1,0 +1,5 @@
+[System.Flags]
+public enum TreeTypeMask
+{
+	Simple = 1
+}
