@@ -35,7 +35,7 @@ public class GameOverStar : MonoBehaviour
         GoalPreviouslyAchieved = previouslyAchieved;
         goalText.gameObject.SetActive(false);
         goalText.GetComponent<TextHandler>().Key = goalDefinition == null ? Language.Empty : goalDefinition.ObjectiveMessage();
-        if (goalDefinition != null && goalDefinition.type == Goal.BeatTime)
+        if (goalDefinition != null && goalDefinition.type == GoalType.FinishWithinTime)
         {
             goalText.GetComponent<TextHandler>().Key = new TextKey("goal.beattime.star", Language.GetFormattedTimespan(goalDefinition.seconds));
         }

@@ -4,7 +4,7 @@
 public class IslandParameters
 {
 	public bool enabled;
-	[Generation.Probability(1, 0, 0.1f)]
+	[Probability(1, 0, 0.1f)]
 	public float probability = 0.02f;
 	public Range length = new Range(16, 40);
 	public Range thickness = new Range(3, 6);

@@ -171,7 +171,7 @@ public class TouchArea : MonoBehaviour
                         dialogManager = SingletonManager.StateManager.MenuManager.dialogs;
                     }
 
-                    if (dialogManager.currentDialogType == DialogType.None
+                    if (dialogManager.currentDialogType == DialogManager.DialogType.None
                         && !SingletonManager.StateManager.SessionParameters.joystickTutorialActive) {
                         swipeTimes.Enqueue(time);
                     }

@@ -14,7 +14,7 @@ namespace Generation
         [Range(1, 30)]
         public float duration = 5;
 
-        [Generation.Probability(1, 0, 1)]
+        [Probability(1, 0, 1)]
         public float probability = 0.5f;
 
         // Only place a set of items every so many units

@@ -14,7 +14,7 @@ namespace Generation
         [Range(10, 100)]
         public float teleportDistance = 45;
 
-        [Generation.Probability(1, 0, 1)]
+        [Probability(1, 0, 1)]
         public float probability = 0.5f;
 
         // Only place a set of items every so many units

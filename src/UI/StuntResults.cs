@@ -70,7 +70,7 @@ namespace UI
 				MiscUtils.WarmupLabel(star.coinRewardLabel, "0123456789");
 				foreach (GoalDefinition goal in LevelManager.GetActiveLevelMission(level).goals)
 				{
-					TextKey text = goal.type == Goal.BeatTime ? new TextKey("goal.beattime.star", Language.GetFormattedTimespan(goal.seconds)) : goal.ObjectiveMessage();
+					TextKey text = goal.type == GoalType.FinishWithinTime ? new TextKey("goal.beattime.star", Language.GetFormattedTimespan(goal.seconds)) : goal.ObjectiveMessage();
 					MiscUtils.WarmupLabel(star.goalText, Language.GetText(text));
 				}
 			}

@@ -33,7 +33,8 @@ namespace UnityEngine
         [ThreadStatic] private static bool logging;
         internal static int mainThread = Thread.CurrentThread.ManagedThreadId;
 
-        public static bool isPlaying { get { return true; } }
+        // Play mode unless a test sets edit mode, where the game's editor tools (level preview, mesh export) run.
+        public static bool isPlaying { get; set; } = true;
         public static bool isEditor { get { return false; } }
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static int targetFrameRate { get; set; } = -1;
@@ -101,6 +102,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             mainThreadCallback = anyThreadCallback = null;
+            isPlaying = true;
             systemLanguage = SystemLanguage.English;
             targetFrameRate = -1;
             backgroundLoadingPriority = ThreadPriority.Normal;
