@@ -1,20 +1,8 @@
-using System.Collections.Generic;
-
 // The game's front to Google Analytics (the GoogleAnalyticsV3 plug-in): it turns the game's categories,
 // levels and purchases into the plug-in's screen, event, timing and transaction hits. Hits passed with
 // hit: false are detail, sent only while the server asks for verbose analytics.
 public static class GoogleAnalyticsHelper
 {
-	private const int AbSegmentDimension = 1;
-	private const int AccountAgeDimension = 2;
-	private const int LevelDimension = 3;
-	private const int BirdDimension = 4;
-	private const int FacebookDimension = 5;
-	private const int InvalidPurchaseDimension = 6;
-
-	// Context for the custom dimensions of the session, by index (the plug-in stand-in does not take them yet).
-	private static readonly Dictionary<int, string> Dimensions = new Dictionary<int, string>();
-
 	public static bool Verbose { get; set; }
 
 	public static void LogScreen(string screenName)
@@ -85,30 +73,25 @@ public static class GoogleAnalyticsHelper
 		return level.levelType + ":" + level.levelName;
 	}
 
+	// The session's custom dimensions (A/B segment, account age, level and bird, Facebook membership, invalid purchase):
+	// the plug-in stand-in takes none, so they are not kept.
 	public static void SetAbSegment(string abSegment)
 	{
-		Dimensions[AbSegmentDimension] = abSegment;
 	}
 
-	// Account age in days, from the day the progress was created.
 	public static void SetAccountAge(int registrationDay)
 	{
-		Dimensions[AccountAgeDimension] = (GameProgress.GetCurrentDay() - registrationDay).ToString();
 	}
 
 	public static void SetLevelData(LevelIdentifier level, BirdType bird)
 	{
-		Dimensions[LevelDimension] = GetLevelTrackingName(level);
-		Dimensions[BirdDimension] = bird.ToString();
 	}
 
 	public static void MarkFacebookMembership()
 	{
-		Dimensions[FacebookDimension] = "Member";
 	}
 
 	public static void MarkInvalidPurchase()
 	{
-		Dimensions[InvalidPurchaseDimension] = "Invalid";
 	}
 }

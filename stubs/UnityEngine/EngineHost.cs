@@ -21,9 +21,6 @@ namespace UnityEngine
         // While true, new GameObjects are assets (prefabs): outside the scene, no engine messages; Instantiate makes scene copies.
         public static bool CreatingAssets { get; set; }
 
-        // Set by Application.Quit or Quit().
-        public static bool QuitRequested { get; private set; }
-
         // The builder runs when Application.LoadLevelAsync or LoadLevelAdditiveAsync loads the level of that name.
         public static void RegisterLevel(string name, Action builder)
         {
@@ -50,7 +47,7 @@ namespace UnityEngine
             Time.Reset();
             PlayerPrefs.ClearCache();
             Application.Reset();
-            CreatingAssets = QuitRequested = false;
+            CreatingAssets = false;
         }
 
         public static void Run(int frames)
@@ -119,7 +116,6 @@ namespace UnityEngine
 
         public static void Quit()
         {
-            QuitRequested = true;
             Broadcast("OnApplicationQuit", null);
         }
 

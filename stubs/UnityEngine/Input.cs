@@ -1,6 +1,4 @@
-// Stand-in for UnityEngine.Input and KeyCode (the engine is not available here): the touches, mouse, keys, gamepads and axes that the host sets between frames (SetTouches, mousePosition, SetMouseButton, SetKey, SetJoystickNames, SetAxis). A press or release set before a frame is seen as Down/Up during that frame only.
-using System.Collections.Generic;
-
+// Stand-in for UnityEngine.Input and KeyCode (the engine is not available here): there is no touch screen, mouse, keyboard or gamepad here, so nothing is ever touched, pressed or moved.
 namespace UnityEngine
 {
     public enum KeyCode
@@ -16,105 +14,58 @@ namespace UnityEngine
 
     public static class Input
     {
-        private const int Mouse0 = 323;
-        private static Touch[] current = new Touch[0];
-        private static readonly HashSet<int> held = new HashSet<int>();
-        private static readonly Dictionary<int, int> downFrame = new Dictionary<int, int>();
-        private static readonly Dictionary<int, int> upFrame = new Dictionary<int, int>();
-        private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
-        private static string[] joystickNames = new string[0];
+        private static readonly Touch[] none = new Touch[0];
 
-        public static Vector3 mousePosition { get; set; }
+        public static Vector3 mousePosition { get; }
 
         public static Touch[] touches
         {
-            get { return (Touch[])current.Clone(); }
+            get { return none; }
         }
 
         public static int touchCount
         {
-            get { return current.Length; }
+            get { return 0; }
         }
 
         public static Touch GetTouch(int index)
         {
-            return current[index];
+            return none[index];
         }
 
         public static bool GetMouseButtonDown(int button)
         {
-            return InThisFrame(downFrame, Mouse0 + button);
+            return false;
         }
 
         public static bool GetMouseButtonUp(int button)
         {
-            return InThisFrame(upFrame, Mouse0 + button);
+            return false;
         }
 
         public static bool GetKey(KeyCode key)
         {
-            return held.Contains((int)key);
+            return false;
         }
 
         public static string[] GetJoystickNames()
         {
-            return (string[])joystickNames.Clone();
+            return new string[0];
         }
 
         public static float GetAxis(string axisName)
         {
-            float value;
-            return axes.TryGetValue(axisName, out value) ? value : 0f;
+            return 0f;
         }
 
         public static bool GetKeyDown(KeyCode key)
         {
-            return InThisFrame(downFrame, (int)key);
+            return false;
         }
 
         public static bool GetKeyUp(KeyCode key)
         {
-            return InThisFrame(upFrame, (int)key);
-        }
-
-        // Host side: the touches of the next frames, until set again.
-        public static void SetTouches(params Touch[] touches)
-        {
-            current = touches != null ? (Touch[])touches.Clone() : new Touch[0];
-        }
-
-        public static void SetJoystickNames(params string[] names)
-        {
-            joystickNames = names != null ? (string[])names.Clone() : new string[0];
-        }
-
-        public static void SetAxis(string axisName, float value)
-        {
-            axes[axisName] = value;
-        }
-
-        public static void SetMouseButton(int button, bool pressed)
-        {
-            Set(Mouse0 + button, pressed);
-        }
-
-        public static void SetKey(KeyCode key, bool pressed)
-        {
-            Set((int)key, pressed);
-        }
-
-        private static void Set(int code, bool pressed)
-        {
-            if (pressed ? held.Add(code) : held.Remove(code))
-            {
-                (pressed ? downFrame : upFrame)[code] = Time.frameCount + 1;
-            }
-        }
-
-        private static bool InThisFrame(Dictionary<int, int> frames, int code)
-        {
-            int frame;
-            return frames.TryGetValue(code, out frame) && frame == Time.frameCount;
+            return false;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.RequireComponent (the engine is not available here): names a component a class needs; it only records the type here.
+// Stand-in for UnityEngine.RequireComponent (the engine is not available here): names a component a class needs; nothing adds it here.
 using System;
 
 namespace UnityEngine
@@ -6,11 +6,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0;
-
         public RequireComponent(Type requiredComponent)
         {
-            m_Type0 = requiredComponent;
         }
     }
 }

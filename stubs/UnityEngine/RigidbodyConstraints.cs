@@ -6,7 +6,6 @@ namespace UnityEngine
     [Flags]
     public enum RigidbodyConstraints
     {
-        None = 0,
         FreezePositionZ = 8,
         FreezeRotationX = 16,
         FreezeRotationY = 32

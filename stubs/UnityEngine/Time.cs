@@ -13,7 +13,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get { return frameDelta; } }
         public static float time { get { return (float)(inFixedStep ? fixedNow : now); } }
         public static float unscaledTime { get { return (float)unscaledNow; } }
-        public static float realtimeSinceStartup { get { return (float)unscaledNow; } }
         public static int frameCount { get; private set; }
 
         public static float timeScale
