@@ -1,13 +1,11 @@
 namespace Generation
 {
-    // Keeps track of the coin groups of the level's segments; a segment view announces itself when it is built.
+    // The level's coin-group bookkeeping: a segment view announces itself when it is built; nothing here
+    // reads that back.
     public class CoinGroupManager2
     {
-        int newestSegment = -1;
-
         public void SegmentUpdated(int segmentIndex)
         {
-            newestSegment = segmentIndex;
         }
     }
 }
