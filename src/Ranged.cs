@@ -1,13 +1,8 @@
-// A serializable [minimum, maximum] pair.
+// A serializable [minimum, maximum] pair: the game's Range under the name AreaDefinition gives it.
 [System.Serializable]
-public class Ranged
+public class Ranged : Range
 {
-	public float minimum;
-	public float maximum;
-
-	public Ranged(float minimum, float maximum)
+	public Ranged(float minimum, float maximum) : base(minimum, maximum)
 	{
-		this.minimum = minimum;
-		this.maximum = maximum;
 	}
 }
