@@ -83,6 +83,8 @@ namespace UnityEngine
                 Console.WriteLine(text);
             else
                 Console.Error.WriteLine(type + ": " + text);
+            if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace))
+                Console.Error.WriteLine(stackTrace);
             if (logging)
                 return;
             logging = true;

@@ -47,6 +47,7 @@ namespace UnityEngine
             Time.Reset();
             PlayerPrefs.ClearCache();
             Application.Reset();
+            Input.Reset();
             CreatingAssets = false;
         }
 
@@ -107,6 +108,7 @@ namespace UnityEngine
             behaviours.RemoveAll(mb => mb.destroyed);
             coroutines.RemoveAll(c => c.done);
             invokes.RemoveAll(i => !i.target);
+            Input.EndFrame();
         }
 
         public static void ApplicationPause(bool paused)

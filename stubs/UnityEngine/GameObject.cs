@@ -151,7 +151,7 @@ namespace UnityEngine
                 foreach (FieldInfo f in required.GetType().GetFields())
                 {
                     var needed = f.GetValue(required) as Type;
-                    if (needed != null && GetComponent(needed) == null)
+                    if (needed != null && !needed.IsAbstract && GetComponent(needed) == null)
                         AddComponent(needed);
                 }
             }

@@ -1,0 +1,293 @@
+// The assets that Unity's editor would have saved with the game, built in code while EngineHost.CreatingAssets: the
+// GameLogic prefabs that SingletonManager spawns, StateManager's ScriptableObjects, the birds, the levels and the
+// settings they share. Each gets the components and values that the game's code looks up or reads, and no more.
+using System.Collections.Generic;
+using Generation;
+using Performance;
+using PlayerPhysics;
+using State;
+using UnityEngine;
+
+static class GameAssets
+{
+    public static readonly BirdType[] PlayableBirds =
+    {
+        BirdType.Franky, BirdType.Frida, BirdType.Brainy, BirdType.Ramses, BirdType.PinkBat, BirdType.Rocky, BirdType.Dragon, BirdType.Phoenix
+    };
+
+    static readonly EffectType[] BirdSkills =
+    {
+        EffectType.Boost, EffectType.Shield, EffectType.SlowMotion, EffectType.Teleport, EffectType.SuperMagnet, EffectType.Revival, EffectType.ExtraEnergy, EffectType.EnergyTheft
+    };
+
+    public static readonly World[] Worlds = { World.Tropic, World.Mountains, World.Arctic, World.Desert, World.Caves };
+
+    public static void Build()
+    {
+        EngineHost.CreatingAssets = true;
+        try
+        {
+            Fonts();
+            Levels();
+            Birds();
+            GameLogic();
+        }
+        finally
+        {
+            EngineHost.CreatingAssets = false;
+        }
+    }
+
+    static T Prefab<T>(string path, string tag = "Untagged") where T : Component
+    {
+        var go = new GameObject(path.Substring(path.LastIndexOf('/') + 1)) { tag = tag };
+        T component = Wiring.Serialized(go.AddComponent<T>());
+        Resources.Register(path, go);
+        return component;
+    }
+
+    static T Asset<T>(string name) where T : ScriptableObject, new()
+    {
+        return Wiring.Serialized(new T { name = name });
+    }
+
+    static void GameLogic()
+    {
+        Prefab<LevelManager>("GameLogic/LevelManager", "LevelManager");
+        var camera = Prefab<Camera>("GameLogic/MainCamera", "MainCamera");
+        camera.fieldOfView = FollowPlayer.MainCameraDefaultFieldOfView;
+        Wiring.Serialized(camera.gameObject.AddComponent<SmartZoom>());
+        var follow = Wiring.Serialized(camera.gameObject.AddComponent<FollowPlayer>());
+        follow.targetCamera = camera.transform;
+        follow.startFieldOfView = new AnimationCurve(new Keyframe(0f, FollowPlayer.MainCameraDefaultFieldOfView, 0f, 0f), new Keyframe(1f, FollowPlayer.MainCameraDefaultFieldOfView, 0f, 0f));
+        Prefab<PoolManager>("GameLogic/PoolManager", "PoolManager");
+        StateManager stateManager = Prefab<StateManager>("GameLogic/StateManager", "StateManager");
+        stateManager.economyParameters = Economy();
+        stateManager.mapDataParameters = Map();
+        stateManager.progressionParameters = Asset<ProgressionParameters>("ProgressionParameters");
+        stateManager.specialSkillParameters = Skills();
+        stateManager.achievementsDefinitions = Asset<AchievementsDefinitions>("AchievementsDefinitions");
+        var birdManager = Prefab<BirdManager>("GameLogic/BirdManager", "BirdManager");
+        foreach (BirdType bird in PlayableBirds)
+            birdManager.birds.Add(new BirdManager.BirdMapping { type = bird, prefabName = "Birds/" + bird });
+        Prefab<ParallaxManager2>("GameLogic/ParallaxManager", "ParallaxManager");
+        Prefab<TimeManager>("GameLogic/TimeManager", "TimeManager");
+        Prefab<PerformanceManager>("GameLogic/PerformanceManager");
+        Prefab<TutorialManager>("GameLogic/TutorialManager").tutorialsEnabled = true;
+        Prefab<FyberSDKManager>("GameLogic/FyberSDKManager");
+        Prefab<SingletonManager>("GameLogic/SingletonManager");
+    }
+
+    // The fonts that each script's marker font stands for.
+    static void Fonts()
+    {
+        var fonts = Asset<FontSubstitutionSettings>("FontSubstitutionSettings");
+        foreach (System.Reflection.FieldInfo field in typeof(FontSubstitutionSettings).GetFields())
+            field.SetValue(fonts, field.FieldType == typeof(Font) ? (object)new Font { name = field.Name } : new FreetypeFont());
+        Resources.Register("FontSubstitutionSettings", fonts);
+    }
+
+    static EconomyParameters Economy()
+    {
+        var economy = Asset<EconomyParameters>("EconomyParameters");
+        // The economy's own JSON form, as the server would send it.
+        for (int i = 0; i < PlayableBirds.Length; i++)
+        {
+            economy.birdParameters.Add(new EconomyParameters.BirdEconomyParameters(new JSONObject(string.Format(
+                "{{\"birdType\":\"{0}\",\"birdPrice\":{1},\"basicParameter\":{{\"upgradeCount\":5,\"pricePoints\":[50,200,450,800,1250]}}," +
+                "\"specialityParameter\":{{\"upgradeCount\":5,\"startingPrice\":2,\"firstIncrement\":1,\"cumulativeIncrement\":1}}}}",
+                PlayableBirds[i], i == 0 ? 0 : 5 * i))));
+        }
+        for (int i = 0; i < Worlds.Length; i++)
+        {
+            economy.levelParameters.Add(new EconomyParameters.LevelEconomyParameters(new JSONObject(string.Format(
+                "{{\"world\":\"{0}\",\"priceEndlessLevel\":{1},\"xpLevelToUnlockEndlessLevel\":{2},\"initialTargetDistance\":500,\"targetIncreaseDistance\":250}}",
+                Worlds[i], 100 * i, 2 * i))));
+        }
+        return economy;
+    }
+
+    static SpecialSkillParameters Skills()
+    {
+        var skills = Asset<SpecialSkillParameters>("SpecialSkillParameters");
+        var infos = new List<SpecialSkillInfo>();
+        var birds = new List<BirdSpecialSkill>();
+        for (int i = 0; i < PlayableBirds.Length; i++)
+        {
+            infos.Add(new SpecialSkillInfo { specialSkill = BirdSkills[i], skillSymbolName = BirdSkills[i].ToString(), color = Color.white });
+            birds.Add(new BirdSpecialSkill { bird = PlayableBirds[i], specialSkill = BirdSkills[i] });
+        }
+        skills.specialSkills = infos.ToArray();
+        skills.birdSkills = birds.ToArray();
+        return skills;
+    }
+
+    // One area of the map for each world: its endless level and its challenge levels (stunt and race).
+    static MapData Map()
+    {
+        var map = Asset<MapData>("MapData");
+        map.mapVersion = "1";
+        for (int i = 0; i < Worlds.Length; i++)
+        {
+            var area = Wiring.Serialized(new MapData.MapArea { areaCamera = new Rect(i * 100f, 0f, 100f, 100f) });
+            area.mainLevel = Location(Worlds[i] + "_Endless", i, 0);
+            area.stuntLevels.Add(Location(Worlds[i] + "_Stunt1", i, 1));
+            area.stuntLevels.Add(Location(Worlds[i] + "_Race1", i, 2));
+            area.stuntLevels.Add(Location(Worlds[i] + "_Stunt2", i, 3));
+            map.levels.Add(area);
+        }
+        return map;
+    }
+
+    static MapData.MapLocationParameters Location(string level, int area, int index)
+    {
+        return Wiring.Serialized(new MapData.MapLocationParameters { levelName = level, location = new Vector3(area * 100f + index * 20f, 10f * index, 0f) });
+    }
+
+    static void Levels()
+    {
+        CommonSettings();
+        Level("Tutorial", World.Tropic, LevelType.Tutorial, 1);
+        for (int i = 0; i < Worlds.Length; i++)
+        {
+            Level(Worlds[i] + "_Endless", Worlds[i], LevelType.Endless, 10 + i);
+            Level(Worlds[i] + "_Stunt1", Worlds[i], LevelType.Stunt, 20 + i,
+                new GoalDefinition { type = GoalType.ReachFinishLine },
+                new GoalDefinition { type = GoalType.CollectAllItems, itemType = BandAidType.Coin },
+                new GoalDefinition { type = GoalType.FinishWithinTime, seconds = 40f });
+            Level(Worlds[i] + "_Race1", Worlds[i], LevelType.Racing, 30 + i, new GoalDefinition { type = GoalType.FinishWithinTime, seconds = 60f });
+            Level(Worlds[i] + "_Stunt2", Worlds[i], LevelType.Stunt, 40 + i,
+                new GoalDefinition { type = GoalType.ReachFinishLine },
+                new GoalDefinition { type = GoalType.AvoidGround },
+                new GoalDefinition { type = GoalType.FinishWithinTime, seconds = 50f });
+        }
+    }
+
+    // A level as the level designers save it: a LevelInstance with its parameters and its areas as children.
+    static void Level(string name, World world, LevelType type, int seed, params GoalDefinition[] goals)
+    {
+        var level = Prefab<LevelInstance>("Levels/" + name);
+        LevelParameters parameters = level.levelParameters;
+        parameters.levelName = name;
+        parameters.world = world;
+        parameters.levelType = type;
+        parameters.version = 1;
+        parameters.seed = seed;
+        parameters.mission = new LevelMissionDefinition { goals = goals };
+        parameters.energyParameters.enabled = parameters.keyParameters.enabled = parameters.boostParameters.enabled = true;
+        parameters.groundCoinParameters.enabled = parameters.islandCoinParameters.enabled = true;
+        if (type == LevelType.Endless)
+            parameters.checkpointPositions.AddRange(new[] { 500, 750, 1000, 1250 });
+        else if (type != LevelType.Tutorial)
+            parameters.finishLine = new Vector2(600f, 0f);
+        var area = new GameObject("Area").AddComponent<AreaDefinition>();
+        area.areaDefinitionData.type = AreaTypeTag.TypeA;
+        area.areaDefinitionData.ascensionWithDelta = new DeltableParam(0.05f, 0);
+        area.areaDefinitionData.generators.Add(new GeneratorDefinition { enabled = true, wavelength = new GeneratorParamDelta(60, 0, false) });
+        area.areaDefinitionData.islandParameters.enabled = type != LevelType.Tutorial;
+        area.transform.parent = level.transform;
+    }
+
+    // Levels/CommonSettings: every item the levels place, each poolable, and each world's look.
+    static void CommonSettings()
+    {
+        var settings = Asset<CommonLevelSettings>("CommonSettings");
+        Generation.Level.Prefabs prefabs = settings.prefabs;
+        prefabs.coin = Item<CoinCollectible>("Coin", AbstractCollectible.Type.Coin);
+        prefabs.coin.AddComponent<SimpleAnimator>();
+        prefabs.bigCoin = Item<GenericCollectible>("BigCoin", AbstractCollectible.Type.BigCoin);
+        prefabs.boost = Item<GenericCollectible>("Boost", AbstractCollectible.Type.Boost);
+        prefabs.shield = Item<GenericCollectible>("Shield", AbstractCollectible.Type.Shield);
+        prefabs.slowMotion = Item<GenericCollectible>("SlowMotion", AbstractCollectible.Type.SlowMotion);
+        prefabs.superMagnet = Item<GenericCollectible>("SuperMagnet", AbstractCollectible.Type.SuperMagnet);
+        prefabs.teleport = Item<GenericCollectible>("Teleport", AbstractCollectible.Type.Teleport);
+        prefabs.energy = Item<GenericCollectible>("Energy", AbstractCollectible.Type.Energy);
+        prefabs.key = Item<GenericCollectible>("Key", AbstractCollectible.Type.Key);
+        prefabs.balloon = Item<GenericCollectible>("Balloon", AbstractCollectible.Type.Balloon);
+        prefabs.checkpoint = Poolable<CheckpointMarker>("Checkpoint", 2);
+        prefabs.finishLine = Poolable<CheckpointMarker>("FinishLine", 2);
+        prefabs.milestone = Poolable<Milestone>("Milestone", 1);
+        prefabs.windGenerator = Poolable<Wind>("Wind", 1);
+        prefabs.rollingHazard = Poolable<RollingHazard>("RollingHazard", 1);
+        foreach (World world in Worlds)
+        {
+            var look = Asset<WorldSettings>(world + "Settings");
+            look.world = world;
+            look.playlistName = world.ToString();
+            look.parallax = Asset<ParallaxDefinition>(world + "Parallax");
+            look.groundRendering.wallMaterial = new Material((Shader)null) { name = world + "Wall" };
+            look.groundRendering.surfaceMaterial = new Material((Shader)null) { name = world + "Surface" };
+            look.groundRendering.surfaceFogMaterial = new Material((Shader)null) { name = world + "Fog" };
+            look.hitEffect = Poolable<TerrainHitParticles>(world + "HitEffect", 0);
+            settings.worldSettings.Add(look);
+        }
+        Resources.Register("Levels/CommonSettings", settings);
+    }
+
+    static GameObject Item<T>(string name, AbstractCollectible.Type type) where T : GenericCollectible
+    {
+        GameObject item = Poolable<T>(name, 0);
+        item.GetComponent<T>().type = type;
+        item.AddComponent<SpriteRenderer>();
+        item.AddComponent<BoxCollider>().isTrigger = true;
+        return item;
+    }
+
+    static GameObject Poolable<T>(string name, int depth) where T : Component
+    {
+        var item = new GameObject(name);
+        T component = item.AddComponent<T>();
+        Wiring.Children(component, depth, null);
+        if (!(component is Poolable))
+            item.AddComponent<Poolable>();
+        return item;
+    }
+
+    // A bird as its prefab is saved: the body with its physics controller and logics, the ragdoll, the sounds, and
+    // the mesh's body parts on layer PlayerMesh.
+    static void Birds()
+    {
+        foreach (BirdType type in PlayableBirds)
+        {
+            var bird = Prefab<Bird>("Birds/" + type);
+            GameObject body = bird.gameObject;
+            bird.type = type;
+            body.AddComponent<Rigidbody>();
+            var controller = Wiring.Serialized(body.AddComponent<BirdPhysicsController>());
+            controller.liftLogic = new LiftLogic();
+            controller.rotationLogic = new RotationLogic();
+            controller.forwardLogic = new ForwardLogic();
+            controller.dragLogic = new DragLogic();
+            controller.brakingLogic = new BrakingLogic();
+            controller.boostParticleEffect = new GameObject("Boost").AddComponent<ParticleSystem>();
+            controller.boostParticleEffect.transform.parent = body.transform;
+            Wiring.Serialized(body.AddComponent<SimpleRagdoll>());
+            Wiring.Serialized(body.AddComponent<BirdSounds>());
+            // The effects' objects that the skill logics find by name.
+            Effect<SlowMotion>(body, "SlowMotion");
+            Effect<Flame>(body, "Flame").gameObject.AddComponent<ParticleSystem>();
+            Effect<RevivalFlame>(body, "FlameShield");
+            Effect<Teleport>(body, "Teleport");
+            Effect<Shield>(body, "Shield");
+            Effect<SuperMagnet>(body, "SuperMagnet");
+            Effect<ExtraEnergy>(body, "ExtraEnergy");
+            var mesh = new GameObject("Mesh") { layer = LayerMask.NameToLayer("PlayerMesh") };
+            mesh.transform.parent = body.transform;
+            foreach (string part in new[] { "Head", "Torso", "WingL", "WingR" })
+            {
+                var piece = new GameObject(part) { layer = mesh.layer };
+                piece.transform.parent = mesh.transform;
+                piece.AddComponent<BoxCollider>();
+            }
+        }
+    }
+
+    static T Effect<T>(GameObject bird, string name) where T : Component
+    {
+        var effect = new GameObject(name);
+        effect.transform.parent = bird.transform;
+        T component = effect.AddComponent<T>();
+        Wiring.Children(component, 1, null);
+        return component;
+    }
+}

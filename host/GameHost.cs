@@ -1,0 +1,144 @@
+// The host's side of the player loop: boots the game over a data folder and carries out the typed commands, one a
+// line: wait, touch, tap, back, pause, resume, quit, screen, status (README.md lists them).
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using State;
+using UnityEngine;
+
+class GameHost
+{
+    const int BootFrames = 600;
+    StateId? shownState;
+
+    public GameHost(string dataFolder)
+    {
+        Directory.CreateDirectory(dataFolder);
+        Application.persistentDataPath = Path.GetFullPath(dataFolder);
+    }
+
+    // Unity starts the player: the assets are there, the boot scene is loaded, frames run until the game is up.
+    public void Boot()
+    {
+        EngineHost.Reset();
+        GameAssets.Build();
+        UserInterface.Register();
+        new GameObject("Bootstrap").AddComponent<Bootstrap>();
+        for (int frame = 0; frame < BootFrames && !(StateManager.UpAndRunning && shownState != null && shownState != StateId.StartingUp); frame++)
+            Frame();
+    }
+
+    void Frame()
+    {
+        EngineHost.Frame();
+        StateManager stateManager = SingletonManager.Initialized ? SingletonManager.StateManager : null;
+        if (stateManager != null && stateManager.StateId != shownState)
+        {
+            shownState = stateManager.StateId;
+            Console.WriteLine("state: " + shownState);
+        }
+    }
+
+    // Carries out one command; false once the game has quit.
+    public bool Command(string line)
+    {
+        string[] words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0 || words[0].StartsWith("#"))
+            return true;
+        try
+        {
+            switch (words[0])
+            {
+                case "wait":
+                    Wait(words.Length > 1 ? words[1] : "1");
+                    break;
+                case "touch":
+                    Touch(words[1], Number(words[2]), Number(words[3]));
+                    break;
+                case "tap":
+                    Tap(string.Join(" ", words.Skip(1)));
+                    break;
+                case "back":
+                    Input.SetKey(KeyCode.Escape, true);
+                    Frame();
+                    Input.SetKey(KeyCode.Escape, false);
+                    Frame();
+                    break;
+                case "pause":
+                    EngineHost.ApplicationPause(true);
+                    Frame();
+                    break;
+                case "resume":
+                    EngineHost.ApplicationPause(false);
+                    Frame();
+                    break;
+                case "quit":
+                    EngineHost.Quit();
+                    return false;
+                case "screen":
+                    Console.Write(Screens.Describe());
+                    break;
+                case "status":
+                    Console.WriteLine(Screens.Status());
+                    break;
+                default:
+                    Console.WriteLine("unknown command: " + line);
+                    break;
+            }
+        }
+        catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException)
+        {
+            Console.WriteLine("bad command: " + line);
+        }
+        return true;
+    }
+
+    static float Number(string word)
+    {
+        return float.Parse(word, CultureInfo.InvariantCulture);
+    }
+
+    // "wait 30" runs 30 frames; "wait 2s" runs two seconds of frames.
+    void Wait(string amount)
+    {
+        int frames = amount.EndsWith("s")
+            ? Mathf.CeilToInt(Number(amount.TrimEnd('s')) / EngineHost.FrameDuration)
+            : int.Parse(amount, CultureInfo.InvariantCulture);
+        for (int i = 0; i < frames; i++)
+            Frame();
+    }
+
+    // One finger (and the mouse with it): down, move or up at a screen point; the frame after "up" has no touch.
+    void Touch(string phase, float x, float y)
+    {
+        var position = new Vector2(x, y);
+        TouchPhase touchPhase = phase == "down" ? TouchPhase.Began : phase == "up" ? TouchPhase.Ended : TouchPhase.Moved;
+        Input.SetTouches(new UnityEngine.Touch { fingerId = 0, position = position, phase = touchPhase });
+        Input.SetMouse(position, touchPhase != TouchPhase.Ended);
+        Frame();
+        if (touchPhase == TouchPhase.Ended)
+            Input.SetTouches();
+        else
+            Input.SetTouches(new UnityEngine.Touch { fingerId = 0, position = position, phase = TouchPhase.Stationary });
+    }
+
+    // What NGUI sends to the object under a finger that taps it: press, release, click.
+    void Tap(string name)
+    {
+        GameObject target = Screens.FindActive(name);
+        if (target == null)
+        {
+            Console.WriteLine("nothing to tap: " + name);
+            return;
+        }
+        UICamera.currentTouchID = 0;
+        target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+        Frame();
+        target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+        target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        UICamera.currentTouchID = -1;
+        Frame();
+    }
+}

@@ -1,0 +1,80 @@
+// What the game shows, in text: the panels that are up with their labels' texts and their buttons' names, and the
+// bird's flight.
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+
+static class Screens
+{
+    static IEnumerable<GameObject> Panels()
+    {
+        MenuManager menuManager = SingletonManager.Initialized ? SingletonManager.StateManager.MenuManager : null;
+        if (menuManager == null)
+            yield break;
+        foreach (FieldInfo field in typeof(MenuManager).GetFields())
+        {
+            object value = field.GetValue(menuManager);
+            GameObject panel = value as GameObject ?? (value as Component != null ? ((Component)value).gameObject : null);
+            if (panel != null && panel.activeInHierarchy)
+                yield return panel;
+        }
+    }
+
+    public static string Describe()
+    {
+        var text = new StringBuilder();
+        foreach (GameObject panel in Panels())
+        {
+            text.AppendLine("[" + panel.name + "]");
+            foreach (UILabel label in panel.GetComponentsInChildren<UILabel>())
+                text.AppendLine("  label " + label.name + ": " + label.text);
+            foreach (GameObject button in Buttons(panel))
+                text.AppendLine("  button " + button.name);
+        }
+        return text.ToString();
+    }
+
+    static IEnumerable<GameObject> Buttons(GameObject panel)
+    {
+        return panel.GetComponentsInChildren<Collider>().Select(c => c.gameObject)
+            .Concat(panel.GetComponentsInChildren<UIButton>().Select(b => b.gameObject)).Distinct();
+    }
+
+    // The active object of that name, a button first.
+    public static GameObject FindActive(string name)
+    {
+        foreach (GameObject panel in Panels())
+        {
+            GameObject button = Buttons(panel).FirstOrDefault(b => b.name == name);
+            if (button != null)
+                return button;
+        }
+        return GameObject.Find(name);
+    }
+
+    public static string Status()
+    {
+        if (!SingletonManager.Initialized)
+            return "not started";
+        var stateManager = SingletonManager.StateManager;
+        var text = new StringBuilder("state " + stateManager.StateId);
+        Bird bird = SingletonManager.Player;
+        if (bird != null)
+        {
+            Vector3 position = bird.transform.position;
+            Rigidbody body = bird.GetComponent<Rigidbody>();
+            text.Append(string.Format(CultureInfo.InvariantCulture, ", bird {0} at ({1:0.0}, {2:0.0}), speed {3:0.0}", bird.type, position.x, position.y,
+                body != null ? body.velocity.magnitude : 0f));
+            text.Append(string.Format(CultureInfo.InvariantCulture, ", distance {0:0.0}", SingletonManager.DistanceTracker.MaxDistanceThisRun));
+        }
+        if (stateManager.gameSession != null)
+            text.Append(string.Format(CultureInfo.InvariantCulture, ", energy {0:0.00}", stateManager.gameSession.energy));
+        GameProgress progress = SingletonManager.Progress;
+        if (progress != null)
+            text.Append(", coins " + progress.Coins + ", keys " + progress.Keys);
+        return text.ToString();
+    }
+}

@@ -1,0 +1,222 @@
+// The game's scenes, built in code when Application.LoadLevel(Additive)Async asks for them: "_UI" (the menus, kept
+// across levels) and "_Gameplay" (the level's scene, which the level prefab fills). A panel gets the child widgets
+// that its code looks up; the rest of a panel's references are wired by Wiring.Children.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+static class UserInterface
+{
+    public static void Register()
+    {
+        EngineHost.RegisterLevel("_UI", BuildUi);
+        EngineHost.RegisterLevel("_Gameplay", () => { });
+    }
+
+    static bool IsPrefab(FieldInfo field)
+    {
+        return field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || typeof(MapLevelIcon).IsAssignableFrom(field.FieldType);
+    }
+
+    // The widgets that the game's code looks up on an object beside the one the field names.
+    static readonly Dictionary<Type, Type[]> Beside = new Dictionary<Type, Type[]>
+    {
+        { typeof(UILabel), new[] { typeof(TextHandler) } },
+        { typeof(UIScrollView), new[] { typeof(UIPanel) } },
+        { typeof(MapDialog), new[] { typeof(UIPanel) } },
+        { typeof(PromptText), new[] { typeof(UILabel), typeof(TextHandler) } },
+        { typeof(MapRankingButton), new[] { typeof(UILabel), typeof(TextHandler) } },
+        { typeof(PressedArea), new[] { typeof(UITexture) } },
+        { typeof(SpecialPowerButton), new[] { typeof(BoxCollider), typeof(UIPanel) } },
+        { typeof(UIButton), new[] { typeof(BoxCollider) } },
+        { typeof(LightweightFireworks), new[] { typeof(MeshFilter), typeof(MeshRenderer) } },
+    };
+
+    // What the game's code looks up (GetComponent) on the object of a field of that name.
+    static readonly Dictionary<string, Type[]> FieldComponents = new Dictionary<string, Type[]>
+    {
+        { "adRewardLabel", new[] { typeof(TextHandler) } },
+        { "arrow", new[] { typeof(TweenScale), typeof(UISprite) } },
+        { "backButtonHandler", new[] { typeof(UISprite) } },
+        { "bestDistanceLabel", new[] { typeof(TextHandler), typeof(TweenAlpha) } },
+        { "bestTimeLabel", new[] { typeof(TextHandler), typeof(TweenAlpha) } },
+        { "bigDialog", new[] { typeof(BigDialog) } },
+        { "buttonLabel", new[] { typeof(TextHandler) } },
+        { "buttonsList", new[] { typeof(UIGrid) } },
+        { "characterSprite", new[] { typeof(UISprite) } },
+        { "claimRewardButton", new[] { typeof(TweenAlpha) } },
+        { "coinDoublerAdButton", new[] { typeof(TweenScale) } },
+        { "coinDoublerAdMessage", new[] { typeof(TweenAlpha), typeof(TweenScale) } },
+        { "connectTextLabel", new[] { typeof(TextHandler) } },
+        { "countLabel", new[] { typeof(TextHandler) } },
+        { "countdown", new[] { typeof(UISprite) } },
+        { "descriptionLabel", new[] { typeof(TextHandler) } },
+        { "dialogDimmer", new[] { typeof(ClickToCloseDialogs), typeof(UISprite) } },
+        { "distance", new[] { typeof(TextHandler) } },
+        { "distanceLabel", new[] { typeof(TextHandler), typeof(TweenScale) } },
+        { "eyeGameObject", new[] { typeof(UISprite) } },
+        { "fill", new[] { typeof(UISprite) } },
+        { "friendName", new[] { typeof(TextHandler) } },
+        { "gameplayPanel", new[] { typeof(LowEnergyIndicators) } },
+        { "glowSprite", new[] { typeof(TweenRotation) } },
+        { "goalText", new[] { typeof(TextHandler) } },
+        { "heartIcon", new[] { typeof(TweenScale) } },
+        { "helperText", new[] { typeof(UILabel) } },
+        { "indicator", new[] { typeof(TweenAlpha) } },
+        { "keyRewardLabel", new[] { typeof(TweenAlpha) } },
+        { "label", new[] { typeof(TextHandler) } },
+        { "labelNextTargetNumber", new[] { typeof(TextHandler) } },
+        { "labelNextTargetText", new[] { typeof(TextHandler) } },
+        { "languageButton", new[] { typeof(UISprite) } },
+        { "languagePicker", new[] { typeof(LanguagePicker) } },
+        { "levelLabel", new[] { typeof(TweenAlpha) } },
+        { "levelNameLabel", new[] { typeof(TextHandler) } },
+        { "levelNameTitle", new[] { typeof(TextHandler) } },
+        { "lowEnergyVignette", new[] { typeof(TweenAlpha), typeof(UISprite) } },
+        { "mainMessage", new[] { typeof(UILabel) } },
+        { "messageLabel", new[] { typeof(TextHandler) } },
+        { "pauseButton", new[] { typeof(TweenScale) } },
+        { "playerName", new[] { typeof(UILabel) } },
+        { "promptText", new[] { typeof(TextHandler), typeof(UILabel) } },
+        { "rankingListTitle", new[] { typeof(TextHandler) } },
+        { "recordLabel", new[] { typeof(TextHandler) } },
+        { "refillButton", new[] { typeof(BoxCollider), typeof(UISprite) } },
+        { "refillPriceLabel", new[] { typeof(TextHandler) } },
+        { "revealingGlow", new[] { typeof(TweenScale) } },
+        { "rewardLabel", new[] { typeof(TextHandler), typeof(TweenAlpha) } },
+        { "smallDialog", new[] { typeof(BoxCollider), typeof(SmallDialog), typeof(UISprite) } },
+        { "smallDialogXButton", new[] { typeof(ClickToCloseDialogs) } },
+        { "specialPowerButton", new[] { typeof(UIPanel) } },
+        { "statusText", new[] { typeof(TextHandler) } },
+        { "statusTitleLabel", new[] { typeof(TextHandler) } },
+        { "subMessage", new[] { typeof(UILabel) } },
+        { "textBox", new[] { typeof(TextBox) } },
+        { "ticketLabel", new[] { typeof(UILabel) } },
+        { "timeCounter", new[] { typeof(UILabel) } },
+        { "timeLabel", new[] { typeof(TextHandler) } },
+        { "titleLabel", new[] { typeof(TextHandler) } },
+        { "touchBox", new[] { typeof(PressedArea), typeof(TweenAlpha) } },
+        { "unlockedIcon", new[] { typeof(TweenPosition) } },
+        { "warningVignette", new[] { typeof(TweenAlpha) } },
+        { "watchAdButton", new[] { typeof(BoxCollider), typeof(UISprite) } },
+    };
+
+    // The children that the game's code finds by name under an object.
+    static readonly Dictionary<string, Type[][]> NamedChildren = new Dictionary<string, Type[][]>
+    {
+        { "specialPowerButton", new[] { new[] { typeof(Transform) }, new[] { typeof(UISprite) } } },
+        { "energyBar", new[] { new[] { typeof(TweenPosition) } } },
+    };
+
+    static readonly Dictionary<string, string[]> ChildNames = new Dictionary<string, string[]>
+    {
+        { "specialPowerButton", new[] { "TutorialIndicator", "Fill" } },
+        { "energyBar", new[] { "PositionTweener" } },
+    };
+
+    // A GameObject field is dressed as what its name says it is: a label, a button (with its caption), a list.
+    static void Dress(FieldInfo field, GameObject target)
+    {
+        string name = field.Name.ToLowerInvariant();
+        string[] childNames;
+        if (ChildNames.TryGetValue(field.Name, out childNames))
+        {
+            for (int i = 0; i < childNames.Length; i++)
+            {
+                var child = new GameObject(childNames[i]);
+                child.transform.parent = target.transform;
+                foreach (Type type in NamedChildren[field.Name][i])
+                {
+                    if (type != typeof(Transform))
+                        child.AddComponent(type);
+                }
+            }
+        }
+        if (field.FieldType == typeof(GameObject))
+        {
+            if (name.EndsWith("label") || name.EndsWith("text"))
+                target.AddComponent<UILabel>();
+            else if (name.EndsWith("button"))
+            {
+                target.AddComponent<UISprite>();
+                target.AddComponent<BoxCollider>();
+                target.AddComponent<UIButton>();
+                target.AddComponent<TweenScale>();
+                var caption = new GameObject("Label");
+                caption.transform.parent = target.transform;
+                caption.AddComponent<UILabel>();
+                caption.AddComponent<TextHandler>().fontType = FontType.Squada;
+            }
+            else if (name.EndsWith("sprite") || name.StartsWith("eye"))
+                target.AddComponent<UISprite>();
+            else if (name.EndsWith("list") || name.EndsWith("grid"))
+                target.AddComponent<UIGrid>();
+        }
+        Type[] components;
+        if (FieldComponents.TryGetValue(field.Name, out components))
+        {
+            foreach (Type type in components)
+            {
+                if (target.GetComponent(type) == null)
+                    target.AddComponent(type);
+            }
+        }
+        foreach (Component component in target.GetComponents<Component>())
+        {
+            if (component is TextHandler)
+                ((TextHandler)component).fontType = FontType.Squada;
+            Type[] needed;
+            if (!Beside.TryGetValue(component.GetType(), out needed))
+                continue;
+            foreach (Type type in needed)
+            {
+                if (target.GetComponent(type) == null)
+                    target.AddComponent(type);
+                if (type == typeof(TextHandler))
+                    target.GetComponent<TextHandler>().fontType = FontType.Squada;
+            }
+        }
+    }
+
+    static void BuildUi()
+    {
+        Wiring.ListSize = field => field.Name == "previewItems" ? 4 : 3;
+        var root = new GameObject("UI Root");
+        root.SetActive(false);
+        root.AddComponent<UIRoot>();
+        Object.DontDestroyOnLoad(root);
+        var camera = new GameObject("Camera");
+        camera.transform.parent = root.transform;
+        camera.AddComponent<Camera>();
+        camera.AddComponent<UICamera>();
+        var fade = new GameObject("FadePlane") { tag = "FadePlane" };
+        fade.transform.parent = root.transform;
+        fade.AddComponent<UISprite>();
+        var menus = new GameObject("MenuManager") { tag = "MenuManager" };
+        menus.transform.parent = root.transform;
+        MenuManager menuManager = menus.AddComponent<MenuManager>();
+        Wiring.Serialized(menus.AddComponent<TouchArea>());
+        var shared = new Dictionary<Type, Component> { { typeof(MenuManager), menuManager } };
+        Wiring.Children(menuManager, 1, shared, IsPrefab, Dress);
+        // The panels wait, inactive, until a state shows them; the map and the counters are up from the start.
+        foreach (FieldInfo field in typeof(MenuManager).GetFields())
+        {
+            object value = field.GetValue(menuManager);
+            var panel = value as Component;
+            if (panel != null && !(panel is Transform))
+                shared[panel.GetType()] = panel;
+            GameObject panelObject = panel != null ? panel.gameObject : value as GameObject;
+            if (panelObject != null && !(panel is Map3D || panel is ScoreCountersPanel || panel is LifeLevelIndicator))
+                panelObject.SetActive(false);
+        }
+        foreach (Component panel in new List<Component>(shared.Values))
+            Wiring.Children(panel, 3, shared, IsPrefab, Dress);
+        Wiring.Children(menus.GetComponent<TouchArea>(), 2, shared, IsPrefab, Dress);
+        // What the widgets added beside others still lack.
+        foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>(true))
+            Wiring.Children(behaviour, 1, shared, IsPrefab, Dress);
+        root.SetActive(true);
+    }
+}
