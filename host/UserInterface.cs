@@ -31,6 +31,7 @@ static class UserInterface
         { typeof(PressedArea), new[] { typeof(UITexture) } },
         { typeof(SpecialPowerButton), new[] { typeof(BoxCollider), typeof(UIPanel) } },
         { typeof(UIButton), new[] { typeof(BoxCollider) } },
+        { typeof(MapLevelIcon), new[] { typeof(BoxCollider) } },
         { typeof(LightweightFireworks), new[] { typeof(MeshFilter), typeof(MeshRenderer) } },
     };
 
@@ -167,8 +168,10 @@ static class UserInterface
         {
             if (component is TextHandler)
                 ((TextHandler)component).fontType = FontType.Squada;
-            Type[] needed;
-            if (!Beside.TryGetValue(component.GetType(), out needed))
+            Type[] needed = null;
+            for (Type type = component.GetType(); type != null && needed == null; type = type.BaseType)
+                Beside.TryGetValue(type, out needed);
+            if (needed == null)
                 continue;
             foreach (Type type in needed)
             {
