@@ -1,6 +1,9 @@
-// Stand-in for the game's Facebook sign-in helper (the Facebook SDK is not available here): never initialized,
-// never logged in; login and refresh answer through their failure callbacks.
+// Stand-in for the game's Facebook sign-in helper (the Facebook SDK is not available here): the local player
+// (LocalPlayer.Id) is the Facebook account on this machine. Login signs in as that player; Refresh signs in again only
+// while an earlier login holds, as the SDK's saved access token would (kept in PlayerPrefs, so it outlasts a restart);
+// Logout ends it. Answers come at once. There are no friends to invite and no pictures.
 using System;
+using UnityEngine;
 
 namespace Connection
 {
@@ -8,32 +11,49 @@ namespace Connection
     {
         public const string Platform = PlatformId.PlatformFacebook;
 
+        private const string LoggedInKey = "FacebookHelper.LoggedIn";
+
+        private bool initialized;
+
         public bool IsInitialized
         {
-            get { return false; }
+            get { return initialized; }
         }
 
         public bool IsLoggedIn
         {
-            get { return false; }
+            get { return PlayerPrefs.GetInt(LoggedInKey, 0) == 1 && LocalPlayer.IsSet; }
         }
 
         public void Initialize()
         {
+            initialized = true;
         }
 
         public void Login(Action<LoginInformation> success, Action failure)
         {
-            failure.SafeInvoke();
+            if (!LocalPlayer.IsSet)
+            {
+                failure.SafeInvoke();
+                return;
+            }
+            PlayerPrefs.SetInt(LoggedInKey, 1);
+            success.SafeInvoke(CurrentLogin());
         }
 
         public void Refresh(Action<LoginInformation> success, Action failure)
         {
-            failure.SafeInvoke();
+            if (!IsLoggedIn)
+            {
+                failure.SafeInvoke();
+                return;
+            }
+            success.SafeInvoke(CurrentLogin());
         }
 
         public void Logout()
         {
+            PlayerPrefs.SetInt(LoggedInKey, 0);
         }
 
         public void InviteFriends(Action success)
@@ -43,6 +63,11 @@ namespace Connection
         public LazyImage GetUserImage(string id, bool persist)
         {
             return LazyImage.NoImage();
+        }
+
+        private static LoginInformation CurrentLogin()
+        {
+            return new LoginInformation(PlatformId.Facebook(LocalPlayer.Id, LocalPlayer.Id), LocalPlayer.NewToken());
         }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for the game's Game Center sign-in helper (Game Center is not available here): never logged in;
-// refresh answers through its failure callback.
+// Stand-in for the game's Game Center sign-in helper (Game Center is not available here, as on Android): never logged
+// in; refresh answers through its failure callback at once.
 using System;
 
 namespace Connection
