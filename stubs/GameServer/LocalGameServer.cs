@@ -568,13 +568,14 @@ namespace Connection
             return account.GetField("progress").IsObject;
         }
 
-        private static void StoreProgress(JSONObject account, JSONObject progress)
+        private void StoreProgress(JSONObject account, JSONObject progress)
         {
             string version = NewId();
             SetField(progress, "version", JSONObject.CreateStringObject(version));
             SetField(account, "progress", progress);
             SetField(account, "version", JSONObject.CreateStringObject(version));
             SetField(account, "updateTime", JSONObject.CreateStringObject(DateTime.UtcNow.Ticks.ToString(CultureInfo.InvariantCulture)));
+            WriteAccount(account);
         }
 
         // PlatformId's form from LoginInformation's ("type" is the platform followed by "Account").
