@@ -17,7 +17,7 @@ static class GameAssets
 
     static readonly EffectType[] BirdSkills =
     {
-        EffectType.Boost, EffectType.Shield, EffectType.SlowMotion, EffectType.Teleport, EffectType.SuperMagnet, EffectType.Revival, EffectType.ExtraEnergy, EffectType.EnergyTheft
+        EffectType.Boost, EffectType.ExtraEnergy, EffectType.Teleport, EffectType.SlowMotion, EffectType.SuperMagnet, EffectType.Shield, EffectType.Boost, EffectType.Revival
     };
 
     public static readonly World[] Worlds = { World.Tropic, World.Mountains, World.Arctic, World.Desert, World.Caves };
@@ -114,7 +114,8 @@ static class GameAssets
         var birds = new List<BirdSpecialSkill>();
         for (int i = 0; i < PlayableBirds.Length; i++)
         {
-            infos.Add(new SpecialSkillInfo { specialSkill = BirdSkills[i], skillSymbolName = BirdSkills[i].ToString(), color = Color.white });
+            if (!infos.Exists(info => info.specialSkill == BirdSkills[i]))
+                infos.Add(new SpecialSkillInfo { specialSkill = BirdSkills[i], skillSymbolName = BirdSkills[i].ToString(), color = Color.white });
             birds.Add(new BirdSpecialSkill { bird = PlayableBirds[i], specialSkill = BirdSkills[i] });
         }
         skills.specialSkills = infos.ToArray();

@@ -11,8 +11,43 @@ static class UserInterface
 {
     public static void Register()
     {
+        DialogContents();
         EngineHost.RegisterLevel("_UI", BuildUi);
         EngineHost.RegisterLevel("_Gameplay", () => { });
+    }
+
+    // The dialogs' contents (DialogManager.DialogResources): their buttons answer the dialog.
+    static void DialogContents()
+    {
+        EngineHost.CreatingAssets = true;
+        DialogButtons("UI/DialogYesNo", CommonAction.Action.Yes_OK, CommonAction.Action.No_Cancel);
+        DialogButtons("UI/DialogOK", CommonAction.Action.Yes_OK);
+        DialogButtons("UI/EnterShopButton", CommonAction.Action.Yes_OK);
+        DialogButtons("UI/InvertControlsButtons", CommonAction.Action.Yes_OK, CommonAction.Action.No_Cancel);
+        DialogButtons("UI/GiveFeedback", CommonAction.Action.Yes_OK, CommonAction.Action.No_Cancel, CommonAction.Action.Never);
+        GameObject chooser = DialogButtons("UI/ProfileChooserContent");
+        var panel = chooser.AddComponent<ProfileChooserPanel>();
+        Wiring.Children(panel, 2, null, IsPrefab, Dress);
+        DialogButton(panel.currentProfileChooser.gameObject, CommonAction.Action.SelectCurrentProfile);
+        DialogButton(panel.otherProfileChooser.gameObject, CommonAction.Action.SelectOtherProfile);
+        EngineHost.CreatingAssets = false;
+    }
+
+    static GameObject DialogButtons(string path, params CommonAction.Action[] actions)
+    {
+        var contents = new GameObject(path.Substring(3));
+        foreach (CommonAction.Action action in actions)
+            DialogButton(contents, action);
+        Resources.Register(path, contents);
+        return contents;
+    }
+
+    static void DialogButton(GameObject parent, CommonAction.Action action)
+    {
+        var button = new GameObject(action.ToString());
+        button.transform.parent = parent.transform;
+        button.AddComponent<BoxCollider>();
+        button.AddComponent<CommonAction>().action = action;
     }
 
     static bool IsPrefab(FieldInfo field)

@@ -1,20 +1,23 @@
+using System;
 using UnityEngine;
 
-// A button in a dialog's contents that answers the dialog with its action (e.g. which profile to keep).
+// A button in a dialog's contents that answers the dialog with its action (yes, no, never, or which profile to keep).
 public class CommonAction : MonoBehaviour
 {
 	public enum Action
 	{
 		SelectCurrentProfile,
-		SelectOtherProfile
+		SelectOtherProfile,
+		Yes_OK,
+		No_Cancel,
+		Never
 	}
 
 	public Action action;
 
 	void OnClick()
 	{
-		SingletonManager.StateManager.MenuManager.dialogs.ReceiveDialogEvent(action == Action.SelectCurrentProfile
-			? DialogManager.DialogEvent.SelectCurrentProfile
-			: DialogManager.DialogEvent.SelectOtherProfile);
+		SingletonManager.StateManager.MenuManager.dialogs.ReceiveDialogEvent(
+			(DialogManager.DialogEvent)Enum.Parse(typeof(DialogManager.DialogEvent), action.ToString()));
 	}
 }
