@@ -92,7 +92,9 @@ class GameHost
         {
             Console.WriteLine("bad command: " + line);
         }
-        return true;
+        if (EngineHost.HasQuit)
+            Console.WriteLine("the game has quit");
+        return !EngineHost.HasQuit;
     }
 
     static float Number(string word)
@@ -124,7 +126,8 @@ class GameHost
             Input.SetTouches(new UnityEngine.Touch { fingerId = 0, position = position, phase = TouchPhase.Stationary });
     }
 
-    // What NGUI sends to the object under a finger that taps it: press, release, click.
+    // A finger that taps the object where the camera that shows it puts it on the screen: down, what NGUI sends to the
+    // object under it (press, release, click), up.
     void Tap(string name)
     {
         GameObject target = Screens.FindActive(name);
@@ -133,12 +136,16 @@ class GameHost
             Console.WriteLine("nothing to tap: " + name);
             return;
         }
+        MapCamera mapCamera = target.GetComponentInParent<Map3D>() != null ? SingletonManager.StateManager.MenuManager.map3D.mapCamera : null;
+        Camera camera = mapCamera != null ? mapCamera.CachedCamera : UICamera.mainCamera;
+        Vector3 point = camera != null ? camera.WorldToScreenPoint(target.transform.position) : Vector3.zero;
+        Touch("down", point.x, point.y);
         UICamera.currentTouchID = 0;
         target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
         Frame();
         target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
         target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
         UICamera.currentTouchID = -1;
-        Frame();
+        Touch("up", point.x, point.y);
     }
 }

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using State;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -255,6 +256,43 @@ static class UserInterface
         // What the widgets added beside others still lack.
         foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>(true))
             Wiring.Children(behaviour, 1, shared, IsPrefab, Dress);
+        PlaceButtons(menuManager);
         root.SetActive(true);
+    }
+
+    // The buttons that raise the menus' events, each on the panel that shows it, named after what it does.
+    static void PlaceButtons(MenuManager menus)
+    {
+        foreach (BirdType bird in GameAssets.PlayableBirds)
+            Button<BirdCard>(menus.birdSelectionPanel, "BirdCard_" + bird).birdType = bird;
+        EventButtons(menus.birdSelectionPanel, GameEventType.GoToMap, GameEventType.OpenShop);
+        foreach (BirdAttribute attribute in new[] { BirdAttribute.Rotation, BirdAttribute.Speed, BirdAttribute.Energy, BirdAttribute.Magnetism, BirdAttribute.Speciality })
+            Button<UpgradeButton>(menus.upgradePanel.gameObject, "Upgrade" + attribute).attribute = attribute;
+        EventButtons(menus.upgradePanel.gameObject, GameEventType.SelectBird, GameEventType.GoToMap, GameEventType.OpenShop, GameEventType.Continue);
+        EventButtons(menus.mapPanel.gameObject, GameEventType.ShowSettings, GameEventType.OpenShop);
+        EventButtons(menus.settingsPanel, GameEventType.ShowCredits);
+        EventButtons(menus.creditsPanel, GameEventType.HideCredits);
+        menus.creditsPanel.transform.Find("HideCredits").gameObject.AddComponent<BackButtonHandler>().gameObject.AddComponent<UISprite>();
+        EventButtons(menus.gameplayPanel.pauseButton, GameEventType.Pause);
+        EventButtons(menus.pausePanel.gameObject, GameEventType.ShowSettings, GameEventType.GoToMap, GameEventType.Restart, GameEventType.Continue);
+        EventButtons(menus.gameOverPanel.endlessLevelNavigationButtons, GameEventType.SelectBird, GameEventType.GoToMap, GameEventType.Restart);
+        EventButtons(menus.gameOverPanel.stuntLevelNavigationButtons, GameEventType.SelectBird, GameEventType.GoToMap);
+        menus.gameOverPanel.stuntRestartNavigationButton.AddComponent<GameEventButton>().eventType = GameEventType.Restart;
+        menus.gameOverPanel.filmPlayButton.AddComponent<GameEventButton>().eventType = GameEventType.PlayBackVideo;
+        EventButtons(menus.preGameOverPanel.gameObject, GameEventType.PlayBackVideo, GameEventType.GoToMap, GameEventType.Restart);
+    }
+
+    static T Button<T>(GameObject panel, string name) where T : Component
+    {
+        var button = new GameObject(name);
+        button.transform.parent = panel.transform;
+        button.AddComponent<BoxCollider>();
+        return button.AddComponent<T>();
+    }
+
+    static void EventButtons(GameObject panel, params GameEventType[] events)
+    {
+        foreach (GameEventType gameEvent in events)
+            Button<GameEventButton>(panel, gameEvent.ToString()).eventType = gameEvent;
     }
 }

@@ -116,8 +116,12 @@ namespace UnityEngine
             Broadcast("OnApplicationPause", paused);
         }
 
+        // Set once the player has quit (Application.Quit): the host stops running frames.
+        public static bool HasQuit { get; private set; }
+
         public static void Quit()
         {
+            HasQuit = true;
             Broadcast("OnApplicationQuit", null);
         }
 
