@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.BoxCollider (the engine is not available here): a box shape in local space, written from the game's calls.
+// Stand-in for UnityEngine.BoxCollider (the engine is not available here): a box in local space (center and size, under
+// the transform's position, rotation and scale), which Physics collides and queries as an oriented box.
 namespace UnityEngine
 {
     public class BoxCollider : Collider
@@ -9,6 +10,11 @@ namespace UnityEngine
         internal override Bounds LocalBounds()
         {
             return new Bounds(center, size);
+        }
+
+        internal override bool HasShape
+        {
+            get { return true; }
         }
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Transform (the engine is not available here): the hierarchy and the local and world position, rotation and scale, with Unity's math, written from the game's calls.
+// Stand-in for UnityEngine.Transform (the engine is not available here): the hierarchy and the local and world position, rotation and scale, with Unity's math, written from the game's calls; it notes when its pose changes, for Physics.
+using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -13,9 +14,43 @@ namespace UnityEngine
         {
         }
 
-        public Vector3 localPosition { get; set; }
-        public Quaternion localRotation { get; set; } = Quaternion.identity;
-        public Vector3 localScale { get; set; } = Vector3.one;
+        private static long changes;
+        private Vector3 m_LocalPosition;
+        private Quaternion m_LocalRotation = Quaternion.identity;
+        private Vector3 m_LocalScale = Vector3.one;
+        // When this transform's own position, rotation, scale or parent last changed, on one clock for all transforms.
+        private long changed;
+
+        public Vector3 localPosition
+        {
+            get { return m_LocalPosition; }
+            set { m_LocalPosition = value; changed = ++changes; }
+        }
+
+        public Quaternion localRotation
+        {
+            get { return m_LocalRotation; }
+            set { m_LocalRotation = value; changed = ++changes; }
+        }
+
+        public Vector3 localScale
+        {
+            get { return m_LocalScale; }
+            set { m_LocalScale = value; changed = ++changes; }
+        }
+
+        // When the world pose of this transform last changed: the latest change of it or of a parent. Physics keeps a
+        // collider's world box until this moves on.
+        internal long PoseChanged
+        {
+            get
+            {
+                long latest = 0;
+                for (Transform t = this; t != null; t = t.parentTransform)
+                    latest = Math.Max(latest, t.changed);
+                return latest;
+            }
+        }
 
         // Setting the parent keeps the world position, rotation and scale, as Unity's parent setter does.
         public Transform parent
@@ -48,6 +83,7 @@ namespace UnityEngine
             if (parentTransform != null)
                 parentTransform.children.Remove(this);
             parentTransform = value;
+            changed = ++changes;
             if (value != null)
                 value.children.Add(this);
         }
