@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.ContactPoint (the engine is not available here): one contact of a collision, written from the game's calls.
+// Stand-in for UnityEngine.ContactPoint (the engine is not available here): one contact of a collision, its point in the
+// world and its normal, as Physics reports it in a Collision.
 namespace UnityEngine
 {
     public struct ContactPoint
