@@ -28,7 +28,8 @@ namespace UnityEngine
         }
 
         // A fresh engine: no objects (the old ones read as destroyed, without messages), no registered resources or
-        // levels, clock at zero, PlayerPrefs re-read from the file. FrameDuration and persistentDataPath are kept.
+        // levels, clock at zero, default gravity and no contacts remembered, PlayerPrefs re-read from the file.
+        // FrameDuration and persistentDataPath are kept.
         public static void Reset()
         {
             foreach (GameObject go in objects)
@@ -45,6 +46,7 @@ namespace UnityEngine
             levels.Clear();
             Resources.Clear();
             Time.Reset();
+            Physics.Reset();
             PlayerPrefs.ClearCache();
             Application.Reset();
             CreatingAssets = false;

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Physics (the engine is not available here): the queries the game calls, against the enabled
-// box colliders of active objects in the scene, and the step the engine loop runs, which only adds forces to velocities.
+// Stand-in for UnityEngine.Physics (the engine is not available here): gravity, the queries the game calls, against the
+// enabled box colliders of active objects in the scene, and the fixed step that the engine loop runs (PhysicsStep).
 // As in Unity, a layer mask selects the colliders by their object's layer, triggers are hit too, a ray or a sphere
 // cast misses a collider it starts inside of, and DefaultRaycastLayers leaves out layer 2 (Ignore Raycast).
 using System.Collections.Generic;
@@ -11,6 +11,9 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~4;
         public const int AllLayers = -1;
 
+        private static readonly Vector3 DefaultGravity = new Vector3(0f, -9.81f, 0f);
+
+        public static Vector3 gravity { get; set; } = DefaultGravity;
         public static int solverIterationCount { get; set; } = 6;
 
         public static bool Raycast(Ray ray, float maxDistance, int layerMask = DefaultRaycastLayers)
@@ -56,10 +59,15 @@ namespace UnityEngine
         // One fixed step, run by the engine loop after the FixedUpdate messages.
         internal static void Simulate(float dt)
         {
-            foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
-            {
-                body.ApplyForces(dt);
-            }
+            PhysicsStep.Run(dt);
+        }
+
+        // For EngineHost.Reset: default gravity, no contacts remembered.
+        internal static void Reset()
+        {
+            gravity = DefaultGravity;
+            solverIterationCount = 6;
+            PhysicsStep.Forget();
         }
 
         internal static IEnumerable<Collider> SceneColliders(int layerMask)

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.RigidbodyConstraints (the engine is not available here): Unity's flag values, written from the game's calls.
+// Stand-in for UnityEngine.RigidbodyConstraints (the engine is not available here): Unity's flag values; each one stops
+// the body moving along, or turning about, that world axis.
 using System;
 
 namespace UnityEngine
@@ -6,8 +7,11 @@ namespace UnityEngine
     [Flags]
     public enum RigidbodyConstraints
     {
+        FreezePositionX = 2,
+        FreezePositionY = 4,
         FreezePositionZ = 8,
         FreezeRotationX = 16,
-        FreezeRotationY = 32
+        FreezeRotationY = 32,
+        FreezeRotationZ = 64
     }
 }
