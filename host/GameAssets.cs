@@ -264,6 +264,8 @@ static class GameAssets
             controller.boostParticleEffect.transform.parent = body.transform;
             Wiring.Serialized(body.AddComponent<SimpleRagdoll>());
             Wiring.Serialized(body.AddComponent<BirdSounds>());
+            Effect<ControlsArrow>(body, "ControlsArrow").gameObject.AddComponent<SpriteRenderer>();
+            Effect<Magnet>(body, "Magnet");
             // The effects' objects that the skill logics find by name.
             Effect<SlowMotion>(body, "SlowMotion");
             Effect<Flame>(body, "Flame").gameObject.AddComponent<ParticleSystem>();

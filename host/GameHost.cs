@@ -136,16 +136,20 @@ class GameHost
             Console.WriteLine("nothing to tap: " + name);
             return;
         }
+        // NGUI keeps a touch on its widgets to itself; one on the 3D map reaches the map's camera too.
         MapCamera mapCamera = target.GetComponentInParent<Map3D>() != null ? SingletonManager.StateManager.MenuManager.map3D.mapCamera : null;
-        Camera camera = mapCamera != null ? mapCamera.CachedCamera : UICamera.mainCamera;
-        Vector3 point = camera != null ? camera.WorldToScreenPoint(target.transform.position) : Vector3.zero;
-        Touch("down", point.x, point.y);
+        Vector3 point = mapCamera != null ? mapCamera.CachedCamera.WorldToScreenPoint(target.transform.position) : Vector3.zero;
+        if (mapCamera != null)
+            Touch("down", point.x, point.y);
         UICamera.currentTouchID = 0;
         target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
         Frame();
         target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
         target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
         UICamera.currentTouchID = -1;
-        Touch("up", point.x, point.y);
+        if (mapCamera != null)
+            Touch("up", point.x, point.y);
+        else
+            Frame();
     }
 }

@@ -66,14 +66,19 @@ static class UserInterface
         { typeof(MapRankingButton), new[] { typeof(UILabel), typeof(TextHandler) } },
         { typeof(PressedArea), new[] { typeof(UITexture) } },
         { typeof(SpecialPowerButton), new[] { typeof(BoxCollider), typeof(UIPanel) } },
-        { typeof(UIButton), new[] { typeof(BoxCollider) } },
-        { typeof(MapLevelIcon), new[] { typeof(BoxCollider) } },
         { typeof(LightweightFireworks), new[] { typeof(MeshFilter), typeof(MeshRenderer) } },
     };
 
     // What the game's code looks up (GetComponent) on the object of a field of that name.
     static readonly Dictionary<string, Type[]> FieldComponents = new Dictionary<string, Type[]>
     {
+        { "mapDialogPreviewPrefab", new[] { typeof(MapDialogPreview) } },
+        { "defaultButtonPrefab", new[] { typeof(InAppProductButton), typeof(BoxCollider) } },
+        { "goalPrefab", new[] { typeof(MissionGoal) } },
+        { "playerNamePrefab", new[] { typeof(UILabel), typeof(ReplayBirdName) } },
+        { "coinsRewardPrefab", new[] { typeof(MapBottleReward) } },
+        { "keysRewardPrefab", new[] { typeof(MapBottleReward) } },
+        { "radioButtonPrefab", new[] { typeof(PlatformRadioButton), typeof(BoxCollider) } },
         { "adRewardLabel", new[] { typeof(TextHandler) } },
         { "arrow", new[] { typeof(TweenScale), typeof(UISprite) } },
         { "backButtonHandler", new[] { typeof(UISprite) } },
@@ -196,12 +201,18 @@ static class UserInterface
         {
             foreach (Type type in components)
             {
-                if (target.GetComponent(type) == null)
-                    target.AddComponent(type);
+                if (target.GetComponent(type) != null)
+                    continue;
+                var added = target.AddComponent(type) as MonoBehaviour;
+                if (added != null && !(added is UIRect || added is UITweener || added is TextHandler))
+                    Wiring.Children(added, 2, shared, IsPrefab, Dress);
             }
         }
         foreach (Component component in target.GetComponents<Component>())
         {
+            // NGUI sends clicks to the colliders under the finger.
+            if (HasClick(component.GetType()) && target.GetComponent<Collider>() == null)
+                target.AddComponent<BoxCollider>();
             if (component is TextHandler)
                 ((TextHandler)component).fontType = FontType.Squada;
             Type[] needed = null;
@@ -217,6 +228,19 @@ static class UserInterface
                     target.GetComponent<TextHandler>().fontType = FontType.Squada;
             }
         }
+    }
+
+    // The menus' panels, which the objects that refer to one of them share.
+    static Dictionary<Type, Component> shared;
+
+    static bool HasClick(Type type)
+    {
+        for (; type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+        {
+            if (type.GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) != null)
+                return true;
+        }
+        return false;
     }
 
     static void BuildUi()
@@ -237,7 +261,7 @@ static class UserInterface
         menus.transform.parent = root.transform;
         MenuManager menuManager = menus.AddComponent<MenuManager>();
         Wiring.Serialized(menus.AddComponent<TouchArea>());
-        var shared = new Dictionary<Type, Component> { { typeof(MenuManager), menuManager } };
+        shared = new Dictionary<Type, Component> { { typeof(MenuManager), menuManager } };
         Wiring.Children(menuManager, 1, shared, IsPrefab, Dress);
         // The panels wait, inactive, until a state shows them; the map and the counters are up from the start.
         foreach (FieldInfo field in typeof(MenuManager).GetFields())
@@ -257,6 +281,24 @@ static class UserInterface
         foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>(true))
             Wiring.Children(behaviour, 1, shared, IsPrefab, Dress);
         PlaceButtons(menuManager);
+        // The panels' items that their panel shows or hides together.
+        foreach (MapEndlessLevelPanel panel in root.GetComponentsInChildren<MapEndlessLevelPanel>(true))
+        {
+            panel.buyLevelButton.transform.parent = panel.levelLockedPurchaseItems.transform;
+            panel.friendsBoard.transform.parent = panel.levelUnlockedItems.transform;
+        }
+        foreach (MapStuntLevelPanel panel in root.GetComponentsInChildren<MapStuntLevelPanel>(true))
+            panel.unlockButton.transform.parent = panel.levelLockedItems.transform;
+        foreach (MapRaceLevelPanel panel in root.GetComponentsInChildren<MapRaceLevelPanel>(true))
+            panel.unlockButton.transform.parent = panel.levelLockedItems.transform;
+        // The menus sit apart from the levels, on the UI layer, with the map's icons on theirs; the UI camera faces
+        // away from the widgets, whose places on the screen are not laid out here, so that a touch meant for the map
+        // does not land on them.
+        root.transform.position = new Vector3(0f, -10000f, 0f);
+        camera.transform.localPosition = new Vector3(0f, 0f, 10f);
+        MiscUtils.SetLayerRecursively(root, LayerMask.NameToLayer("UI Layer"));
+        foreach (MapLevelIcon icon in new MapLevelIcon[] { menuManager.map3D.mapEndlessLevelIcon, menuManager.map3D.mapStuntLevelIcon, menuManager.map3D.mapRacingLevelIcon })
+            MiscUtils.SetLayerRecursively(icon.gameObject, LayerMask.NameToLayer("MapIconsLayer"));
         root.SetActive(true);
     }
 
