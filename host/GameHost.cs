@@ -1,5 +1,5 @@
 // The host's side of the player loop: boots the game over a data folder and carries out the typed commands, one a
-// line: wait, touch, tap, back, pause, resume, quit, screen, status (README.md lists them).
+// line: wait, touch, tap, back, pause, resume, quit, kill, screen, status (README.md lists them).
 using System;
 using System.Globalization;
 using System.IO;
@@ -76,6 +76,10 @@ class GameHost
                     break;
                 case "quit":
                     EngineHost.Quit();
+                    return false;
+                case "kill":
+                    // The system ends the app in the background: no OnApplicationQuit.
+                    Environment.Exit(0);
                     return false;
                 case "screen":
                     Console.Write(Screens.Describe());

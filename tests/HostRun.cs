@@ -1,0 +1,35 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+// The start as a player meets it: the host run over a data folder, with typed commands piped in.
+static class HostRun
+{
+    public static string NewDataFolder()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "oddwings-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        return folder;
+    }
+
+    public static string Run(string dataFolder, params string[] commands)
+    {
+        var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" \"" + dataFolder + "\"")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false
+        };
+        using (Process host = Process.Start(start))
+        {
+            var errors = host.StandardError.ReadToEndAsync();
+            foreach (string command in commands)
+                host.StandardInput.WriteLine(command);
+            host.StandardInput.Close();
+            string output = host.StandardOutput.ReadToEnd();
+            host.WaitForExit();
+            return output + errors.Result;
+        }
+    }
+}
