@@ -59,7 +59,13 @@ static class GameAssets
         Wiring.Serialized(camera.gameObject.AddComponent<SmartZoom>());
         var follow = Wiring.Serialized(camera.gameObject.AddComponent<FollowPlayer>());
         follow.targetCamera = camera.transform;
-        follow.startFieldOfView = new AnimationCurve(new Keyframe(0f, FollowPlayer.MainCameraDefaultFieldOfView, 0f, 0f), new Keyframe(1f, FollowPlayer.MainCameraDefaultFieldOfView, 0f, 0f));
+        // Tuning: the lookahead (times the zoom's distance factor and the screen's aspect) keeps the bird in the left
+        // third of the view, and follows a change of heading within about a second.
+        follow.minimumLookahead = 0.5f;
+        follow.maximumLookahead = 1.5f;
+        follow.reactionSpeed = 1f;
+        // A multiplier of the default field of view: the start's close-up opens to the normal view.
+        follow.startFieldOfView = new AnimationCurve(new Keyframe(0f, 0.8f, 0f, 0f), new Keyframe(1f, 1f, 0f, 0f));
         Prefab<PoolManager>("GameLogic/PoolManager", "PoolManager");
         StateManager stateManager = Prefab<StateManager>("GameLogic/StateManager", "StateManager");
         stateManager.economyParameters = Economy();
@@ -253,7 +259,9 @@ static class GameAssets
             var bird = Prefab<Bird>("Birds/" + type);
             GameObject body = bird.gameObject;
             bird.type = type;
-            body.AddComponent<Rigidbody>();
+            bird.upgradeParameters = Upgrades(type);
+            // Flight turns in the screen's plane only, as the ragdoll leaves it after a crash.
+            body.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationY | RigidbodyConstraints.FreezePositionZ;
             var controller = Wiring.Serialized(body.AddComponent<BirdPhysicsController>());
             controller.liftLogic = new LiftLogic();
             controller.rotationLogic = new RotationLogic();
@@ -264,6 +272,11 @@ static class GameAssets
             controller.boostParticleEffect.transform.parent = body.transform;
             Wiring.Serialized(body.AddComponent<SimpleRagdoll>());
             Wiring.Serialized(body.AddComponent<BirdSounds>());
+            // The face: eyes that roll and close, the animation that drives them, the poison's look.
+            Wiring.Children(body.AddComponent<EyeModifier>(), 1, null, null,
+                (field, child) => child.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = field.Name });
+            Wiring.Children(body.AddComponent<AnimationController>(), 1, null);
+            Wiring.Children(body.AddComponent<PoisonEffect>(), 1, null);
             Effect<ControlsArrow>(body, "ControlsArrow").gameObject.AddComponent<SpriteRenderer>();
             Effect<Magnet>(body, "Magnet");
             // The effects' objects that the skill logics find by name.
@@ -276,13 +289,32 @@ static class GameAssets
             Effect<ExtraEnergy>(body, "ExtraEnergy");
             var mesh = new GameObject("Mesh") { layer = LayerMask.NameToLayer("PlayerMesh") };
             mesh.transform.parent = body.transform;
+            // Head and torso collide in flight; the wings only as a ragdoll (their colliders start disabled).
             foreach (string part in new[] { "Head", "Torso", "WingL", "WingR" })
             {
                 var piece = new GameObject(part) { layer = mesh.layer };
                 piece.transform.parent = mesh.transform;
-                piece.AddComponent<BoxCollider>();
+                var box = piece.AddComponent<BoxCollider>();
+                box.size = new Vector3(part == "Torso" ? 1.2f : 0.6f, 0.6f, 0.6f);
+                box.enabled = part == "Head" || part == "Torso";
+                piece.transform.localPosition = new Vector3(part == "Head" ? 0.7f : 0f, 0f, part == "WingL" ? 0.5f : part == "WingR" ? -0.5f : 0f);
+                piece.AddComponent<SimpleBodyPart>();
             }
         }
+    }
+
+    // Tuning that the first commit lacks: each bird's flight from no upgrade to the full one. Top speed in units a
+    // second, turning in radians a second at top speed (RotationLogic), drag along the heading, the seconds a full
+    // throttle lasts on a full energy bar, and the magnet's radius.
+    static BirdUpgradeParameters Upgrades(BirdType type)
+    {
+        var upgrades = Asset<BirdUpgradeParameters>(type + "Upgrades");
+        upgrades.topSpeed = new Range(24f, 32f);
+        upgrades.rotation = new Range(3f, 4.5f);
+        upgrades.drag = new Range(0.002f, 0.001f);
+        upgrades.energyDrainTime = new Range(30f, 60f);
+        upgrades.magnetism = new Range(4f, 8f);
+        return upgrades;
     }
 
     static T Effect<T>(GameObject bird, string name) where T : Component

@@ -4,6 +4,7 @@ using Generation.Decorations;
 
 // The part of an area definition that generation reads: its length, order, ground generators, decorations,
 // cave and wind settings, and per item kind either the level's parameters or, when overridden, the area's own.
+[System.Serializable]
 public partial class AreaDefinitionData
 {
     public int sortOrder;
