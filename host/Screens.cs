@@ -32,7 +32,7 @@ static class Screens
             foreach (UILabel label in panel.GetComponentsInChildren<UILabel>())
                 text.AppendLine("  label " + label.name + ": " + label.text);
             foreach (GameObject button in Buttons(panel))
-                text.AppendLine("  button " + button.name);
+                text.AppendLine("  button " + button.name + (Caption(button) != "" ? ": " + Caption(button) : ""));
         }
         return text.ToString();
     }
@@ -43,7 +43,14 @@ static class Screens
             .Concat(panel.GetComponentsInChildren<UIButton>().Select(b => b.gameObject)).Distinct();
     }
 
-    // The active object of that name, a button first.
+    // The text on a button: its first label's.
+    static string Caption(GameObject button)
+    {
+        UILabel label = button.GetComponentInChildren<UILabel>();
+        return label != null && label.text != null ? label.text.Replace("\n", " ") : "";
+    }
+
+    // The active object of that name, a button first, else the button with that caption.
     public static GameObject FindActive(string name)
     {
         foreach (GameObject panel in Panels())
@@ -52,7 +59,8 @@ static class Screens
             if (button != null)
                 return button;
         }
-        return GameObject.Find(name);
+        GameObject found = GameObject.Find(name);
+        return found != null ? found : Panels().SelectMany(Buttons).FirstOrDefault(b => Caption(b) == name);
     }
 
     public static string Status()

@@ -53,13 +53,14 @@ static class UserInterface
 
     static bool IsPrefab(FieldInfo field)
     {
-        return field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || typeof(MapLevelIcon).IsAssignableFrom(field.FieldType);
+        return field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.Name == "buttonTemplate"
+            || typeof(MapLevelIcon).IsAssignableFrom(field.FieldType);
     }
 
     // The widgets that the game's code looks up on an object beside the one the field names.
     static readonly Dictionary<Type, Type[]> Beside = new Dictionary<Type, Type[]>
     {
-        { typeof(UILabel), new[] { typeof(TextHandler) } },
+        { typeof(TextHandler), new[] { typeof(UILabel) } },
         { typeof(UIScrollView), new[] { typeof(UIPanel) } },
         { typeof(MapDialog), new[] { typeof(UIPanel) } },
         { typeof(PromptText), new[] { typeof(UILabel), typeof(TextHandler) } },
@@ -72,6 +73,7 @@ static class UserInterface
     // What the game's code looks up (GetComponent) on the object of a field of that name.
     static readonly Dictionary<string, Type[]> FieldComponents = new Dictionary<string, Type[]>
     {
+        { "settingsPanel", new[] { typeof(SettingsPanel) } },
         { "mapDialogPreviewPrefab", new[] { typeof(MapDialogPreview) } },
         { "defaultButtonPrefab", new[] { typeof(InAppProductButton), typeof(BoxCollider) } },
         { "goalPrefab", new[] { typeof(MissionGoal) } },
@@ -312,7 +314,7 @@ static class UserInterface
             Button<UpgradeButton>(menus.upgradePanel.gameObject, "Upgrade" + attribute).attribute = attribute;
         EventButtons(menus.upgradePanel.gameObject, GameEventType.SelectBird, GameEventType.GoToMap, GameEventType.OpenShop, GameEventType.Continue);
         EventButtons(menus.mapPanel.gameObject, GameEventType.ShowSettings, GameEventType.OpenShop);
-        EventButtons(menus.settingsPanel, GameEventType.ShowCredits);
+        Settings(menus.settingsPanel.GetComponent<SettingsPanel>());
         EventButtons(menus.creditsPanel, GameEventType.HideCredits);
         menus.creditsPanel.transform.Find("HideCredits").gameObject.AddComponent<BackButtonHandler>().gameObject.AddComponent<UISprite>();
         EventButtons(menus.gameplayPanel.pauseButton, GameEventType.Pause);
@@ -322,6 +324,36 @@ static class UserInterface
         menus.gameOverPanel.stuntRestartNavigationButton.AddComponent<GameEventButton>().eventType = GameEventType.Restart;
         menus.gameOverPanel.filmPlayButton.AddComponent<GameEventButton>().eventType = GameEventType.PlayBackVideo;
         EventButtons(menus.preGameOverPanel.gameObject, GameEventType.PlayBackVideo, GameEventType.GoToMap, GameEventType.Restart);
+    }
+
+    // The settings: sensitivity, the skill button's side, the Google Play sign-in, the sign-in platforms, the language
+    // (SettingsPanel's own button), the credits, and the close button (NGUI's UIButtonActivate, also the back key).
+    static void Settings(SettingsPanel settings)
+    {
+        GameObject contents = settings.settingsContents;
+        var sensitivity = new GameObject("Sensitivity");
+        sensitivity.transform.parent = contents.transform;
+        sensitivity.AddComponent<UIScrollBar>();
+        sensitivity.AddComponent<SensitivityScroll>();
+        var skillSide = Button<SpecialSkillSettingsButton>(contents, "SkillButtonSide");
+        skillSide.toggledTextKey = "settings.skillbutton.left";
+        skillSide.untoggledTextKey = "settings.skillbutton.right";
+        Wiring.Children(skillSide, 1, shared, IsPrefab, Dress);
+        var googlePlay = Button<PlaySettingsButton>(contents, "GooglePlay");
+        googlePlay.toggledTextKey = "settings.googleplay.on";
+        googlePlay.untoggledTextKey = googlePlay.notLinkedTextKey = "settings.googleplay.off";
+        googlePlay.gameObject.AddComponent<ButtonDisabler>();
+        Wiring.Children(googlePlay, 1, shared, IsPrefab, Dress);
+        var platforms = new GameObject("Platforms");
+        platforms.transform.parent = contents.transform;
+        platforms.AddComponent<UITable>();
+        Wiring.Children(platforms.AddComponent<PlatformSelector>(), 1, shared, IsPrefab, Dress);
+        EventButtons(contents, GameEventType.ShowCredits);
+        var close = Button<UIButtonActivate>(settings.gameObject, "CloseSettings");
+        close.target = settings.gameObject;
+        close.state = false;
+        close.gameObject.AddComponent<UISprite>();
+        close.gameObject.AddComponent<BackButtonHandler>();
     }
 
     static T Button<T>(GameObject panel, string name) where T : Component
