@@ -94,7 +94,7 @@ static class GameAssets
         for (int i = 0; i < PlayableBirds.Length; i++)
         {
             economy.birdParameters.Add(new EconomyParameters.BirdEconomyParameters(new JSONObject(string.Format(
-                "{{\"birdType\":\"{0}\",\"birdPrice\":{1},\"basicParameter\":{{\"upgradeCount\":5,\"pricePoints\":[50,200,450,800,1250]}}," +
+                "{{\"birdType\":\"{0}\",\"birdPrice\":{1},\"basicParameter\":{{\"upgradeCount\":5,\"pricePoints\":[10,100,250,500,1000]}}," +
                 "\"specialityParameter\":{{\"upgradeCount\":5,\"startingPrice\":2,\"firstIncrement\":1,\"cumulativeIncrement\":1}}}}",
                 PlayableBirds[i], i == 0 ? 0 : 5 * i))));
         }

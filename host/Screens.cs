@@ -43,14 +43,18 @@ static class Screens
             .Concat(panel.GetComponentsInChildren<UIButton>().Select(b => b.gameObject)).Distinct();
     }
 
-    // The text on a button: its first label's.
-    static string Caption(GameObject button)
+    // The texts on a button, its labels'.
+    static IEnumerable<string> Texts(GameObject button)
     {
-        UILabel label = button.GetComponentInChildren<UILabel>();
-        return label != null && label.text != null ? label.text.Replace("\n", " ") : "";
+        return button.GetComponentsInChildren<UILabel>().Where(l => !string.IsNullOrEmpty(l.text)).Select(l => l.text.Replace("\n", " "));
     }
 
-    // The active object of that name, a button first, else the button with that caption.
+    static string Caption(GameObject button)
+    {
+        return string.Join(" | ", Texts(button));
+    }
+
+    // The active object of that name, a button first, else the button with a label of that text.
     public static GameObject FindActive(string name)
     {
         foreach (GameObject panel in Panels())
@@ -60,7 +64,7 @@ static class Screens
                 return button;
         }
         GameObject found = GameObject.Find(name);
-        return found != null ? found : Panels().SelectMany(Buttons).FirstOrDefault(b => Caption(b) == name);
+        return found != null ? found : Panels().SelectMany(Buttons).FirstOrDefault(b => Texts(b).Contains(name));
     }
 
     public static string Status()

@@ -247,7 +247,7 @@ static class UserInterface
 
     static void BuildUi()
     {
-        Wiring.ListSize = field => field.Name == "previewItems" ? 4 : 3;
+        Wiring.ListSize = field => field.Name == "previewItems" ? 4 : field.Name == "attributeLevelLabels" ? 5 : field.FieldType.IsArray ? 0 : 3;
         var root = new GameObject("UI Root");
         root.SetActive(false);
         root.AddComponent<UIRoot>();
@@ -310,8 +310,12 @@ static class UserInterface
         foreach (BirdType bird in GameAssets.PlayableBirds)
             Button<BirdCard>(menus.birdSelectionPanel, "BirdCard_" + bird).birdType = bird;
         EventButtons(menus.birdSelectionPanel, GameEventType.GoToMap, GameEventType.OpenShop);
-        foreach (BirdAttribute attribute in new[] { BirdAttribute.Rotation, BirdAttribute.Speed, BirdAttribute.Energy, BirdAttribute.Magnetism, BirdAttribute.Speciality })
-            Button<UpgradeButton>(menus.upgradePanel.gameObject, "Upgrade" + attribute).attribute = attribute;
+        foreach (BirdAttribute attribute in Enum.GetValues(typeof(BirdAttribute)))
+        {
+            var upgrade = Button<UpgradeButton>(menus.upgradePanel.gameObject, "Upgrade" + attribute);
+            upgrade.attribute = attribute;
+            menus.upgradePanel.attributeLevelLabels[(int)attribute].transform.parent = upgrade.transform;
+        }
         EventButtons(menus.upgradePanel.gameObject, GameEventType.SelectBird, GameEventType.GoToMap, GameEventType.OpenShop, GameEventType.Continue);
         EventButtons(menus.mapPanel.gameObject, GameEventType.ShowSettings, GameEventType.OpenShop);
         Settings(menus.settingsPanel.GetComponent<SettingsPanel>());

@@ -70,16 +70,21 @@ static class Wiring
                 if (current != null && IsPlainSerializable(current.GetType()) && nesting < 3)
                     Fill(current, owner, depth, shared, isPrefab, dress, nesting + 1);
                 var list = current as IList;
-                Type element = t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+                Type element = t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
                 if (list != null && list.Count == 0 && depth > 0 && element != null && typeof(Component).IsAssignableFrom(element) && !element.IsAbstract
                     && element != typeof(Transform) && ListSize != null)
                 {
+                    if (t.IsArray)
+                        field.SetValue(holder, list = Array.CreateInstance(element, ListSize(field)));
                     for (int i = 0; i < ListSize(field); i++)
                     {
                         var item = new GameObject(field.Name + i);
                         item.transform.parent = owner.transform;
                         Component entry = item.AddComponent(element);
-                        list.Add(entry);
+                        if (t.IsArray)
+                            list[i] = entry;
+                        else
+                            list.Add(entry);
                         if (dress != null)
                             dress(field, item);
                         Children(entry, Math.Max(depth - 1, 1), shared, isPrefab, dress);
