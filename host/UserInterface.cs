@@ -340,8 +340,8 @@ static class UserInterface
         sensitivity.AddComponent<UIScrollBar>();
         sensitivity.AddComponent<SensitivityScroll>();
         var skillSide = Button<SpecialSkillSettingsButton>(contents, "SkillButtonSide");
-        skillSide.toggledTextKey = "settings.skillbutton.left";
-        skillSide.untoggledTextKey = "settings.skillbutton.right";
+        skillSide.toggledTextKey = "settings.skillbutton.right";
+        skillSide.untoggledTextKey = "settings.skillbutton.left";
         Wiring.Children(skillSide, 1, shared, IsPrefab, Dress);
         var googlePlay = Button<PlaySettingsButton>(contents, "GooglePlay");
         googlePlay.toggledTextKey = "settings.googleplay.on";

@@ -17,7 +17,7 @@ public class SpecialSkillSettingsButton : ToggleButton
     protected override void Toggle()
     {
         toggled = !toggled;
-        UIScreenPosition position = toggled ? UIScreenPosition.Left : UIScreenPosition.Right;
+        UIScreenPosition position = toggled ? UIScreenPosition.Right : UIScreenPosition.Left;
         SingletonManager.Settings.SetSpecialSkillPosition(position);
         SingletonManager.StateManager.MenuManager.gameplayPanel.SetSpecialSkillPosition(position);
 

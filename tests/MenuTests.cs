@@ -1,0 +1,86 @@
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// The menus, run by taps from the start: the map and its levels, birds, upgrades, the shop and the settings.
+public class MenuTests
+{
+    const string OpenTropic = "wait 2s\ntap dialogButton\nwait 3s\ntap buyLevelButton\nwait 3s\ntap Tropic\nwait 2s";
+
+    static string ReturningPlayer()
+    {
+        string folder = HostRun.NewDataFolder();
+        HostRun.Run(folder, "wait 60");
+        return folder;
+    }
+
+    static string Run(string folder, string commands)
+    {
+        string output = HostRun.Run(folder, commands.Split('\n'));
+        Assert.DoesNotContain("Exception", output);
+        return output;
+    }
+
+    [Fact]
+    public void TheFirstIslandIsRevealedBoughtAndOpenedToPlay()
+    {
+        string output = Run(ReturningPlayer(), "wait 2s\nscreen\ntap dialogButton\nwait 3s\nscreen\ntap buyLevelButton\nwait 3s\ntap Tropic\nwait 2s\nscreen\ntap playButton\nwait 2s");
+        Assert.Contains("Look, an island!", output);
+        Assert.Contains("button buyLevelButton", output);
+        Assert.Contains("button playButton", output);
+        Assert.Contains("state: BirdSelection", output);
+    }
+
+    [Fact]
+    public void AnUpgradeIsPaidWithCoinsAndShownOnItsButton()
+    {
+        string output = Run(ReturningPlayer(), OpenTropic + "\ntap playButton\nwait 2s\ntap BirdCard_Franky\nwait 2s\nstatus\ntap UpgradeSpeed\nwait 1s\nscreen\nstatus\ntap Continue\nwait 2s");
+        Assert.Contains("state: Upgrade", output);
+        Assert.Contains("state Upgrade, coins 20", output);
+        Assert.Contains("button UpgradeSpeed: 1", output);
+        Assert.Contains("state Upgrade, coins 10", output);
+        Assert.Contains("state: GameInitialization", output);
+    }
+
+    [Fact]
+    public void ABirdThatCostsMoreKeysThanThePlayerHasOffersTheShop()
+    {
+        string output = Run(ReturningPlayer(), OpenTropic + "\ntap playButton\nwait 2s\ntap BirdCard_Frida\nwait 2s\nscreen\ntap Yes_OK\nwait 2s\nscreen");
+        Assert.Contains("label titleLabel: Not enough keys", output);
+        Assert.Contains("[shopPanel]", output);
+        Assert.Contains("25 keys", output);
+    }
+
+    [Fact]
+    public void TheShopListsThePricedProductsAndAPurchaseIsNotPaid()
+    {
+        string output = Run(ReturningPlayer(), "wait 2s\ntap OpenShop\nwait 1s\nscreen\ntap 15000 coins\nwait 10\nstatus");
+        Assert.Matches(@"button \S+: \$0\.99 \| 15000 coins", output);
+        Assert.Matches(@"button \S+: \$31\.99 \| 800 keys", output);
+        Assert.Contains("state Map, coins 20, keys 0", output);
+    }
+
+    [Fact]
+    public void SettingsAreChangedByTapAndKeptForTheNextRun()
+    {
+        string folder = ReturningPlayer();
+        string output = Run(folder, "wait 2s\ntap ShowSettings\nwait 1s\nscreen\ntap SkillButtonSide\nwait 1s\ntap GooglePlay\nwait 1s\nscreen\ntap CloseSettings\nwait 1s\nscreen");
+        Assert.Contains("button SkillButtonSide: Skill button: left", output);
+        Assert.Contains("button SkillButtonSide: Skill button: right", output);
+        Assert.Contains("button GooglePlay: Google Play: signed in", output);
+        Assert.Contains("button GooglePlay: Google Play: signed out", output);
+        Assert.Equal(3, Regex.Matches(output, @"\[settingsPanel\]").Count + 1);
+        string next = Run(folder, "wait 2s\ntap ShowSettings\nwait 1s\nscreen");
+        Assert.Contains("button SkillButtonSide: Skill button: right", next);
+        Assert.Contains("button GooglePlay: Google Play: signed out", next);
+    }
+
+    [Fact]
+    public void TheLanguagePickerSwitchesTheTexts()
+    {
+        string output = Run(ReturningPlayer(), "wait 2s\ntap ShowSettings\nwait 1s\ntap languageButton\nwait 1s\nscreen\ntap Deutsch\nwait 1s\nscreen\ntap languageButton\nwait 1s\ntap English\nwait 1s\nscreen");
+        Assert.Contains("label title: Language", output);
+        Assert.Contains("label title: settings.title", output);
+        Assert.Contains("label title: Settings", output);
+    }
+}
