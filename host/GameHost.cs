@@ -69,6 +69,9 @@ class GameHost
                 case "pause":
                     EngineHost.ApplicationPause(true);
                     Frame();
+                    // What the system will show while the app is away: the local notifications scheduled.
+                    foreach (var notification in AndroidLocalNotification.Scheduled.OrderBy(n => n.Value.Key))
+                        Console.WriteLine("notification in " + notification.Value.Key + " s: " + notification.Value.Value);
                     break;
                 case "resume":
                     EngineHost.ApplicationPause(false);

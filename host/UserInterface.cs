@@ -251,6 +251,7 @@ static class UserInterface
         var root = new GameObject("UI Root");
         root.SetActive(false);
         root.AddComponent<UIRoot>();
+        root.AddComponent<UIPanel>();
         Object.DontDestroyOnLoad(root);
         var camera = new GameObject("Camera");
         camera.transform.parent = root.transform;
@@ -320,6 +321,8 @@ static class UserInterface
         EventButtons(menus.mapPanel.gameObject, GameEventType.ShowSettings, GameEventType.OpenShop);
         Settings(menus.settingsPanel.GetComponent<SettingsPanel>());
         EventButtons(menus.creditsPanel, GameEventType.HideCredits);
+        menus.creditsPanel.AddComponent<UIPanel>().depth = 2;
+        menus.settingsPanel.AddComponent<UIPanel>().depth = 1;
         menus.creditsPanel.transform.Find("HideCredits").gameObject.AddComponent<BackButtonHandler>().gameObject.AddComponent<UISprite>();
         EventButtons(menus.gameplayPanel.pauseButton, GameEventType.Pause);
         EventButtons(menus.pausePanel.gameObject, GameEventType.ShowSettings, GameEventType.GoToMap, GameEventType.Restart, GameEventType.Continue);

@@ -83,4 +83,21 @@ public class MenuTests
         Assert.Contains("label title: settings.title", output);
         Assert.Contains("label title: Settings", output);
     }
+
+    [Fact]
+    public void PausingTheAppSchedulesRemindersOfWhatIsWithinReach()
+    {
+        string output = Run(ReturningPlayer(), "wait 2s\npause");
+        Assert.Matches(@"notification in \d+ s: You have enough coins to unlock Tropic!", output);
+        Assert.Matches(@"notification in \d+ s: Just 5 keys away from unlocking Frida!", output);
+    }
+
+    [Fact]
+    public void TheCreditsOpenFromTheSettingsAndCloseWithTheBackKey()
+    {
+        string output = Run(ReturningPlayer(), "wait 2s\ntap ShowSettings\nwait 1s\ntap ShowCredits\nwait 1s\nscreen\nback\nwait 1s\nscreen");
+        string[] screens = output.Split(new[] { "[map3D]" }, System.StringSplitOptions.None);
+        Assert.Contains("[creditsPanel]", screens[1]);
+        Assert.DoesNotContain("[creditsPanel]", screens[2]);
+    }
 }

@@ -7,7 +7,7 @@ using Xunit;
 // game as the host boots it.
 public class StartTests
 {
-    const string PlayTropic = "wait 2s\ntap dialogButton\nwait 3s\ntap buyLevelButton\nwait 3s\ntap Tropic\nwait 2s\ntap playButton\nwait 2s\ntap BirdCard_Franky\nwait 75";
+    const string PlayTropic = "wait 2s\ntap dialogButton\nwait 3s\ntap buyLevelButton\nwait 3s\ntap Tropic\nwait 2s\ntap playButton\nwait 2s\ntap BirdCard_Franky\nwait 2s\ntap Continue\nwait 75";
 
     static string Run(string folder, string commands)
     {
