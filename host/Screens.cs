@@ -32,7 +32,7 @@ static class Screens
             foreach (UILabel label in panel.GetComponentsInChildren<UILabel>())
                 text.AppendLine("  label " + label.name + ": " + label.text);
             foreach (GameObject button in Buttons(panel))
-                text.AppendLine("  button " + button.name);
+                text.AppendLine("  button " + button.name + (Caption(button) != "" ? ": " + Caption(button) : ""));
         }
         return text.ToString();
     }
@@ -43,7 +43,18 @@ static class Screens
             .Concat(panel.GetComponentsInChildren<UIButton>().Select(b => b.gameObject)).Distinct();
     }
 
-    // The active object of that name, a button first.
+    // The texts on a button, its labels'.
+    static IEnumerable<string> Texts(GameObject button)
+    {
+        return button.GetComponentsInChildren<UILabel>().Where(l => !string.IsNullOrEmpty(l.text)).Select(l => l.text.Replace("\n", " "));
+    }
+
+    static string Caption(GameObject button)
+    {
+        return string.Join(" | ", Texts(button));
+    }
+
+    // The active object of that name, a button first, else the button with a label of that text.
     public static GameObject FindActive(string name)
     {
         foreach (GameObject panel in Panels())
@@ -52,7 +63,8 @@ static class Screens
             if (button != null)
                 return button;
         }
-        return GameObject.Find(name);
+        GameObject found = GameObject.Find(name);
+        return found != null ? found : Panels().SelectMany(Buttons).FirstOrDefault(b => Texts(b).Contains(name));
     }
 
     public static string Status()
