@@ -30,6 +30,7 @@ static class GameAssets
             Fonts();
             Levels();
             Birds();
+            GhostExtras();
             GameLogic();
         }
         finally
@@ -244,7 +245,12 @@ static class GameAssets
     {
         var item = new GameObject(name);
         T component = item.AddComponent<T>();
-        Wiring.Children(component, depth, null);
+        // A text in the world is drawn by the renderer beside it.
+        Wiring.Children(component, depth, null, null, (field, child) =>
+        {
+            if (child.GetComponent<TextMesh>() != null)
+                child.AddComponent<MeshRenderer>();
+        });
         if (!(component is Poolable))
             item.AddComponent<Poolable>();
         return item;
@@ -287,8 +293,14 @@ static class GameAssets
             Effect<Shield>(body, "Shield");
             Effect<SuperMagnet>(body, "SuperMagnet");
             Effect<ExtraEnergy>(body, "ExtraEnergy");
+            // The mesh as a ghost takes it: the animated armature, the skinned body and its animations.
             var mesh = new GameObject("Mesh") { layer = LayerMask.NameToLayer("PlayerMesh") };
             mesh.transform.parent = body.transform;
+            mesh.AddComponent<Animation>();
+            new GameObject("Armature").transform.parent = mesh.transform;
+            var skin = new GameObject("body").AddComponent<SkinnedMeshRenderer>();
+            skin.transform.parent = mesh.transform;
+            skin.sharedMaterial = new Material((Shader)null) { name = type + "Skin", mainTexture = new Texture2D(4, 4) };
             // Head and torso collide in flight; the wings only as a ragdoll (their colliders start disabled).
             foreach (string part in new[] { "Head", "Torso", "WingL", "WingR" })
             {
@@ -315,6 +327,17 @@ static class GameAssets
         upgrades.energyDrainTime = new Range(30f, 60f);
         upgrades.magnetism = new Range(4f, 8f);
         return upgrades;
+    }
+
+    // What a ghost (ReplayBird) loads: its see-through material and the effects it shows.
+    static void GhostExtras()
+    {
+        Resources.Register("ReplayBirdMaterial", new Material((Shader)null) { name = "ReplayBirdMaterial" });
+        foreach (string extra in new[] { "ReplayDeath", "ReplayBoost", "ReplayEnergyWarning", "ReplayTrail" })
+            Resources.Register("Extras/" + extra, new GameObject(extra));
+        var engine = new GameObject("ReplayBoostEngine");
+        engine.AddComponent<ParticleSystem>();
+        Resources.Register("Extras/ReplayBoostEngine", engine);
     }
 
     static T Effect<T>(GameObject bird, string name) where T : Component

@@ -82,6 +82,12 @@ static class Screens
                 body != null ? body.velocity.magnitude : 0f));
             text.Append(string.Format(CultureInfo.InvariantCulture, ", distance {0:0.0}", SingletonManager.DistanceTracker.MaxDistanceThisRun));
         }
+        GameObject ghosts = GameObject.Find("ReplayBirds");
+        if (ghosts != null)
+        {
+            foreach (ReplayBird ghost in ghosts.GetComponentsInChildren<ReplayBird>())
+                text.Append(string.Format(CultureInfo.InvariantCulture, ", ghost {0} at ({1:0.0}, {2:0.0})", ghost.name, ghost.transform.position.x, ghost.transform.position.y));
+        }
         if (stateManager.gameSession != null)
             text.Append(string.Format(CultureInfo.InvariantCulture, ", energy {0:0.00}", stateManager.gameSession.energy));
         GameProgress progress = SingletonManager.Progress;

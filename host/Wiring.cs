@@ -92,6 +92,12 @@ static class Wiring
                 }
                 if (!typeof(Object).IsAssignableFrom(t) || (Object)current != null)
                     continue;
+                // A material field gets a material of its own, as the author would have picked one.
+                if (t == typeof(Material) && depth > 0)
+                {
+                    field.SetValue(holder, new Material((Shader)null) { name = field.Name, mainTexture = new Texture2D(4, 4) });
+                    continue;
+                }
                 Component existing;
                 if (shared != null && shared.TryGetValue(t, out existing) && existing != owner)
                 {

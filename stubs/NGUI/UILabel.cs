@@ -18,6 +18,13 @@ public class UILabel : UIWidget
     public Overflow overflowMethod;
     public NGUIText.Alignment alignment;
 
+    // As NGUI's: a label without a material of its own draws with its font's.
+    public new Material material
+    {
+        get { return base.material != null ? base.material : trueTypeFont != null ? trueTypeFont.material : null; }
+        set { base.material = value; }
+    }
+
     public Vector2 printedSize
     {
         get { return new Vector2(width, height); }
