@@ -1,0 +1,124 @@
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Generation;
+using PlayerPhysics;
+using UnityEngine;
+using Xunit;
+
+// The flight in the Tropic endless level, through the game as the host boots it; then the rules it rests on: the level
+// copied from its prefab, the bird's thrust, lift and turning.
+public class FlightTests
+{
+    // A returning player starts the Tropic endless level with Franky and closes the special skill's tutorial bubbles.
+    const string FlyTropic = "wait 2s\ntap dialogButton\nwait 3s\ntap buyLevelButton\nwait 3s\ntap Tropic\nwait 2s\ntap playButton\nwait 2s\n" +
+        "tap BirdCard_Franky\nwait 2s\ntap Continue\nwait 75\nwait 5s\ntap dialogButton\nwait 1s\ntap dialogButton\nwait 2s";
+
+    static string ReturningPlayer()
+    {
+        string folder = HostRun.NewDataFolder();
+        HostRun.Run(folder, "wait 60");
+        return folder;
+    }
+
+    static string Run(string commands)
+    {
+        return HostRun.Run(ReturningPlayer(), (FlyTropic + "\n" + commands).Split('\n'));
+    }
+
+    // x, y, speed, energy and coins of each status line in Gameplay.
+    static float[][] Flight(string output)
+    {
+        return Regex.Matches(output, @"state Gameplay, bird \w+ at \(([-\d.]+), ([-\d.]+)\), speed ([\d.]+).*energy ([\d.]+), coins (\d+)")
+            .Select(m => Enumerable.Range(1, 5).Select(i => float.Parse(m.Groups[i].Value, CultureInfo.InvariantCulture)).ToArray()).ToArray();
+    }
+
+    [Fact]
+    public void AHeldTouchFliesTheBirdOnAndDraggingUpClimbs()
+    {
+        string output = Run("touch down 900 300\nwait 2s\nstatus\ntouch move 900 450\nwait 1s\nstatus\ntouch up 900 450");
+        float[][] flight = Flight(output);
+        Assert.True(flight[0][0] > 100f && flight[0][2] > 20f, output);
+        Assert.True(flight[1][1] > flight[0][1] + 5f, output);
+        Assert.DoesNotContain("Exception", output);
+    }
+
+    [Fact]
+    public void CoinsAndAGroundHitThenAnEmptyBarEndOnTheGameOverPanelWithTheResults()
+    {
+        string output = Run("status\ntouch down 900 300\nwait 3s\ntouch move 900 450\nwait 2s\ntouch move 900 300\nwait 2s\ntouch up 900 300\n" +
+            "wait 3s\nstatus\nwait 20s\nscreen\nstatus");
+        float[][] flight = Flight(output);
+        Assert.True(flight[1][4] > flight[0][4], "coins collected: " + output);
+        Assert.True(flight[1][3] < 0.9f, "the ground hit costs energy: " + output);
+        Assert.Contains("state: Collided\nstate: GameOver", output);
+        Match distance = Regex.Match(output, @"label distance: (\d+) m");
+        Assert.True(distance.Success && int.Parse(distance.Groups[1].Value) > 150, output);
+        Assert.Contains("button Restart", output);
+        Assert.DoesNotContain("Exception", output);
+    }
+
+    // Unity copies a level prefab with its areas: the copy generates the same ground.
+    [Fact]
+    public void ALevelCopiedFromItsPrefabGeneratesTheSameGround()
+    {
+        EngineHost.Reset();
+        Application.isPlaying = false;
+        LevelInstance prefab = TestLevel.Create(7, TestLevel.Area());
+        var copy = (LevelInstance)Object.Instantiate(prefab);
+        Assert.Equal(TestLevel.Generate(prefab).Ground(3), TestLevel.Generate(copy).Ground(3));
+    }
+
+    static Rigidbody Body(Vector3 velocity)
+    {
+        EngineHost.Reset();
+        var body = new GameObject("Bird").AddComponent<Rigidbody>();
+        body.useGravity = false;
+        body.velocity = velocity;
+        // A frame has passed, so that Time.deltaTime is a frame's.
+        EngineHost.Frame();
+        return body;
+    }
+
+    static T Logic<T>(Rigidbody body) where T : AbstractPhysicsLogic, new()
+    {
+        var logic = new T();
+        logic.Initialize(body, new PhysicsAttributes { topSpeed = 20f, turning = 4f, drag = 0.002f, energyDrain = 0.1f }, 0.5f);
+        return logic;
+    }
+
+    static void Step()
+    {
+        Physics.Simulate(Time.fixedDeltaTime);
+    }
+
+    [Fact]
+    public void ThrustPullsTowardsTheThrottlesSpeedAndCostsEnergyWhileGlidingIsFree()
+    {
+        Rigidbody body = Body(Vector3.right * 10f);
+        var forward = Logic<ForwardLogic>(body);
+        forward.Update(Vector3.right, Vector3.zero, body.velocity, Vector3.right, 1f, 100f);
+        Step();
+        Assert.Equal(EffortMode.Flying, forward.effortMode);
+        Assert.True(body.velocity.x > 10f);
+        Assert.True(forward.CollectEnergyConsumption() > 0f);
+
+        forward.Update(Vector3.right, Vector3.zero, body.velocity, Vector3.right, 0.4f, 100f);
+        Assert.Equal(EffortMode.Gliding, forward.effortMode);
+        Assert.Equal(0f, forward.CollectEnergyConsumption());
+    }
+
+    [Fact]
+    public void LiftTurnsTheFlightTowardsTheHeadingAndInputTurnsTheHeading()
+    {
+        Rigidbody body = Body(Vector3.right * 20f);
+        Vector3 heading = Quaternion.Euler(0f, 0f, 20f) * Vector3.right;
+        Logic<LiftLogic>(body).Update(heading, Vector3.up, Vector3.zero, body.velocity);
+        Step();
+        Assert.True(body.velocity.y > 0f);
+
+        Logic<RotationLogic>(body).Update(Vector3.right, body.velocity, body.velocity.normalized, 1f, 2f);
+        Step();
+        Assert.True(body.angularVelocity.z < 0f, "a positive input turns clockwise");
+    }
+}
