@@ -44,6 +44,27 @@ public class FlightTests
     }
 
     [Fact]
+    public void DraggingBackBrakesAndForwardAgainSpeedsUp()
+    {
+        string output = Run("touch down 900 300\ntouch move 900 330\nwait 4s\nstatus\ntouch move 840 330\nwait 3s\nstatus\ntouch move 900 330\nwait 2s\nstatus");
+        float[][] flight = Flight(output);
+        Assert.True(flight[1][2] < flight[0][2] - 5f, output);
+        Assert.True(flight[2][2] > flight[1][2] + 5f, output);
+    }
+
+    // A steady climb uses up the energy bar; the heart attack drops the bird and the level's XP raise the player's level.
+    [Fact]
+    public void AnEmptyBarEndsInAHeartAttackAndTheFlightsExperienceRaisesTheLevel()
+    {
+        string output = Run("touch down 900 300\ntouch move 900 330\nwait 28s\nstatus\nwait 30s\nscreen");
+        float[][] flight = Flight(output);
+        Assert.Equal(0f, flight[0][3]);
+        Assert.Contains("state: Collided\nstate: GameOver", output);
+        Assert.Contains("label levelLabel: 2", output);
+        Assert.DoesNotContain("Exception", output);
+    }
+
+    [Fact]
     public void CoinsAndAGroundHitThenAnEmptyBarEndOnTheGameOverPanelWithTheResults()
     {
         string output = Run("status\ntouch down 900 300\nwait 3s\ntouch move 900 450\nwait 2s\ntouch move 900 300\nwait 2s\ntouch up 900 300\n" +
