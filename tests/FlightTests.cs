@@ -52,16 +52,20 @@ public class FlightTests
         Assert.True(flight[2][2] > flight[1][2] + 5f, output);
     }
 
-    // A steady climb uses up the energy bar; the heart attack drops the bird and the level's XP raise the player's level.
+    // A steady climb uses up the energy bar; the heart attack drops the bird, the flight's experience raises the
+    // player's level and its distance is the level's record on the map.
     [Fact]
-    public void AnEmptyBarEndsInAHeartAttackAndTheFlightsExperienceRaisesTheLevel()
+    public void AnEmptyBarEndsInAHeartAttackAndTheFlightIsTheLevelsRecord()
     {
-        string output = Run("touch down 900 300\ntouch move 900 330\nwait 28s\nstatus\nwait 30s\nscreen");
+        string folder = ReturningPlayer();
+        string output = HostRun.Run(folder, (FlyTropic + "\ntouch down 900 300\ntouch move 900 330\nwait 28s\nstatus\nwait 30s\nscreen").Split('\n'));
         float[][] flight = Flight(output);
         Assert.Equal(0f, flight[0][3]);
         Assert.Contains("state: Collided\nstate: GameOver", output);
         Assert.Contains("label levelLabel: 2", output);
         Assert.DoesNotContain("Exception", output);
+        string distance = Regex.Match(output, @"label distance: (\d+ m)").Groups[1].Value;
+        Assert.Contains("label recordLabel: " + distance, HostRun.Run(folder, "wait 2s", "screen"));
     }
 
     [Fact]
