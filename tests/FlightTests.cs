@@ -69,6 +69,20 @@ public class FlightTests
     }
 
     [Fact]
+    public void PauseHoldsTheFlightContinueGoesOnAndRestartFliesAgainFromTheStart()
+    {
+        string output = Run("touch down 900 300\nwait 1s\ntouch up 900 300\ntap Pause\nwait 1s\nstatus\nwait 1s\nstatus\n" +
+            "tap Continue\nwait 1s\nstatus\ntap Pause\nwait 1s\ntap Restart\nwait 2s\nstatus");
+        Assert.Contains("state: Paused", output);
+        float[][] paused = Regex.Matches(output, @"state Paused, bird \w+ at \(([-\d.]+)").Select(m => new[] { float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) }).ToArray();
+        float[][] flight = Flight(output);
+        Assert.Equal(paused[0][0], paused[1][0]);
+        Assert.True(flight[0][0] > paused[0][0] + 20f, output);
+        Assert.Contains("state: GameInitialization\nstate: Gameplay", output.Substring(output.IndexOf("state: Paused")));
+        Assert.True(flight[1][0] < flight[0][0], "the restart starts over: " + output);
+    }
+
+    [Fact]
     public void CoinsAndAGroundHitThenAnEmptyBarEndOnTheGameOverPanelWithTheResults()
     {
         string output = Run("status\ntouch down 900 300\nwait 3s\ntouch move 900 450\nwait 2s\ntouch move 900 300\nwait 2s\ntouch up 900 300\n" +
