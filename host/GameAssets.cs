@@ -193,6 +193,11 @@ static class GameAssets
         area.areaDefinitionData.ascensionWithDelta = new DeltableParam(0.05f, 0);
         area.areaDefinitionData.generators.Add(new GeneratorDefinition { enabled = true, wavelength = new GeneratorParamDelta(60, 0, false) });
         area.areaDefinitionData.islandParameters.enabled = type != LevelType.Tutorial;
+        // The tutorial flies through a cave, 50 high, above the bird's start: its rewind puts the bird back between
+        // ground and ceiling.
+        area.areaDefinitionData.ceilingParameters.enabled = type == LevelType.Tutorial;
+        area.areaDefinitionData.ceilingParameters.caveHeight = 20f;
+        area.areaDefinitionData.ceilingParameters.generatorLift = 30f;
         area.transform.parent = level.transform;
     }
 

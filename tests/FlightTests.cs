@@ -97,6 +97,19 @@ public class FlightTests
         Assert.DoesNotContain("Exception", output);
     }
 
+    // The tutorial level: a crash there is no soft death but a rewind to the last checkpoint behind the bird.
+    [Fact]
+    public void InTheTutorialLevelACrashRewindsTheBird()
+    {
+        string output = HostRun.Run(HostRun.NewDataFolder(), ("wait 120\nwait 3s\ntap dialogButton\nwait 1s\ntap dialogButton\nwait 2s\n" +
+            "touch down 900 300\nwait 8s\nstatus\nwait 2s\nstatus").Split('\n'));
+        float[][] flight = Flight(output);
+        Assert.True(flight[1][0] < flight[0][0], output);
+        Assert.Equal(1f, flight[1][3]);
+        Assert.DoesNotContain("state: Collided", output);
+        Assert.DoesNotContain("Exception", output);
+    }
+
     // Unity copies a level prefab with its areas: the copy generates the same ground.
     [Fact]
     public void ALevelCopiedFromItsPrefabGeneratesTheSameGround()
