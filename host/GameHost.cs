@@ -1,5 +1,5 @@
 // The host's side of the player loop: boots the game over a data folder and carries out the typed commands, one a
-// line: wait, touch, tap, back, pause, resume, quit, kill, screen, status (README.md lists them).
+// line: wait, touch, tap, slide, back, pause, resume, quit, kill, screen, status (README.md lists them).
 using System;
 using System.Globalization;
 using System.IO;
@@ -59,6 +59,9 @@ class GameHost
                     break;
                 case "tap":
                     Tap(string.Join(" ", words.Skip(1)));
+                    break;
+                case "slide":
+                    Slide(words[1], Number(words[2]));
                     break;
                 case "back":
                     Input.SetKey(KeyCode.Escape, true);
@@ -131,6 +134,20 @@ class GameHost
             Input.SetTouches();
         else
             Input.SetTouches(new UnityEngine.Touch { fingerId = 0, position = position, phase = TouchPhase.Stationary });
+    }
+
+    // A finger drags the thumb of a slider or scroll bar to a value (0 to 1); NGUI hands the change on.
+    void Slide(string name, float value)
+    {
+        GameObject target = Screens.FindActive(name);
+        UIProgressBar bar = target != null ? target.GetComponent<UIProgressBar>() : null;
+        if (bar == null)
+        {
+            Console.WriteLine("nothing to slide: " + name);
+            return;
+        }
+        bar.value = value;
+        Frame();
     }
 
     // A finger that taps the object where the camera that shows it puts it on the screen: down, what NGUI sends to the

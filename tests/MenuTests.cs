@@ -64,12 +64,13 @@ public class MenuTests
     public void SettingsAreChangedByTapAndKeptForTheNextRun()
     {
         string folder = ReturningPlayer();
-        string output = Run(folder, "wait 2s\ntap ShowSettings\nwait 1s\nscreen\ntap SkillButtonSide\nwait 1s\ntap GooglePlay\nwait 1s\nscreen\ntap CloseSettings\nwait 1s\nscreen");
+        string output = Run(folder, "wait 2s\ntap ShowSettings\nwait 1s\nscreen\ntap SkillButtonSide\nwait 1s\ntap GooglePlay\nwait 1s\nslide Sensitivity 1\nscreen\ntap CloseSettings\nwait 1s\nscreen");
         Assert.Contains("button SkillButtonSide: Skill button: left", output);
         Assert.Contains("button SkillButtonSide: Skill button: right", output);
         Assert.Contains("button GooglePlay: Google Play: signed in", output);
         Assert.Contains("button GooglePlay: Google Play: signed out", output);
         Assert.Equal(3, Regex.Matches(output, @"\[settingsPanel\]").Count + 1);
+        Assert.Contains("\"sensitivity\":4", File.ReadAllText(Path.Combine(folder, "settings")));
         string next = Run(folder, "wait 2s\ntap ShowSettings\nwait 1s\nscreen");
         Assert.Contains("button SkillButtonSide: Skill button: right", next);
         Assert.Contains("button GooglePlay: Google Play: signed out", next);
