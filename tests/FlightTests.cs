@@ -121,6 +121,39 @@ public class FlightTests
         Assert.Equal(TestLevel.Generate(prefab).Ground(3), TestLevel.Generate(copy).Ground(3));
     }
 
+    class GhostView : ReplayManager.IReplayRenderer
+    {
+        public Vector2 position;
+        public bool boost;
+        public void SetTime(float time) { }
+        public void SetPosition(Vector2 position, float rotation) { this.position = position; }
+        public void SetWingFlapFactor(float blendFactor) { }
+        public void SetHeadTurnFactor(float turnFactor) { }
+        public void SetBoostActive(bool isActive) { boost = isActive; }
+        public void SetEnergyWarningActive(bool isActive) { }
+        public void SetTeleportActive(float startTime, float endTime) { }
+        public void Kill() { }
+    }
+
+    // A flight as it is saved with the record and played back as a ghost: its path between the samples and its effects.
+    [Fact]
+    public void ASavedFlightReplaysItsPathAndEffects()
+    {
+        EngineHost.Reset();
+        var flight = new ReplayManager.Replay(BirdType.Franky, new LevelIdentifier("Tropic_Endless", 1, LevelType.Endless, World.Tropic));
+        for (int i = 0; i <= 4; i++)
+            flight.AddSnapshot(new ReplayManager.ReplaySnapshot(i, new Vector2(20f * i, 30f), new Vector2(20f, 0f), 0f));
+        flight.AddStateEvent(ReplayManager.ReplayEffectType.Boost, 1.5f, true);
+        var ghost = new ReplayManager.Replay(flight.Serialize(), "YOU");
+        var view = new GhostView();
+        ghost.StartReplay(view);
+        ghost.SampleReplay(2.5f);
+        Assert.Equal(BirdType.Franky, ghost.birdType);
+        Assert.Equal(50f, view.position.x, 1);
+        Assert.Equal(30f, view.position.y, 1);
+        Assert.True(view.boost);
+    }
+
     static Rigidbody Body(Vector3 velocity)
     {
         EngineHost.Reset();
