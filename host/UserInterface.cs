@@ -78,6 +78,7 @@ static class UserInterface
         { "defaultButtonPrefab", new[] { typeof(InAppProductButton), typeof(BoxCollider) } },
         { "goalPrefab", new[] { typeof(MissionGoal) } },
         { "playerNamePrefab", new[] { typeof(UILabel), typeof(ReplayBirdName) } },
+        { "replayBirdNamePrefab", new[] { typeof(UILabel) } },
         { "coinsRewardPrefab", new[] { typeof(MapBottleReward) } },
         { "keysRewardPrefab", new[] { typeof(MapBottleReward) } },
         { "radioButtonPrefab", new[] { typeof(PlatformRadioButton), typeof(BoxCollider) } },
@@ -284,6 +285,8 @@ static class UserInterface
         foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>(true))
             Wiring.Children(behaviour, 1, shared, IsPrefab, Dress);
         PlaceButtons(menuManager);
+        // The ghosts' name label's font, whose atlas the game copies for each ghost.
+        menuManager.replayBirdUserInterface.replayBirdNamePrefab.GetComponent<UILabel>().trueTypeFont = new Font { name = "ReplayBirdNames" };
         // The panels' items that their panel shows or hides together.
         foreach (MapEndlessLevelPanel panel in root.GetComponentsInChildren<MapEndlessLevelPanel>(true))
         {
