@@ -159,10 +159,12 @@ static class GameAssets
         for (int i = 0; i < Worlds.Length; i++)
         {
             Level(Worlds[i] + "_Endless", Worlds[i], LevelType.Endless, 10 + i);
-            Level(Worlds[i] + "_Stunt1", Worlds[i], LevelType.Stunt, 20 + i,
+            LevelParameters stunt = Level(Worlds[i] + "_Stunt1", Worlds[i], LevelType.Stunt, 20 + i,
                 new GoalDefinition { type = GoalType.ReachFinishLine },
                 new GoalDefinition { type = GoalType.CollectAllItems, itemType = BandAidType.Coin },
                 new GoalDefinition { type = GoalType.FinishWithinTime, seconds = 40f });
+            // Its coins, placed by hand along a steady climb, but the last one low over the ground.
+            Place(stunt, BandAidType.Coin, 200f, 32f, 300f, 40f, 400f, 48f, 500f, 5f);
             Level(Worlds[i] + "_Race1", Worlds[i], LevelType.Racing, 30 + i, new GoalDefinition { type = GoalType.FinishWithinTime, seconds = 60f });
             Level(Worlds[i] + "_Stunt2", Worlds[i], LevelType.Stunt, 40 + i,
                 new GoalDefinition { type = GoalType.ReachFinishLine },
@@ -172,7 +174,7 @@ static class GameAssets
     }
 
     // A level as the level designers save it: a LevelInstance with its parameters and its areas as children.
-    static void Level(string name, World world, LevelType type, int seed, params GoalDefinition[] goals)
+    static LevelParameters Level(string name, World world, LevelType type, int seed, params GoalDefinition[] goals)
     {
         var level = Prefab<LevelInstance>("Levels/" + name);
         LevelParameters parameters = level.levelParameters;
@@ -183,7 +185,8 @@ static class GameAssets
         parameters.seed = seed;
         parameters.mission = new LevelMissionDefinition { goals = goals };
         parameters.energyParameters.enabled = parameters.keyParameters.enabled = parameters.boostParameters.enabled = true;
-        parameters.groundCoinParameters.enabled = parameters.islandCoinParameters.enabled = true;
+        // A challenge level's coins are those placed by hand.
+        parameters.groundCoinParameters.enabled = parameters.islandCoinParameters.enabled = type == LevelType.Endless || type == LevelType.Tutorial;
         if (type == LevelType.Endless)
             parameters.checkpointPositions.AddRange(new[] { 500, 750, 1000, 1250 });
         else if (type != LevelType.Tutorial)
@@ -199,6 +202,14 @@ static class GameAssets
         area.areaDefinitionData.ceilingParameters.caveHeight = 20f;
         area.areaDefinitionData.ceilingParameters.generatorLift = 30f;
         area.transform.parent = level.transform;
+        return parameters;
+    }
+
+    // Items placed by hand (band-aids): pairs of x and height above the ground there.
+    static void Place(LevelParameters level, BandAidType type, params float[] places)
+    {
+        for (int i = 0; i + 1 < places.Length; i += 2)
+            level.customizationData.Add(new BandAid { type = type, x = places[i], height = places[i + 1] });
     }
 
     // Levels/CommonSettings: every item the levels place, each poolable, and each world's look.
@@ -217,8 +228,8 @@ static class GameAssets
         prefabs.energy = Item<GenericCollectible>("Energy", AbstractCollectible.Type.Energy);
         prefabs.key = Item<GenericCollectible>("Key", AbstractCollectible.Type.Key);
         prefabs.balloon = Item<GenericCollectible>("Balloon", AbstractCollectible.Type.Balloon);
-        prefabs.checkpoint = Poolable<CheckpointMarker>("Checkpoint", 2);
-        prefabs.finishLine = Poolable<CheckpointMarker>("FinishLine", 2);
+        prefabs.checkpoint = Checkpoint("Checkpoint");
+        prefabs.finishLine = Checkpoint("FinishLine");
         prefabs.milestone = Poolable<Milestone>("Milestone", 1);
         prefabs.windGenerator = Poolable<Wind>("Wind", 1);
         prefabs.rollingHazard = Poolable<RollingHazard>("RollingHazard", 1);
@@ -235,6 +246,19 @@ static class GameAssets
             settings.worldSettings.Add(look);
         }
         Resources.Register("Levels/CommonSettings", settings);
+    }
+
+    // A sign on the ground with its laser, a trigger that reaches far above the ground, across the bird's flight.
+    static GameObject Checkpoint(string name)
+    {
+        GameObject marker = Poolable<CheckpointMarker>(name, 2);
+        GameObject laser = marker.GetComponent<CheckpointMarker>().laser;
+        laser.AddComponent<CheckpointLaser>();
+        laser.transform.localPosition = new Vector3(0f, 150f, 0f);
+        var beam = laser.AddComponent<BoxCollider>();
+        beam.isTrigger = true;
+        beam.size = new Vector3(1f, 400f, 10f);
+        return marker;
     }
 
     static GameObject Item<T>(string name, AbstractCollectible.Type type) where T : GenericCollectible

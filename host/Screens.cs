@@ -33,6 +33,14 @@ static class Screens
                 text.AppendLine("  label " + label.name + ": " + label.text);
             foreach (GameObject button in Buttons(panel))
                 text.AppendLine("  button " + button.name + (Caption(button) != "" ? ": " + Caption(button) : ""));
+            // A result's stars, lit or dark, and the stars each stunt level on the map shows.
+            foreach (GameOverStar star in panel.GetComponentsInChildren<GameOverStar>())
+                text.AppendLine("  star " + (star.starTween.gameObject.activeSelf ? "lit" : "dark") + ": " + star.goalText.text);
+            foreach (MapStuntLevelIcon icon in panel.GetComponentsInChildren<MapStuntLevelIcon>())
+            {
+                int lit = new[] { icon.star1, icon.star2, icon.star3 }.Count(s => icon.starsPanel.activeSelf && s.spriteName == "Star_Small_Golden");
+                text.AppendLine("  stars " + icon.name + ": " + lit + " of 3");
+            }
         }
         return text.ToString();
     }
@@ -93,6 +101,27 @@ static class Screens
         GameProgress progress = SingletonManager.Progress;
         if (progress != null)
             text.Append(", coins " + progress.Coins + ", keys " + progress.Keys);
+        if (stateManager.gameSession != null && bird != null)
+            text.Append(Flight(stateManager));
+        return text.ToString();
+    }
+
+    // In flight: the powers that are on, the special skill's charges, the time flown and the level's goals.
+    static string Flight(State.StateManager stateManager)
+    {
+        var text = new StringBuilder();
+        State.GameSession session = stateManager.gameSession;
+        string effects = string.Join(" ", System.Enum.GetValues(typeof(EffectType)).Cast<EffectType>().Where(session.IsEffectActive));
+        if (effects != "")
+            text.Append(", effects " + effects);
+        text.Append(", skill " + session.specialPowerCount);
+        text.Append(string.Format(CultureInfo.InvariantCulture, ", time {0:0.0}", stateManager.TimeSpentInGameSession));
+        foreach (State.GoalTracker goal in stateManager.GoalManager.Trackers)
+        {
+            text.Append(", goal " + goal.Definition.type + " " + (goal.IsGoalFulfilled() ? "met" : "not met"));
+            if (goal.CollectingTracker())
+                text.Append(" " + goal.ItemsCollected() + "/" + goal.ItemsNeeded());
+        }
         return text.ToString();
     }
 }

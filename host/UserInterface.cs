@@ -248,7 +248,7 @@ static class UserInterface
 
     static void BuildUi()
     {
-        Wiring.ListSize = field => field.Name == "previewItems" ? 4 : field.Name == "attributeLevelLabels" ? 5 : field.FieldType.IsArray ? 0 : 3;
+        Wiring.ListSize = field => field.Name == "previewItems" ? 4 : field.Name == "attributeLevelLabels" ? 5 : field.Name == "stars" ? 3 : field.FieldType.IsArray ? 0 : 3;
         var root = new GameObject("UI Root");
         root.SetActive(false);
         root.AddComponent<UIRoot>();
@@ -285,6 +285,14 @@ static class UserInterface
         foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>(true))
             Wiring.Children(behaviour, 1, shared, IsPrefab, Dress);
         PlaceButtons(menuManager);
+        // Each world's island on the map, under the clouds that part when its endless level is revealed.
+        foreach (Generation.World world in GameAssets.Worlds)
+        {
+            var clouds = new GameObject("Clouds").AddComponent<IslandClouds>();
+            clouds.transform.parent = new GameObject(world + "_Endless").transform;
+            clouds.transform.parent.parent = (menuManager.map3D.transform.Find("Islands") ?? new GameObject("Islands").transform);
+            clouds.transform.parent.parent.parent = menuManager.map3D.transform;
+        }
         // The ghosts' name label's font, whose atlas the game copies for each ghost.
         menuManager.replayBirdUserInterface.replayBirdNamePrefab.GetComponent<UILabel>().trueTypeFont = new Font { name = "ReplayBirdNames" };
         // The panels' items that their panel shows or hides together.

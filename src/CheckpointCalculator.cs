@@ -20,9 +20,10 @@ public class CheckpointCalculator
 		stageDistances = DistancesFor(level);
 	}
 
+	// The distance at which stage n is reached: stage 0 at the start, stage n at the n-th checkpoint.
 	public static float GetStageDistance(World world, int stage)
 	{
-		return StageDistance(LevelManager.CheckpointPositionsInEndlessLevel(world), stage);
+		return stage <= 0 ? 0f : StageDistance(LevelManager.CheckpointPositionsInEndlessLevel(world), stage - 1);
 	}
 
 	// Goes to the first stage not yet reached with the best distance; returns the last distance reached (or 0).
