@@ -158,7 +158,17 @@ static class GameAssets
         Level("Tutorial", World.Tropic, LevelType.Tutorial, 1);
         for (int i = 0; i < Worlds.Length; i++)
         {
-            Level(Worlds[i] + "_Endless", Worlds[i], LevelType.Endless, 10 + i);
+            LevelParameters endless = Level(Worlds[i] + "_Endless", Worlds[i], LevelType.Endless, 10 + i);
+            if (i == 0)
+            {
+                // Power-ups placed by hand high up, along a steep climb from the start.
+                Place(endless, BandAidType.Shield, 115f, 65.4f);
+                Place(endless, BandAidType.SlowMotion, 135f, 69.9f);
+                Place(endless, BandAidType.Teleport, 186f, 120.5f);
+                Place(endless, BandAidType.SuperMagnet, 228f, 173.3f);
+                Place(endless, BandAidType.Coin, 236f, 160f, 240f, 156f);
+                Place(endless, BandAidType.Energy, 245f, 149f);
+            }
             LevelParameters stunt = Level(Worlds[i] + "_Stunt1", Worlds[i], LevelType.Stunt, 20 + i,
                 new GoalDefinition { type = GoalType.ReachFinishLine },
                 new GoalDefinition { type = GoalType.CollectAllItems, itemType = BandAidType.Coin },
@@ -314,14 +324,18 @@ static class GameAssets
             Wiring.Children(body.AddComponent<PoisonEffect>(), 1, null);
             Effect<ControlsArrow>(body, "ControlsArrow").gameObject.AddComponent<SpriteRenderer>();
             Effect<Magnet>(body, "Magnet");
-            // The effects' objects that the skill logics find by name.
-            Effect<SlowMotion>(body, "SlowMotion");
+            // The effects' objects that the skill logics find by name, hidden until a power shows them. The shield's
+            // bubble is a trigger on layer Shield: it hands collectibles to the magnet and bursts hazards.
+            Effect<SlowMotion>(body, "SlowMotion").gameObject.SetActive(false);
             Effect<Flame>(body, "Flame").gameObject.AddComponent<ParticleSystem>();
-            Effect<RevivalFlame>(body, "FlameShield");
-            Effect<Teleport>(body, "Teleport");
-            Effect<Shield>(body, "Shield");
-            Effect<SuperMagnet>(body, "SuperMagnet");
-            Effect<ExtraEnergy>(body, "ExtraEnergy");
+            Effect<RevivalFlame>(body, "FlameShield").gameObject.SetActive(false);
+            Effect<Teleport>(body, "Teleport").gameObject.SetActive(false);
+            GameObject shield = Effect<Shield>(body, "Shield").gameObject;
+            shield.layer = LayerMask.NameToLayer("Shield");
+            shield.AddComponent<BoxCollider>().isTrigger = true;
+            shield.SetActive(false);
+            Effect<SuperMagnet>(body, "SuperMagnet").gameObject.SetActive(false);
+            Effect<ExtraEnergy>(body, "ExtraEnergy").gameObject.SetActive(false);
             // The mesh as a ghost takes it: the animated armature, the skinned body and its animations.
             var mesh = new GameObject("Mesh") { layer = LayerMask.NameToLayer("PlayerMesh") };
             mesh.transform.parent = body.transform;
