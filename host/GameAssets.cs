@@ -168,6 +168,10 @@ static class GameAssets
                 Place(endless, BandAidType.SuperMagnet, 228f, 173.3f);
                 Place(endless, BandAidType.Coin, 236f, 160f, 240f, 156f);
                 Place(endless, BandAidType.Energy, 245f, 149f);
+                Place(endless, BandAidType.BlackHole, 246.5f, 128f);
+                // Hazards along a held level flight.
+                Place(endless, BandAidType.Bombs, 168f, 16.5f);
+                Place(endless, BandAidType.Poison, 120f, 0f);
             }
             LevelParameters stunt = Level(Worlds[i] + "_Stunt1", Worlds[i], LevelType.Stunt, 20 + i,
                 new GoalDefinition { type = GoalType.ReachFinishLine },
@@ -201,6 +205,7 @@ static class GameAssets
             parameters.checkpointPositions.AddRange(new[] { 500, 750, 1000, 1250 });
         else if (type != LevelType.Tutorial)
             parameters.finishLine = new Vector2(600f, 0f);
+        Hazards(parameters, world);
         var area = new GameObject("Area").AddComponent<AreaDefinition>();
         area.areaDefinitionData.type = AreaTypeTag.TypeA;
         area.areaDefinitionData.ascensionWithDelta = new DeltableParam(0.05f, 0);
@@ -212,7 +217,20 @@ static class GameAssets
         area.areaDefinitionData.ceilingParameters.caveHeight = 20f;
         area.areaDefinitionData.ceilingParameters.generatorLift = 30f;
         area.transform.parent = level.transform;
+        area.areaDefinitionData.iceCubeObstacleParameters.enabled = world == World.Arctic;
+        area.areaDefinitionData.pillarParameters.enabled = world == World.Arctic || world == World.Caves;
         return parameters;
+    }
+
+    // The hazards each world adds at random (the Tropic has none): rolling rocks and bombs in the mountains, ice cubes
+    // and pillars in the arctic (the area's), poison and black holes in the desert, bombs, pillars and black holes in
+    // the caves.
+    static void Hazards(LevelParameters level, World world)
+    {
+        level.bushParameters.enabled = world == World.Mountains;
+        level.airbombParameters.enabled = world == World.Mountains || world == World.Caves;
+        level.poisonSprayerParameters.enabled = world == World.Desert;
+        level.blackHoleParameters.enabled = world == World.Desert || world == World.Caves;
     }
 
     // Items placed by hand (band-aids): pairs of x and height above the ground there.
@@ -242,7 +260,18 @@ static class GameAssets
         prefabs.finishLine = Checkpoint("FinishLine");
         prefabs.milestone = Poolable<Milestone>("Milestone", 1);
         prefabs.windGenerator = Poolable<Wind>("Wind", 1);
-        prefabs.rollingHazard = Poolable<RollingHazard>("RollingHazard", 1);
+        // The hazards: triggers on layer Hazard that leave a blast when they go off.
+        GameObject blast = Poolable<ParticleSystem>("Blast", 0);
+        prefabs.airbomb = prefabs.homingbomb = Hazard<Airbomb>("Airbomb", blast, new Vector3(2f, 2f, 2f));
+        prefabs.rollingHazard = Hazard<RollingHazard>("RollingHazard", blast, Vector3.one);
+        prefabs.blackHole = Hazard<BlackHole>("BlackHole", blast, new Vector3(4f, 4f, 4f));
+        // A sprayer on the ground and the spray above it.
+        prefabs.poisonSprayer = Hazard<PoisonSprayer>("PoisonSprayer", blast, new Vector3(2f, 16f, 4f));
+        prefabs.poisonSprayer.GetComponent<BoxCollider>().center = new Vector3(0f, 8f, 0f);
+        // Rows of cubes: the soft ones break as the bird flies through, the hard ones throw it back.
+        prefabs.iceCubeContainer = Cubes(IceCubeData.CubeSize, blast, out prefabs.iceCubeSoft, out prefabs.iceCubeSoftEnd, out prefabs.iceCubeHard, out prefabs.iceCubeHardEnd);
+        prefabs.pillarCubeContainer = Cubes(PillarCubeData.CubeSize, blast, out prefabs.pillarCubeSoft, out prefabs.pillarCubeSoftEnd, out prefabs.pillarCubeHard, out prefabs.pillarCubeHardEnd);
+        prefabs.iceCubeContainer.AddComponent<Rotater>();
         foreach (World world in Worlds)
         {
             var look = Asset<WorldSettings>(world + "Settings");
@@ -269,6 +298,36 @@ static class GameAssets
         beam.isTrigger = true;
         beam.size = new Vector3(1f, 400f, 10f);
         return marker;
+    }
+
+    static GameObject Hazard<T>(string name, GameObject blast, Vector3 size) where T : Hazard
+    {
+        GameObject hazard = Poolable<T>(name, 0);
+        hazard.layer = LayerMask.NameToLayer("Hazard");
+        var trigger = hazard.AddComponent<BoxCollider>();
+        trigger.isTrigger = true;
+        trigger.size = size;
+        hazard.GetComponent<T>().explosionEffect = blast;
+        return hazard;
+    }
+
+    static GameObject Cubes(Vector2 size, GameObject blast, out GameObject soft, out GameObject softEnd, out GameObject hard, out GameObject hardEnd)
+    {
+        soft = Cube("SoftCube", size, blast, false);
+        softEnd = Cube("SoftCube", size, blast, false);
+        hard = Cube("HardCube", size, blast, true);
+        hardEnd = Cube("HardCube", size, blast, true);
+        GameObject container = Poolable<CubeContainer>("CubeRow", 0);
+        container.GetComponent<CubeContainer>().explosionEffect = blast;
+        return container;
+    }
+
+    static GameObject Cube(string kind, Vector2 size, GameObject blast, bool dangerous)
+    {
+        GameObject cube = Hazard<ObstacleCube>(kind, blast, new Vector3(size.x, size.y, 4f));
+        cube.tag = kind;
+        cube.GetComponent<ObstacleCube>().dangerous = dangerous;
+        return cube;
     }
 
     static GameObject Item<T>(string name, AbstractCollectible.Type type) where T : GenericCollectible
@@ -355,6 +414,10 @@ static class GameAssets
                 piece.transform.localPosition = new Vector3(part == "Head" ? 0.7f : 0f, 0f, part == "WingL" ? 0.5f : part == "WingR" ? -0.5f : 0f);
                 piece.AddComponent<SimpleBodyPart>();
             }
+            // Poison swells the head.
+            var poison = body.GetComponent<PoisonEffect>();
+            poison.poisonEffectAnimation = AnimationCurve.EaseInOut(0f, 1f, 1f, 1f);
+            poison.poisonableBodyParts = new[] { new PoisonEffect.PoisonableBodyPart { transform = mesh.transform.Find("Head") } };
         }
     }
 

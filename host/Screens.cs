@@ -114,6 +114,10 @@ static class Screens
         string effects = string.Join(" ", System.Enum.GetValues(typeof(EffectType)).Cast<EffectType>().Where(session.IsEffectActive));
         if (effects != "")
             text.Append(", effects " + effects);
+        if (session.hazardCollisionTimer > 0f)
+            text.Append(", confused");
+        if (SingletonManager.Player.GetComponent<PoisonEffect>().poisonableBodyParts.Any(part => part.poisoned))
+            text.Append(", poisoned");
         text.Append(", skill " + session.specialPowerCount);
         text.Append(string.Format(CultureInfo.InvariantCulture, ", time {0:0.0}", stateManager.TimeSpentInGameSession));
         foreach (State.GoalTracker goal in stateManager.GoalManager.Trackers)
