@@ -34,7 +34,7 @@ static class Screens
             foreach (GameObject button in Buttons(panel))
                 text.AppendLine("  button " + button.name + (Caption(button) != "" ? ": " + Caption(button) : ""));
             // A result's stars, lit or dark, and the stars each stunt level on the map shows.
-            foreach (GameOverStar star in panel.GetComponentsInChildren<GameOverStar>())
+            foreach (GameOverStar star in panel.GetComponentsInChildren<GameOverStar>().Where(star => star.goalText.text != ""))
                 text.AppendLine("  star " + (star.starTween.gameObject.activeSelf ? "lit" : "dark") + ": " + star.goalText.text);
             foreach (MapStuntLevelIcon icon in panel.GetComponentsInChildren<MapStuntLevelIcon>())
             {
@@ -120,6 +120,8 @@ static class Screens
             text.Append(", poisoned");
         text.Append(", skill " + session.specialPowerCount);
         text.Append(string.Format(CultureInfo.InvariantCulture, ", time {0:0.0}", stateManager.TimeSpentInGameSession));
+        if (stateManager.SessionParameters.levelIdentifier.levelType == LevelType.Endless)
+            text.Append(", stage " + SingletonManager.DistanceTracker.LastStageCompleted);
         foreach (State.GoalTracker goal in stateManager.GoalManager.Trackers)
         {
             text.Append(", goal " + goal.Definition.type + " " + (goal.IsGoalFulfilled() ? "met" : "not met"));

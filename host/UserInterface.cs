@@ -105,6 +105,8 @@ static class UserInterface
         { "fill", new[] { typeof(UISprite) } },
         { "friendName", new[] { typeof(TextHandler) } },
         { "gameplayPanel", new[] { typeof(LowEnergyIndicators) } },
+        { "targetBar", new[] { typeof(UISlider), typeof(DistanceMeter2) } },
+        { "weldingEffect", new[] { typeof(TweenScale) } },
         { "glowSprite", new[] { typeof(TweenRotation) } },
         { "goalText", new[] { typeof(TextHandler) } },
         { "heartIcon", new[] { typeof(TweenScale) } },

@@ -14,17 +14,46 @@ public class FlightTests
     const string FlyTropic = "wait 2s\ntap dialogButton\nwait 3s\ntap buyLevelButton\nwait 3s\ntap Tropic\nwait 2s\ntap playButton\nwait 2s\n" +
         "tap BirdCard_Franky\nwait 2s\ntap Continue\nwait 75\nwait 5s\ntap dialogButton\nwait 1s\ntap dialogButton\nwait 2s";
 
-    static string ReturningPlayer()
+    // A player's data after the first start (the story), copied for each returning player.
+    static readonly System.Lazy<string> FirstStart = new System.Lazy<string>(() =>
     {
         string folder = HostRun.NewDataFolder();
         HostRun.Run(folder, "wait 60");
         return folder;
+    });
+
+    static string ReturningPlayer()
+    {
+        return CopyOf(FirstStart.Value);
     }
 
     static string Run(string commands)
     {
         return HostRun.Run(ReturningPlayer(), (FlyTropic + "\n" + commands).Split('\n'));
     }
+
+    static string CopyOf(string folder)
+    {
+        string copy = HostRun.NewDataFolder();
+        foreach (string file in System.IO.Directory.GetFiles(folder, "*", System.IO.SearchOption.AllDirectories))
+        {
+            string target = System.IO.Path.Combine(copy, System.IO.Path.GetRelativePath(folder, file));
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
+            System.IO.File.Copy(file, target);
+        }
+        return copy;
+    }
+
+    const string SteadyClimb = "touch down 900 300\ntouch move 900 330";
+
+    // A returning player's steady climb in the Tropic endless level: past the checkpoints at 500 and 750 m until the
+    // bar is empty (845 m), then, past the new level's reward, to the map, which reveals Mountains first (the flight raised the player's level).
+    static readonly System.Lazy<(string folder, string output)> StageTwoPlayer = new System.Lazy<(string, string)>(() =>
+    {
+        string folder = ReturningPlayer();
+        string output = HostRun.Run(folder, (FlyTropic + "\n" + SteadyClimb + "\nwait 22s\nstatus\nscreen\nwait 60s\nstatus\ntap GoToMap\nwait 1s\ntap GoToMap\nwait 6s").Split('\n'));
+        return (folder, output);
+    });
 
     // x, y, speed, energy and coins of each status line in Gameplay.
     static float[][] Flight(string output)
@@ -205,5 +234,100 @@ public class FlightTests
         Logic<RotationLogic>(body).Update(Vector3.right, body.velocity, body.velocity.normalized, 1f, 2f);
         Step();
         Assert.True(body.angularVelocity.z < 0f, "a positive input turns clockwise");
+    }
+
+    // A checkpoint passed completes a stage ("Stage complete!", the next at 750 m); the stage reached is the endless
+    // level's, and the map's next visit reveals the challenge level it opens, the first stunt level, unlocked.
+    [Fact]
+    public void CheckpointsCompleteStagesAndTheMapRevealsTheChallengeLevelTheyOpen()
+    {
+        (string folder, string flight) = StageTwoPlayer.Value;
+        Assert.Contains("stage 1", Regex.Match(flight, "state Gameplay.*").Value);
+        Assert.Contains("label promptText: Stage complete!", flight);
+        Assert.Contains("label labelNextTargetNumber: 750 m", flight);
+        Assert.Contains("stage 2", Regex.Match(flight, "state GameOver.*").Value);
+        Assert.DoesNotContain("Exception", flight);
+        string map = HostRun.Run(CopyOf(folder), "wait 4s", "screen");
+        Assert.Contains("button Tropic_Stunt1", map);
+        Assert.Contains("stars Tropic_Stunt1: 0 of 3", map);
+    }
+
+    const string PlayStunt1 = "wait 4s\ntap Tropic_Stunt1\nwait 2s\ntap playButton\nwait 2s\ntap BirdCard_Franky\nwait 2s\ntap Continue\nwait 3s";
+
+    // The first stunt level's goals: the finish line, its four coins (the last low over the ground) and 40 seconds.
+    // A steady climb takes three coins and finishes in 26 seconds: two stars of three, on the results and the map.
+    [Fact]
+    public void AStuntLevelsStarsAreTheGoalsMetAtTheFinishLine()
+    {
+        string output = HostRun.Run(CopyOf(StageTwoPlayer.Value.folder), (PlayStunt1 + "\n" + SteadyClimb + "\nwait 26s\nstatus\nwait 5s\nscreen\ntap GoToMap\nwait 3s\nscreen").Split('\n'));
+        Assert.Contains("state: Finished", output);
+        Assert.Contains("goal CollectAllItems not met 3/4, goal FinishWithinTime met", output);
+        Assert.Contains("star lit: Reach the finish line", output);
+        Assert.Contains("star lit: Time under 00:40.00", output);
+        Assert.Contains("star dark: Collect all coins", output);
+        Assert.Contains("stars Tropic_Stunt1: 2 of 3", output);
+        Assert.DoesNotContain("Exception", output);
+    }
+
+    // Diving into the ground until the bar is empty ends a stunt run; its restart flies the level again at once, on
+    // the same wing (the life spent on the first try).
+    [Fact]
+    public void ACrashedStuntRunIsRetriedWithoutSpendingAnotherWing()
+    {
+        string dives = string.Concat(Enumerable.Repeat("touch move 900 150\nwait 2s\ntouch move 900 450\nwait 1s\n", 6));
+        string output = HostRun.Run(CopyOf(StageTwoPlayer.Value.folder), (PlayStunt1 + "\ntouch down 900 300\n" + dives + "touch up 900 450\nwait 5s\nscreen\n" +
+            "tap Restart\nwait 3s\nstatus\ntouch down 900 300\n" + dives + "touch up 900 450\nwait 5s\nscreen").Split('\n'));
+        Assert.Contains("state: Collided", output);
+        Assert.Contains("[preGameOverPanel]", output);
+        Assert.Contains("state: GameInitialization\nstate: Gameplay", output.Substring(output.IndexOf("state: Collided")));
+        Assert.True(Flight(output)[0][0] < 100f, output);
+        Assert.Equal(2, Regex.Matches(output, "label lifeCount: 4").Count);
+    }
+
+    static string Statuses(int count)
+    {
+        return string.Concat(Enumerable.Repeat("wait 0.5s\nstatus\n", count));
+    }
+
+    static string[] Effects(string output)
+    {
+        return Regex.Matches(output, "state Gameplay.*").Select(m => Regex.Match(m.Value, "effects ([A-Za-z ]+)").Groups[1].Value).ToArray();
+    }
+
+    // Along a steep climb: a shield (7 s), slow motion (8 s of the player's time, the game at a third of its pace, with a
+    // boost), a teleport (a jump ahead), a super magnet (5 s) that pulls in two coins and an energy bubble.
+    [Fact]
+    public void PowerUpsTurnOnTheirEffectsUntilTheirTimeRunsOut()
+    {
+        string output = Run("touch down 900 300\ntouch move 900 450\n" + Statuses(44));
+        float[][] flight = Flight(output);
+        string[] effects = Effects(output);
+        float[] times = Regex.Matches(output, @"state Gameplay.*time ([\d.]+)").Select(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
+        int shield = System.Array.FindIndex(effects, e => e.Contains("Shield"));
+        int slow = System.Array.FindIndex(effects, e => e.Contains("SlowMotion"));
+        int magnet = System.Array.FindIndex(effects, e => e.Contains("SuperMagnet"));
+        Assert.True(shield >= 0 && slow > shield && magnet > slow, output);
+        Assert.Contains("Boost", effects[slow]);
+        Assert.True(times[slow + 1] - times[slow] < 0.25f, "slow motion: " + output);
+        Assert.Contains(Enumerable.Range(slow, magnet - slow), i => flight[i + 1][0] - flight[i][0] > 20f);
+        Assert.DoesNotContain("Shield", effects[magnet + 2]);
+        Assert.True(flight[magnet + 2][4] == flight[magnet][4] + 2 && flight[magnet + 2][3] > flight[magnet][3] + 0.15f, output);
+        Assert.Equal("", effects[magnet + 11]);
+        Assert.DoesNotContain("Exception", output);
+    }
+
+    // A held level flight meets a formation of bombs: the blast throws the bird and confuses its steering, and it
+    // crashes; a shallow dive passes over a poison sprayer; the steep climb's end falls into a black hole.
+    [Fact]
+    public void HazardsThrowPoisonOrSwallowTheBird()
+    {
+        string bomb = Run("touch down 900 300\n" + Statuses(16));
+        Assert.Contains("confused", bomb);
+        Assert.True(Flight(bomb).Last()[3] < 0.8f, bomb);
+        string poison = Run("touch down 900 300\ntouch move 900 280\n" + Statuses(6));
+        Assert.Contains("poisoned", poison);
+        string blackHole = Run("touch down 900 300\ntouch move 900 450\nwait 22s\nstatus\nwait 2s");
+        Assert.Contains("state: Collided\nstate: GameOver", blackHole);
+        Assert.True(Flight(blackHole)[0][3] > 0.5f, "energy left: " + blackHole);
     }
 }
