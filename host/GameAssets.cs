@@ -97,12 +97,13 @@ static class GameAssets
     static EconomyParameters Economy()
     {
         var economy = Asset<EconomyParameters>("EconomyParameters");
-        // The economy's own JSON form, as the server would send it.
+        // The economy's own JSON form, as the server would send it. Tuning: the special skill's first charge costs one
+        // key, what a first flight brings home.
         for (int i = 0; i < PlayableBirds.Length; i++)
         {
             economy.birdParameters.Add(new EconomyParameters.BirdEconomyParameters(new JSONObject(string.Format(
                 "{{\"birdType\":\"{0}\",\"birdPrice\":{1},\"basicParameter\":{{\"upgradeCount\":5,\"pricePoints\":[10,100,250,500,1000]}}," +
-                "\"specialityParameter\":{{\"upgradeCount\":5,\"startingPrice\":2,\"firstIncrement\":1,\"cumulativeIncrement\":1}}}}",
+                "\"specialityParameter\":{{\"upgradeCount\":5,\"startingPrice\":1,\"firstIncrement\":1,\"cumulativeIncrement\":1}}}}",
                 PlayableBirds[i], i == 0 ? 0 : 5 * i))));
         }
         for (int i = 0; i < Worlds.Length; i++)

@@ -269,7 +269,8 @@ static class UserInterface
         Wiring.Serialized(menus.AddComponent<TouchArea>());
         shared = new Dictionary<Type, Component> { { typeof(MenuManager), menuManager } };
         Wiring.Children(menuManager, 1, shared, IsPrefab, Dress);
-        // The panels wait, inactive, until a state shows them; the map and the counters are up from the start.
+        // The panels wait, inactive, until a state shows them; the map and the counters are up from the start, the skill
+        // button (in the gameplay panel) shows itself for a bird with a skill.
         foreach (FieldInfo field in typeof(MenuManager).GetFields())
         {
             object value = field.GetValue(menuManager);
@@ -277,7 +278,7 @@ static class UserInterface
             if (panel != null && !(panel is Transform))
                 shared[panel.GetType()] = panel;
             GameObject panelObject = panel != null ? panel.gameObject : value as GameObject;
-            if (panelObject != null && !(panel is Map3D || panel is ScoreCountersPanel || panel is LifeLevelIndicator))
+            if (panelObject != null && !(panel is Map3D || panel is ScoreCountersPanel || panel is LifeLevelIndicator || panel is SpecialPowerButton))
                 panelObject.SetActive(false);
         }
         foreach (Component panel in new List<Component>(shared.Values))

@@ -330,4 +330,29 @@ public class FlightTests
         Assert.Contains("state: Collided\nstate: GameOver", blackHole);
         Assert.True(Flight(blackHole)[0][3] > 0.5f, "energy left: " + blackHole);
     }
+
+    // A key from the first flight buys Franky's special skill a charge (the Speciality upgrade); the skill button in
+    // flight spends it on Franky's skill, a boost.
+    [Fact]
+    public void TheSpecialitysChargesAreSpentWithTheSkillButton()
+    {
+        string output = HostRun.Run(CopyOf(StageTwoPlayer.Value.folder), ("wait 4s\ntap Tropic\nwait 2s\ntap playButton\nwait 2s\ntap BirdCard_Franky\nwait 2s\n" +
+            "tap UpgradeSpeciality\nwait 1s\nscreen\ntap Continue\nwait 2s\ntouch down 900 300\nwait 1s\nstatus\ntap specialPowerButton\nwait 1s\nstatus").Split('\n'));
+        Assert.Contains("button UpgradeSpeciality: 1", output);
+        string[] flight = Regex.Matches(output, "state Gameplay.*").Select(m => m.Value).ToArray();
+        Assert.Contains("skill 1", flight[0]);
+        Assert.Contains("effects Boost, skill 0", flight[1]);
+        Assert.True(Flight(output)[1][2] > Flight(output)[0][2] + 5f, output);
+    }
+
+    // The settings' sensitivity is the size of the virtual joystick: the same drag up climbs steeper with a small one.
+    [Fact]
+    public void TheSensitivitySettingSizesTheJoystick()
+    {
+        string climb = SteadyClimb + "\nwait 2s\nstatus";
+        float normal = Flight(Run(climb))[0][1];
+        string sensitive = FlyTropic.Replace("tap Tropic", "tap ShowSettings\nwait 1s\nslide Sensitivity 0\ntap CloseSettings\nwait 1s\ntap Tropic");
+        float steep = Flight(HostRun.Run(ReturningPlayer(), (sensitive + "\n" + climb).Split('\n')))[0][1];
+        Assert.True(steep > normal + 10f, normal + " then " + steep);
+    }
 }
