@@ -273,12 +273,14 @@ static class GameAssets
         prefabs.iceCubeContainer = Cubes(IceCubeData.CubeSize, blast, out prefabs.iceCubeSoft, out prefabs.iceCubeSoftEnd, out prefabs.iceCubeHard, out prefabs.iceCubeHardEnd);
         prefabs.pillarCubeContainer = Cubes(PillarCubeData.CubeSize, blast, out prefabs.pillarCubeSoft, out prefabs.pillarCubeSoftEnd, out prefabs.pillarCubeHard, out prefabs.pillarCubeHardEnd);
         prefabs.iceCubeContainer.AddComponent<Rotater>();
+        GameObject element = Poolable<SpriteRenderer>("ParallaxElement", 0);
+        element.GetComponent<SpriteRenderer>().sharedMaterial = new Material((Shader)null) { name = "Sprites-Default" };
         foreach (World world in Worlds)
         {
             var look = Asset<WorldSettings>(world + "Settings");
             look.world = world;
             look.playlistName = world.ToString();
-            look.parallax = Asset<ParallaxDefinition>(world + "Parallax");
+            look.parallax = Parallax(world, element);
             look.groundRendering.wallMaterial = new Material((Shader)null) { name = world + "Wall" };
             look.groundRendering.surfaceMaterial = new Material((Shader)null) { name = world + "Surface" };
             look.groundRendering.surfaceFogMaterial = new Material((Shader)null) { name = world + "Fog" };
@@ -286,6 +288,27 @@ static class GameAssets
             settings.worldSettings.Add(look);
         }
         Resources.Register("Levels/CommonSettings", settings);
+    }
+
+    // A world's background: far mountains and nearer hills, each a row of sprites (a 256 by 128 texture at 100 pixels a
+    // unit), scaled up and raised above the lowest ground under them the further back their layer.
+    static ParallaxDefinition Parallax(World world, GameObject element)
+    {
+        var parallax = Asset<ParallaxDefinition>(world + "Parallax");
+        parallax.elementPrefab = element;
+        parallax.layers = new List<LayerDefinition>();
+        foreach (var layer in new[] { ("Far", 80f), ("Near", 30f) })
+        {
+            var sprite = Sprite.Create(new Texture2D(256, 128), new Rect(0f, 0f, 256f, 128f), new Vector2(0.5f, 0.5f), 100f);
+            sprite.name = world + layer.Item1;
+            parallax.layers.Add(new LayerDefinition
+            {
+                name = layer.Item1,
+                baseTransform = new Vector3(0f, 0f, layer.Item2),
+                elements = new List<ElementDefinition> { new ElementDefinition { sprite = sprite, yRange = new Range(0f, 4f), rightPadding = 2f } }
+            });
+        }
+        return parallax;
     }
 
     // A sign on the ground with its laser, a trigger that reaches far above the ground, across the bird's flight.

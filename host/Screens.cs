@@ -120,6 +120,12 @@ static class Screens
             text.Append(", poisoned");
         text.Append(", skill " + session.specialPowerCount);
         text.Append(string.Format(CultureInfo.InvariantCulture, ", time {0:0.0}", stateManager.TimeSpentInGameSession));
+        // The background's layers: how many of each one's sprites stand behind the level, from where to where.
+        foreach (var layer in Object.FindObjectsOfType<SpriteRenderer>().Where(r => r.name == "Far" || r.name == "Near").GroupBy(r => r.name).OrderBy(g => g.Key))
+        {
+            text.Append(string.Format(CultureInfo.InvariantCulture, ", parallax {0} {1} from {2:0} to {3:0}", layer.Key, layer.Count(),
+                layer.Min(r => r.bounds.min.x), layer.Max(r => r.bounds.max.x)));
+        }
         if (stateManager.SessionParameters.levelIdentifier.levelType == LevelType.Endless)
             text.Append(", stage " + SingletonManager.DistanceTracker.LastStageCompleted);
         foreach (State.GoalTracker goal in stateManager.GoalManager.Trackers)

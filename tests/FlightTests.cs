@@ -355,4 +355,17 @@ public class FlightTests
         float steep = Flight(HostRun.Run(ReturningPlayer(), (sensitive + "\n" + climb).Split('\n')))[0][1];
         Assert.True(steep > normal + 10f, normal + " then " + steep);
     }
+
+    // The world's background, its far and near layers of sprites, is laid out behind the level around the view and
+    // follows the flight; the far layer, deeper, spans more of the level.
+    [Fact]
+    public void TheWorldsParallaxLayersFollowTheFlight()
+    {
+        string output = Run(SteadyClimb + "\nwait 1s\nstatus\nwait 8s\nstatus");
+        float[][] spans = Regex.Matches(output, @"parallax (?:Far|Near) \d+ from ([-\d]+) to ([-\d]+)")
+            .Select(m => new[] { float.Parse(m.Groups[1].Value), float.Parse(m.Groups[2].Value) }).ToArray();
+        Assert.Equal(4, spans.Length);
+        Assert.True(spans[0][1] - spans[0][0] > spans[1][1] - spans[1][0], output);
+        Assert.True(spans[2][0] > spans[0][0] + 100f && spans[3][0] > spans[1][0] + 100f, output);
+    }
 }
