@@ -368,4 +368,137 @@ public class FlightTests
         Assert.True(spans[0][1] - spans[0][0] > spans[1][1] - spans[1][0], output);
         Assert.True(spans[2][0] > spans[0][0] + 100f && spans[3][0] > spans[1][0] + 100f, output);
     }
+
+    // A power's course: it fades in (activation), is fully on, sounds its alarm before the end and fades out (deactivation).
+    class Power : AbstractEffectLogic
+    {
+        public readonly System.Collections.Generic.List<string> steps = new System.Collections.Generic.List<string>();
+        public Power() : base(5f, 1f, 2f, 1f) { }
+        protected override void Initialized() { steps.Add("on"); }
+        protected override void Restarted() { steps.Add("again"); }
+        protected override void Activating(float alpha) { }
+        protected override void Activated() { steps.Add("full"); }
+        protected override void Alarm(float alpha) { }
+        protected override void AlarmEnded() { steps.Add("alarm over"); }
+        protected override void Deactivating(float alpha) { }
+        protected override void Expired() { steps.Add("off"); }
+    }
+
+    // Runs the power for the seconds given; the steps it took, each with the second it came at.
+    static string During(Power power, float seconds)
+    {
+        var steps = new System.Text.StringBuilder();
+        for (int frame = 0; frame < Mathf.RoundToInt(seconds / EngineHost.FrameDuration) && !power.expired; frame++)
+        {
+            int before = power.steps.Count;
+            EngineHost.Frame();
+            ((IEffectLogic)power).Update();
+            for (int i = before; i < power.steps.Count; i++)
+                steps.Append(power.steps[i] + " " + ((frame + 1) * EngineHost.FrameDuration).ToString("0.0", CultureInfo.InvariantCulture) + "; ");
+        }
+        return steps.ToString();
+    }
+
+    // A 5 second power: full after its 1 second fade in, its 2 second alarm ends a second before it goes off at 5 s.
+    // Collected again during the alarm it is fully on again for 5 more seconds; a crash ends it at once.
+    [Fact]
+    public void APowerRunsItsTimeAndStartsOverWhenCollectedAgainButACrashEndsIt()
+    {
+        EngineHost.Reset();
+        var power = new Power();
+        ((IEffectLogic)power).Initialize(null, null);
+        Assert.Equal("full 1.0; alarm over 4.0; off 5.0; ", During(power, 10f));
+        Assert.True(power.expired);
+
+        power = new Power();
+        ((IEffectLogic)power).Initialize(null, null);
+        During(power, 3.5f);
+        ((IEffectLogic)power).Restart();
+        Assert.Equal(1f, power.relativeTimeLeft);
+        Assert.Equal("alarm over 4.0; off 5.0; ", During(power, 10f));
+
+        power = new Power();
+        ((IEffectLogic)power).Initialize(null, null);
+        During(power, 2f);
+        ((IEffectLogic)power).OnCollision();
+        Assert.True(power.expired);
+        Assert.Equal("off", power.steps.Last());
+    }
+
+    static LevelInstance LevelResource(string name, LevelType type, World world, params GoalDefinition[] goals)
+    {
+        var level = new GameObject(name).AddComponent<LevelInstance>();
+        level.levelParameters.levelName = name;
+        level.levelParameters.levelType = type;
+        level.levelParameters.world = world;
+        level.levelParameters.mission = new LevelMissionDefinition { goals = goals };
+        Resources.Register("Levels/" + name, level.gameObject);
+        LevelManager.GetLevelIdentifier(name);
+        return level;
+    }
+
+    // The stars of a stunt run are its goals met when it reaches the finish line: the finish line itself, and a goal to
+    // avoid something is met until the bird hits it (a hazard that the shield bursts does not count, nor other items).
+    [Fact]
+    public void TheStarsAreTheGoalsMetWhenTheFinishLineIsReached()
+    {
+        EngineHost.Reset();
+        Application.isPlaying = false;
+        LevelInstance level = LevelResource("GoalsStunt", LevelType.Stunt, World.Tropic,
+            new GoalDefinition { type = GoalType.ReachFinishLine }, new GoalDefinition { type = GoalType.AvoidGround },
+            new GoalDefinition { type = GoalType.AvoidAllHazards }, new GoalDefinition { type = GoalType.AvoidAllItems, itemType = BandAidType.Balloon });
+        var goals = new State.GoalManager();
+        goals.InitializeTrackers(level);
+        goals.TrackHazard(Hazard.Type.Airbomb, false);
+        goals.TrackCollection(AbstractCollectible.Type.Coin);
+        goals.RecordAchievedGoals();
+        Assert.Equal(4, goals.AchievedGoals.Count);
+
+        goals.TrackCollection(AbstractCollectible.Type.Balloon);
+        goals.RecordAchievedGoals();
+        Assert.Equal(new[] { GoalType.ReachFinishLine, GoalType.AvoidGround, GoalType.AvoidAllHazards }, goals.AchievedGoals.Select(g => g.type));
+        goals.TrackGroundCollision();
+        goals.TrackHazard(Hazard.Type.Bush, true);
+        goals.RecordAchievedGoals();
+        Assert.Equal(new[] { GoalType.ReachFinishLine }, goals.AchievedGoals.Select(g => g.type));
+    }
+
+    // A world whose endless level has checkpoints at 400 and 600 m (then every 200 m) and three challenge levels:
+    // stage n is reached at the n-th checkpoint; a stunt level asks for the stage of its place among the stunt levels.
+    [Fact]
+    public void AStageIsReachedAtItsCheckpointAndEachStuntLevelAsksForOne()
+    {
+        EngineHost.Reset();
+        Application.isPlaying = false;
+        LevelInstance endless = LevelResource("StagesEndless", LevelType.Endless, World.Desert);
+        endless.levelParameters.checkpointPositions.AddRange(new[] { 400, 600 });
+        var challenges = new[] { LevelResource("StagesStunt1", LevelType.Stunt, World.Desert), LevelResource("StagesRace1", LevelType.Racing, World.Desert),
+            LevelResource("StagesStunt2", LevelType.Stunt, World.Desert) };
+        var map = new MapData();
+        map.levels = new System.Collections.Generic.List<MapData.MapArea> { new MapData.MapArea
+        {
+            mainLevel = new MapData.MapLocationParameters { levelName = "StagesEndless" },
+            stuntLevels = challenges.Select(c => new MapData.MapLocationParameters { levelName = c.levelParameters.levelName }).ToList()
+        } };
+        map.Initialize();
+        var economy = new EconomyParameters { birdParameters = new System.Collections.Generic.List<EconomyParameters.BirdEconomyParameters>() };
+        economy.levelParameters = new System.Collections.Generic.List<EconomyParameters.LevelEconomyParameters> { new EconomyParameters.LevelEconomyParameters(new JSONObject(
+            "{\"world\":\"Desert\",\"priceEndlessLevel\":0,\"xpLevelToUnlockEndlessLevel\":0,\"initialTargetDistance\":400,\"targetIncreaseDistance\":200}")) };
+        var holder = new GameObject("StateManager");
+        holder.SetActive(false);
+        var stateManager = holder.AddComponent<State.StateManager>();
+        stateManager.economyParameters = economy;
+        stateManager.mapDataParameters = map;
+        ConfigurationManager.Load(stateManager);
+
+        Assert.Equal(new[] { 0f, 400f, 600f, 800f, 1000f }, Enumerable.Range(0, 5).Select(stage => CheckpointCalculator.GetStageDistance(World.Desert, stage)));
+        var stages = new CheckpointCalculator(endless.levelParameters.Identifier);
+        Assert.Equal(400f, stages.Reset(450f, endless.levelParameters.Identifier));
+        Assert.Equal(1, stages.currentStage);
+        Assert.Equal(600f, stages.checkpointDistance);
+        LevelUnlockRequirements second = map.GetUnlockRequirements(challenges[2].levelParameters.Identifier);
+        Assert.Equal(400f, map.GetUnlockRequirements(challenges[0].levelParameters.Identifier).requiredDistanceInEndlessLevel);
+        Assert.Equal(600f, second.requiredDistanceInEndlessLevel);
+        Assert.Equal(1, second.requiredStarsInStuntLevels);
+    }
 }
