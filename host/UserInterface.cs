@@ -288,6 +288,7 @@ static class UserInterface
         foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>(true))
             Wiring.Children(behaviour, 1, shared, IsPrefab, Dress);
         PlaceButtons(menuManager);
+        menuManager.specialPowerButton.transform.parent = menuManager.gameplayPanel.specialSkillLeftPosition;
         // Each world's island on the map, under the clouds that part when its endless level is revealed.
         foreach (Generation.World world in GameAssets.Worlds)
         {
@@ -298,6 +299,7 @@ static class UserInterface
         }
         // The ghosts' name label's font, whose atlas the game copies for each ghost.
         menuManager.replayBirdUserInterface.replayBirdNamePrefab.GetComponent<UILabel>().trueTypeFont = new Font { name = "ReplayBirdNames" };
+        menuManager.playerNamePrefab.GetComponent<UILabel>().trueTypeFont = new Font { name = "PlayerName" };
         // The panels' items that their panel shows or hides together.
         foreach (MapEndlessLevelPanel panel in root.GetComponentsInChildren<MapEndlessLevelPanel>(true))
         {

@@ -284,6 +284,24 @@ public class FlightTests
         Assert.Equal(2, Regex.Matches(output, "label lifeCount: 4").Count);
     }
 
+    // The server's client configuration gives the first race its trophies (for 40, 30 and 25 seconds): the race, revealed
+    // by the second stage after the first stunt level, is unlocked on the map and flown in 27.7 s, two trophies.
+    [Fact]
+    public void ARaceWinsTheTrophiesOfTheTimesItBeats()
+    {
+        string folder = CopyOf(StageTwoPlayer.Value.folder);
+        System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "server", "clientConfig.json"),
+            "{\"raceConfigurations\":[{\"level\":\"Tropic_Race1\",\"trophies\":[{\"time\":40,\"xp\":50},{\"time\":30,\"xp\":100},{\"time\":25,\"xp\":200}]}]}");
+        HostRun.Run(folder, "wait 4s");
+        string output = HostRun.Run(folder, ("wait 4s\ntap Tropic_Race1\nwait 2s\ntap unlockButton\nwait 3s\ntap Tropic_Race1\nwait 2s\ntap playButton\nwait 2s\n" +
+            "tap BirdCard_Franky\nwait 2s\ntap Continue\nwait 3s\n" + SteadyClimb + "\nwait 32s\nscreen\ntap GoToMap\nwait 3s\nscreen").Split('\n'));
+        Assert.Contains("state: Finished", output);
+        Assert.Contains("label timeLabel: 00:27.", output);
+        Assert.Contains("label helperText: You won a trophy!", output);
+        Assert.Contains("button Tropic_Race1: 2", output);
+        Assert.DoesNotContain("Exception", output);
+    }
+
     static string Statuses(int count)
     {
         return string.Concat(Enumerable.Repeat("wait 0.5s\nstatus\n", count));
