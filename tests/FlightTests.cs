@@ -507,7 +507,9 @@ public class FlightTests
         var stateManager = holder.AddComponent<State.StateManager>();
         stateManager.economyParameters = economy;
         stateManager.mapDataParameters = map;
+        bool verbose = GoogleAnalyticsHelper.Verbose;
         ConfigurationManager.Load(stateManager);
+        GoogleAnalyticsHelper.Verbose = verbose;
 
         Assert.Equal(new[] { 0f, 400f, 600f, 800f, 1000f }, Enumerable.Range(0, 5).Select(stage => CheckpointCalculator.GetStageDistance(World.Desert, stage)));
         var stages = new CheckpointCalculator(endless.levelParameters.Identifier);
