@@ -363,6 +363,17 @@ public class FlightTests
         Assert.True(Flight(output)[1][2] > Flight(output)[0][2] + 5f, output);
     }
 
+    // A drag far back behind the bird is a smart turn: the bird turns round over its back, up, away from the ground
+    // below, and flies back.
+    [Fact]
+    public void DraggingFarBackTurnsTheBirdRoundAwayFromTheGround()
+    {
+        float[][] flight = Flight(Run(SteadyClimb + "\nwait 6s\nstatus\ntouch move 500 330\n" + Statuses(8)));
+        Assert.True(flight.Max(f => f[1]) > flight[0][1] + 10f);
+        Assert.True(flight.Last()[0] < flight.Max(f => f[0]) - 30f);
+        Assert.True(flight.Last()[3] > flight[0][3] - 0.15f, "no ground hit");
+    }
+
     // The settings' sensitivity is the size of the virtual joystick: the same drag up climbs steeper with a small one.
     [Fact]
     public void TheSensitivitySettingSizesTheJoystick()
