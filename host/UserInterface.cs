@@ -297,6 +297,7 @@ static class UserInterface
             panel.unlockButton.transform.parent = panel.levelLockedItems.transform;
         foreach (MapRaceLevelPanel panel in root.GetComponentsInChildren<MapRaceLevelPanel>(true))
             panel.unlockButton.transform.parent = panel.levelLockedItems.transform;
+        LifeStatus(menuManager.lifeStatusPanel);
         // The menus sit apart from the levels, on the UI layer, with the map's icons on theirs; the UI camera faces
         // away from the widgets, whose places on the screen are not laid out here, so that a touch meant for the map
         // does not land on them.
@@ -334,6 +335,23 @@ static class UserInterface
         menus.gameOverPanel.stuntRestartNavigationButton.AddComponent<GameEventButton>().eventType = GameEventType.Restart;
         menus.gameOverPanel.filmPlayButton.AddComponent<GameEventButton>().eventType = GameEventType.PlayBackVideo;
         EventButtons(menus.preGameOverPanel.gameObject, GameEventType.PlayBackVideo, GameEventType.GoToMap, GameEventType.Restart);
+    }
+
+    // The wings panel: the video offer with its button, the refill with its countdown, the full-wings text (anchored)
+    // and the wing indicator on its widget.
+    static void LifeStatus(LifeStatusPanel panel)
+    {
+        panel.watchAdButton.transform.parent = panel.videoAdsElements.transform;
+        panel.adRewardLabel.transform.parent = panel.videoAdsElements.transform;
+        panel.refillButton.transform.parent = panel.notFullLifesElements.transform;
+        panel.timeToNextCountLabel.transform.parent = panel.notFullLifesElements.transform;
+        var fullText = new GameObject("FullText");
+        fullText.transform.parent = panel.fullLifesElements.transform;
+        fullText.AddComponent<UIAnchor>();
+        var indicator = new GameObject("LifeIndicator");
+        indicator.transform.parent = panel.transform;
+        indicator.AddComponent<UISprite>();
+        panel.lifeIndicatorTween.transform.parent = indicator.transform;
     }
 
     // The settings: sensitivity, the skill button's side, the Google Play sign-in, the sign-in platforms, the language

@@ -101,4 +101,22 @@ public class MenuTests
         Assert.Contains("[creditsPanel]", screens[1]);
         Assert.DoesNotContain("[creditsPanel]", screens[2]);
     }
+
+    // After a first flight past 250 experience, each flight costs a wing; out of wings, a video gives two.
+    [Fact]
+    public void FlightsSpendWingsAndAVideoGivesMoreWhenTheyRunOut()
+    {
+        string folder = ReturningPlayer();
+        Run(folder, OpenTropic + "\ntap playButton\nwait 2s\ntap BirdCard_Franky\nwait 2s\ntap Continue\nwait 75\nwait 5s\ntap dialogButton\nwait 1s\n" +
+            "tap dialogButton\nwait 2s\ntouch down 900 300\nwait 3s\ntouch move 900 450\nwait 2s\ntouch up 900 450\nwait 45s\nstatus");
+        const string Flight = "wait 5s\ntap Tropic\nwait 2s\ntap playButton\nwait 2s\ntap BirdCard_Franky\nwait 2s\ntap Continue\nwait 3s\npause\nwait 5\ntap GoToMap\nwait 2s\n";
+        string output = Run(folder, "wait 2s\nscreen\n" + Flight + "screen\n" + Flight + Flight + Flight + Flight +
+            "wait 5s\ntap Tropic\nwait 2s\ntap playButton\nwait 2s\ntap BirdCard_Franky\nwait 2s\ntap Continue\nwait 30\nscreen\ntap watchAdButton\nwait 3s\nscreen");
+        Assert.Contains("label lifeCount: 5", output);
+        Assert.Contains("label lifeCount: 4", output);
+        Assert.Contains("label titleLabel: Out of wings!", output);
+        string afterVideo = output.Substring(output.LastIndexOf("Out of wings!"));
+        Assert.Contains("label titleLabel: Next wing in", afterVideo);
+        Assert.Contains("label lifeCount: 2", afterVideo);
+    }
 }
