@@ -14,7 +14,16 @@ static class HostRun
 
     public static string Run(string dataFolder, params string[] commands)
     {
-        var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" \"" + dataFolder + "\"")
+        return RunWith(dataFolder, new string[0], commands);
+    }
+
+    // With the start's options too (--server SERVER_FOLDER, --player PLAYER).
+    public static string RunWith(string dataFolder, string[] options, params string[] commands)
+    {
+        string arguments = "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" \"" + dataFolder + "\"";
+        foreach (string option in options)
+            arguments += " \"" + option + "\"";
+        var start = new ProcessStartInfo("dotnet", arguments)
         {
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
