@@ -179,7 +179,7 @@ static class GameAssets
         parameters.levelName = name;
         parameters.world = world;
         parameters.levelType = type;
-        parameters.version = 1;
+        parameters.version = GameProgress.LevelVersionJune2015;
         parameters.seed = seed;
         parameters.mission = new LevelMissionDefinition { goals = goals };
         parameters.energyParameters.enabled = parameters.keyParameters.enabled = parameters.boostParameters.enabled = true;

@@ -21,6 +21,10 @@ static class Screens
             if (panel != null && panel.activeInHierarchy)
                 yield return panel;
         }
+        // The names over the ghosts and race opponents.
+        GameObject names = menuManager.replayBirdUserInterface.replayBirdNameContainer;
+        if (names != null && names.activeInHierarchy && names.GetComponentInChildren<UILabel>() != null)
+            yield return names;
     }
 
     public static string Describe()

@@ -28,7 +28,7 @@ static class UserInterface
         DialogButtons("UI/GiveFeedback", CommonAction.Action.Yes_OK, CommonAction.Action.No_Cancel, CommonAction.Action.Never);
         GameObject chooser = DialogButtons("UI/ProfileChooserContent");
         var panel = chooser.AddComponent<ProfileChooserPanel>();
-        Wiring.Children(panel, 2, null, IsPrefab, Dress);
+        Wiring.Children(panel, 3, null, IsPrefab, Dress);
         DialogButton(panel.currentProfileChooser.gameObject, CommonAction.Action.SelectCurrentProfile);
         DialogButton(panel.otherProfileChooser.gameObject, CommonAction.Action.SelectOtherProfile);
         EngineHost.CreatingAssets = false;
@@ -67,6 +67,7 @@ static class UserInterface
         { typeof(MapRankingButton), new[] { typeof(UILabel), typeof(TextHandler) } },
         { typeof(PressedArea), new[] { typeof(UITexture) } },
         { typeof(SpecialPowerButton), new[] { typeof(BoxCollider), typeof(UIPanel) } },
+        { typeof(MapRacingLevelIcon), new[] { typeof(UIPanel) } },
         { typeof(LightweightFireworks), new[] { typeof(MeshFilter), typeof(MeshRenderer) } },
     };
 
@@ -298,6 +299,7 @@ static class UserInterface
         foreach (MapRaceLevelPanel panel in root.GetComponentsInChildren<MapRaceLevelPanel>(true))
             panel.unlockButton.transform.parent = panel.levelLockedItems.transform;
         LifeStatus(menuManager.lifeStatusPanel);
+        menuManager.dialogs.bigDialogAnchor.transform.parent = menuManager.dialogs.bigDialog.transform;
         // The menus sit apart from the levels, on the UI layer, with the map's icons on theirs; the UI camera faces
         // away from the widgets, whose places on the screen are not laid out here, so that a touch meant for the map
         // does not land on them.
