@@ -286,8 +286,9 @@ static class UserInterface
         foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>(true))
             Wiring.Children(behaviour, 1, shared, IsPrefab, Dress);
         PlaceButtons(menuManager);
-        // The ghosts' name label's font, whose atlas the game copies for each ghost.
+        // The fonts of the names over the ghosts and over the player in a race, whose atlas the game copies.
         menuManager.replayBirdUserInterface.replayBirdNamePrefab.GetComponent<UILabel>().trueTypeFont = new Font { name = "ReplayBirdNames" };
+        menuManager.playerNamePrefab.GetComponent<UILabel>().trueTypeFont = new Font { name = "PlayerName" };
         // The panels' items that their panel shows or hides together.
         foreach (MapEndlessLevelPanel panel in root.GetComponentsInChildren<MapEndlessLevelPanel>(true))
         {

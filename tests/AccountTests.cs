@@ -60,10 +60,10 @@ public class AccountTests
     // A race as the replay recorder leaves it: the bird, the level and the snapshots of its flight.
     static OwnFlightData Race(float seconds, int trophies)
     {
-        var replay = new ReplayManager.Replay(BirdType.Franky, new LevelIdentifier("Tropic_Race1", 1, LevelType.Racing, World.Tropic));
+        var replay = new ReplayManager.Replay(BirdType.Franky, new LevelIdentifier("Tropic_Race1", GameProgress.LevelVersionJune2015, LevelType.Racing, World.Tropic));
         for (int i = 0; i < 5; i++)
             replay.AddSnapshot(new ReplayManager.ReplaySnapshot(i * seconds / 4, new UnityEngine.Vector2(i * 50f, 30f), new UnityEngine.Vector2(20f, 0f), 0f));
-        return OwnFlightData.RacingLevel(1, seconds, trophies, Convert.ToBase64String(replay.Serialize()), BirdType.Franky);
+        return OwnFlightData.RacingLevel(GameProgress.LevelVersionJune2015, seconds, trophies, Convert.ToBase64String(replay.Serialize()), BirdType.Franky);
     }
 
     // The account on the server that the local player signs in to.
@@ -149,9 +149,12 @@ public class AccountTests
         string bob = Player("bob");
         Flown(bob, "Tropic_Race1", Race(44f, 3), 600);
 
-        string output = Run(bob, "bob", BuyTropic + "\ntap Tropic_Race1\nwait 2s\nscreen");
+        string output = Run(bob, "bob", BuyTropic + "\ntap Tropic_Race1\nwait 2s\nscreen\ntap playButton\nwait 2s\ntap BirdCard_Franky\nwait 2s\ntap Continue\nwait 3s\nscreen\nstatus");
         Assert.Contains("label trophiesAmount: 3", output);
         Assert.Contains("label statusText: You are 2nd in the world!", output);
+        Assert.Contains("state: Gameplay", output);
+        Assert.Contains("[replayBirdNameContainer]", output);
+        Assert.Contains("label replayBirdNamePrefab(Clone): alice", output);
     }
 
     [Fact]
@@ -241,7 +244,7 @@ public class AccountTests
     [Fact]
     public void RaceOpponentsRankByTime()
     {
-        var level = new LevelIdentifier("Tropic_Race1", 1, LevelType.Racing, World.Tropic);
+        var level = new LevelIdentifier("Tropic_Race1", GameProgress.LevelVersionJune2015, LevelType.Racing, World.Tropic);
         var race = new RaceScores();
         race.UpdateFromJson(level.levelName, new JSONObject("{\"flights\":[" + FlightJson("bob", OwnFlightData.RacingScore(50f)) + ","
             + FlightJson("alice", OwnFlightData.RacingScore(42.5f)) + "," + FlightJson("carol", 0) + "],\"ranking\":{\"position\":2,\"total\":3}}"));
