@@ -125,16 +125,21 @@ public class AccountTests
         Assert.Equal(600, (int)Account("alice").GetField("progress").GetField("experience").n);
     }
 
+    // From the map, a flight of the Tropic level that climbs, then glides until the bird's energy runs out.
+    const string FlyTropic = "\ntap Tropic\nwait 2s\ntap playButton\nwait 2s\ntap BirdCard_Franky\nwait 2s\ntap Continue\nwait 75\nwait 5s\n" +
+        "tap dialogButton\nwait 1s\ntap dialogButton\nwait 2s\ntouch down 900 300\nwait 3s\ntouch move 900 450\nwait 2s\ntouch up 900 450\nwait 45s\nwait 5s";
+
     [Fact]
-    public void FriendsScoresShowOnTheMap()
+    public void FriendsScoresShowOnTheMapAndOnTheGameOverPanel()
     {
         string alice = Player("alice");
-        Flown(alice, "Tropic_Endless", Tropic(250f), 600);
+        Run(alice, "alice", BuyTropic + FlyTropic);
         Run(alice, "alice", "wait 60");
 
-        string output = Run(Player("bob"), "bob", BuyTropic + "\ntap Tropic\nwait 2s\nscreen");
-        Assert.Contains("label friendName: ALICE", output);
-        Assert.Contains("label distance: 250 m", output);
+        string output = Run(Player("bob"), "bob", BuyTropic + "\ntap Tropic\nwait 2s\nscreen" + FlyTropic + "\nscreen");
+        string[] screens = output.Split(new[] { "[gameOverPanel]" }, StringSplitOptions.None);
+        Assert.Contains("label friendName: ALICE", screens[0]);
+        Assert.Contains("label friendName: ALICE", screens[1]);
         Assert.DoesNotContain("Exception", output);
     }
 
