@@ -20,10 +20,12 @@ public class DailyRewardManager : ISerializeJSON<DailyRewardManager>
 		Deserialize(jsonObject);
 	}
 
+	// Only the map and the bird selection show the reward; elsewhere it waits for them.
 	public bool ShouldShowDailyReward()
 	{
 		long? now = SingletonManager.TimeManager.ApproximateTimeSinceEpoch;
-		if (!rewardEnabled || !now.HasValue || now.Value / SecondsPerDay <= lastRewardDay)
+		State.StateId state = SingletonManager.StateManager.StateId;
+		if (!rewardEnabled || !now.HasValue || now.Value / SecondsPerDay <= lastRewardDay || (state != State.StateId.Map && state != State.StateId.BirdSelection))
 			return false;
 
 		lastRewardDay = now.Value / SecondsPerDay;

@@ -119,4 +119,16 @@ public class MenuTests
         Assert.Contains("label titleLabel: Next wing in", afterVideo);
         Assert.Contains("label lifeCount: 2", afterVideo);
     }
+
+    [Fact]
+    public void TheDailyRewardIsOfferedOnceADayWhenTheServerEnablesIt()
+    {
+        string server = HostRun.NewDataFolder();
+        File.WriteAllText(Path.Combine(server, "clientConfig.json"), "{\"dailyRewardConfiguration\": {}}");
+        string[] options = { "--server", server };
+        string folder = HostRun.NewDataFolder();
+        HostRun.RunWith(folder, options, "wait 60");
+        Assert.Contains("[dailyRewardPanel]", HostRun.RunWith(folder, options, "wait 3s", "screen"));
+        Assert.DoesNotContain("[dailyRewardPanel]", HostRun.RunWith(folder, options, "wait 3s", "screen"));
+    }
 }
