@@ -160,7 +160,8 @@ class GameHost
             Console.WriteLine("nothing to tap: " + name);
             return;
         }
-        // NGUI keeps a touch on its widgets to itself; one on the 3D map reaches the map's camera too.
+        // NGUI keeps a touch on its widgets to itself; one on the 3D map reaches the map's camera too, and Unity sends
+        // the collider under it OnMouseUpAsButton.
         MapCamera mapCamera = target.GetComponentInParent<Map3D>() != null ? SingletonManager.StateManager.MenuManager.map3D.mapCamera : null;
         Vector3 point = mapCamera != null ? mapCamera.CachedCamera.WorldToScreenPoint(target.transform.position) : Vector3.zero;
         if (mapCamera != null)
@@ -170,6 +171,8 @@ class GameHost
         Frame();
         target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
         target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        if (mapCamera != null)
+            target.SendMessage("OnMouseUpAsButton", SendMessageOptions.DontRequireReceiver);
         UICamera.currentTouchID = -1;
         if (mapCamera != null)
             Touch("up", point.x, point.y);

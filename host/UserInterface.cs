@@ -13,6 +13,7 @@ static class UserInterface
     public static void Register()
     {
         DialogContents();
+        MapBottle();
         EngineHost.RegisterLevel("_UI", BuildUi);
         EngineHost.RegisterLevel("_Gameplay", () => { });
     }
@@ -31,6 +32,21 @@ static class UserInterface
         Wiring.Children(panel, 3, null, IsPrefab, Dress);
         DialogButton(panel.currentProfileChooser.gameObject, CommonAction.Action.SelectCurrentProfile);
         DialogButton(panel.otherProfileChooser.gameObject, CommonAction.Action.SelectOtherProfile);
+        EngineHost.CreatingAssets = false;
+    }
+
+    // The bottle that drifts onto the map (Resources "MapBottle"): tapped, it gives coins or keys.
+    static void MapBottle()
+    {
+        EngineHost.CreatingAssets = true;
+        var bottle = new GameObject("MapBottle") { layer = LayerMask.NameToLayer("MapIconsLayer") };
+        bottle.AddComponent<BoxCollider>();
+        var mapBottle = bottle.AddComponent<MapBottle>();
+        mapBottle.bottleSprite = new GameObject("bottleSprite");
+        mapBottle.bottleSprite.transform.parent = bottle.transform;
+        mapBottle.bottleSprite.AddComponent<UISprite>();
+        mapBottle.bottleSprite.AddComponent<TweenPosition>().style = UITweener.Style.Loop;
+        Resources.Register("MapBottle", bottle);
         EngineHost.CreatingAssets = false;
     }
 
@@ -301,6 +317,8 @@ static class UserInterface
             panel.unlockButton.transform.parent = panel.levelLockedItems.transform;
         LifeStatus(menuManager.lifeStatusPanel);
         menuManager.dialogs.bigDialogAnchor.transform.parent = menuManager.dialogs.bigDialog.transform;
+        // Where bottles may land: the first island's part of the map.
+        menuManager.map3D.bottlePositions.AddRange(new[] { new Vector3(10f, 0f, 10f), new Vector3(30f, 0f, 20f), new Vector3(50f, 0f, 40f), new Vector3(70f, 0f, 60f) });
         // The menus sit apart from the levels, on the UI layer, with the map's icons on theirs; the UI camera faces
         // away from the widgets, whose places on the screen are not laid out here, so that a touch meant for the map
         // does not land on them.

@@ -131,4 +131,24 @@ public class MenuTests
         Assert.Contains("[dailyRewardPanel]", HostRun.RunWith(folder, options, "wait 3s", "screen"));
         Assert.DoesNotContain("[dailyRewardPanel]", HostRun.RunWith(folder, options, "wait 3s", "screen"));
     }
+
+    // With the server's bottle settings, bottles come onto the map over time (one a second here); one tapped gives coins or keys.
+    [Fact]
+    public void BottlesComeOntoTheMapOverTimeAndGiveCoinsOrKeys()
+    {
+        string server = HostRun.NewDataFolder();
+        File.WriteAllText(Path.Combine(server, "clientConfig.json"), "{\"bottlesConfiguration\": {\"bottleGenerationTime\": 1, \"maxBottlesInMap\": 3, " +
+            "\"meanKeysPerDay\": 86400, \"maxKeysPerBottle\": 3, \"minKeysPerBottle\": 1, \"keysRewardProbability\": 0.5, \"coinsPerXpLevel\": 10}}");
+        string[] options = { "--server", server };
+        string folder = HostRun.NewDataFolder();
+        HostRun.RunWith(folder, options, "wait 60");
+        HostRun.RunWith(folder, options, "wait 3s", "tap dialogButton", "wait 3s", "tap buyLevelButton", "wait 3s");
+        System.Threading.Thread.Sleep(2000);
+        string output = HostRun.RunWith(folder, options, "wait 3s", "tap Tropic", "wait 2s", "tap playButton", "wait 2s", "tap GoToMap", "wait 3s",
+            "screen", "status", "tap MapBottle(Clone)", "wait 3s", "status");
+        Assert.Contains("button MapBottle(Clone)", output);
+        MatchCollection statuses = Regex.Matches(output, @"coins (\d+), keys (\d+)");
+        Assert.True(int.Parse(statuses[1].Groups[1].Value) + int.Parse(statuses[1].Groups[2].Value) > int.Parse(statuses[0].Groups[1].Value), output);
+        Assert.DoesNotContain("Exception", output);
+    }
 }
