@@ -344,6 +344,7 @@ static class UserInterface
         }
         EventButtons(menus.upgradePanel.gameObject, GameEventType.SelectBird, GameEventType.GoToMap, GameEventType.OpenShop, GameEventType.Continue);
         EventButtons(menus.mapPanel.gameObject, GameEventType.ShowSettings, GameEventType.OpenShop);
+        menus.mapPanel.gameObject.AddComponent<TimeLimitedOffer>();
         Settings(menus.settingsPanel.GetComponent<SettingsPanel>());
         EventButtons(menus.creditsPanel, GameEventType.HideCredits);
         menus.creditsPanel.AddComponent<UIPanel>().depth = 2;

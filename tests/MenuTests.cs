@@ -151,4 +151,25 @@ public class MenuTests
         Assert.True(int.Parse(statuses[1].Groups[1].Value) + int.Parse(statuses[1].Groups[2].Value) > int.Parse(statuses[0].Groups[1].Value), output);
         Assert.DoesNotContain("Exception", output);
     }
+
+    // Keys from bottles buy two more birds; with three birds the map offers the new-user offer for a limited time.
+    [Fact]
+    public void BirdsBoughtWithKeysAndThenATimeLimitedOffer()
+    {
+        string server = HostRun.NewDataFolder();
+        File.WriteAllText(Path.Combine(server, "clientConfig.json"), "{\"bottlesConfiguration\": {\"bottleGenerationTime\": 1, \"maxBottlesInMap\": 3, " +
+            "\"meanKeysPerDay\": 777600, \"maxKeysPerBottle\": 10, \"minKeysPerBottle\": 8, \"keysRewardProbability\": 1, \"coinsPerXpLevel\": 10}}");
+        string[] options = { "--server", server };
+        string folder = HostRun.NewDataFolder();
+        HostRun.RunWith(folder, options, "wait 60");
+        HostRun.RunWith(folder, options, "wait 3s", "tap dialogButton", "wait 3s", "tap buyLevelButton", "wait 3s");
+        System.Threading.Thread.Sleep(3500);
+        string output = HostRun.RunWith(folder, options, "wait 3s", "tap Tropic", "wait 2s", "tap playButton", "wait 2s", "tap GoToMap", "wait 3s",
+            "tap MapBottle(Clone)", "wait 3s", "tap MapBottle(Clone)", "wait 3s", "tap MapBottle(Clone)", "wait 3s", "status", "tap Tropic", "wait 2s",
+            "tap playButton", "wait 2s", "tap BirdCard_Frida", "wait 2s", "tap BirdCard_Brainy", "wait 2s", "status", "tap GoToMap", "wait 3s", "screen");
+        MatchCollection keys = Regex.Matches(output, @"keys (\d+)\n");
+        Assert.Equal(15, int.Parse(keys[0].Groups[1].Value) - int.Parse(keys[1].Groups[1].Value));
+        Assert.Matches(@"button limitedOfferPanel: \$4\.99 \| 45000 coins and 50 keys \| 2\d:\d\d:\d\d", output);
+        Assert.DoesNotContain("Exception", output);
+    }
 }
