@@ -13,6 +13,7 @@ static class UserInterface
     public static void Register()
     {
         DialogContents();
+        MapBottle();
         EngineHost.RegisterLevel("_UI", BuildUi);
         EngineHost.RegisterLevel("_Gameplay", () => { });
     }
@@ -28,9 +29,24 @@ static class UserInterface
         DialogButtons("UI/GiveFeedback", CommonAction.Action.Yes_OK, CommonAction.Action.No_Cancel, CommonAction.Action.Never);
         GameObject chooser = DialogButtons("UI/ProfileChooserContent");
         var panel = chooser.AddComponent<ProfileChooserPanel>();
-        Wiring.Children(panel, 2, null, IsPrefab, Dress);
+        Wiring.Children(panel, 3, null, IsPrefab, Dress);
         DialogButton(panel.currentProfileChooser.gameObject, CommonAction.Action.SelectCurrentProfile);
         DialogButton(panel.otherProfileChooser.gameObject, CommonAction.Action.SelectOtherProfile);
+        EngineHost.CreatingAssets = false;
+    }
+
+    // The bottle that drifts onto the map (Resources "MapBottle"): tapped, it gives coins or keys.
+    static void MapBottle()
+    {
+        EngineHost.CreatingAssets = true;
+        var bottle = new GameObject("MapBottle") { layer = LayerMask.NameToLayer("MapIconsLayer") };
+        bottle.AddComponent<BoxCollider>();
+        var mapBottle = bottle.AddComponent<MapBottle>();
+        mapBottle.bottleSprite = new GameObject("bottleSprite");
+        mapBottle.bottleSprite.transform.parent = bottle.transform;
+        mapBottle.bottleSprite.AddComponent<UISprite>();
+        mapBottle.bottleSprite.AddComponent<TweenPosition>().style = UITweener.Style.Loop;
+        Resources.Register("MapBottle", bottle);
         EngineHost.CreatingAssets = false;
     }
 
@@ -67,6 +83,7 @@ static class UserInterface
         { typeof(MapRankingButton), new[] { typeof(UILabel), typeof(TextHandler) } },
         { typeof(PressedArea), new[] { typeof(UITexture) } },
         { typeof(SpecialPowerButton), new[] { typeof(BoxCollider), typeof(UIPanel) } },
+        { typeof(MapRacingLevelIcon), new[] { typeof(UIPanel) } },
         { typeof(LightweightFireworks), new[] { typeof(MeshFilter), typeof(MeshRenderer) } },
     };
 
@@ -297,7 +314,7 @@ static class UserInterface
             clouds.transform.parent.parent = (menuManager.map3D.transform.Find("Islands") ?? new GameObject("Islands").transform);
             clouds.transform.parent.parent.parent = menuManager.map3D.transform;
         }
-        // The ghosts' name label's font, whose atlas the game copies for each ghost.
+        // The fonts of the names over the ghosts and over the player in a race, whose atlas the game copies.
         menuManager.replayBirdUserInterface.replayBirdNamePrefab.GetComponent<UILabel>().trueTypeFont = new Font { name = "ReplayBirdNames" };
         menuManager.playerNamePrefab.GetComponent<UILabel>().trueTypeFont = new Font { name = "PlayerName" };
         // The panels' items that their panel shows or hides together.
@@ -310,6 +327,10 @@ static class UserInterface
             panel.unlockButton.transform.parent = panel.levelLockedItems.transform;
         foreach (MapRaceLevelPanel panel in root.GetComponentsInChildren<MapRaceLevelPanel>(true))
             panel.unlockButton.transform.parent = panel.levelLockedItems.transform;
+        LifeStatus(menuManager.lifeStatusPanel);
+        menuManager.dialogs.bigDialogAnchor.transform.parent = menuManager.dialogs.bigDialog.transform;
+        // Where bottles may land: the first island's part of the map.
+        menuManager.map3D.bottlePositions.AddRange(new[] { new Vector3(10f, 0f, 10f), new Vector3(30f, 0f, 20f), new Vector3(50f, 0f, 40f), new Vector3(70f, 0f, 60f) });
         // The menus sit apart from the levels, on the UI layer, with the map's icons on theirs; the UI camera faces
         // away from the widgets, whose places on the screen are not laid out here, so that a touch meant for the map
         // does not land on them.
@@ -335,6 +356,7 @@ static class UserInterface
         }
         EventButtons(menus.upgradePanel.gameObject, GameEventType.SelectBird, GameEventType.GoToMap, GameEventType.OpenShop, GameEventType.Continue);
         EventButtons(menus.mapPanel.gameObject, GameEventType.ShowSettings, GameEventType.OpenShop);
+        menus.mapPanel.gameObject.AddComponent<TimeLimitedOffer>();
         Settings(menus.settingsPanel.GetComponent<SettingsPanel>());
         EventButtons(menus.creditsPanel, GameEventType.HideCredits);
         menus.creditsPanel.AddComponent<UIPanel>().depth = 2;
@@ -347,6 +369,23 @@ static class UserInterface
         menus.gameOverPanel.stuntRestartNavigationButton.AddComponent<GameEventButton>().eventType = GameEventType.Restart;
         menus.gameOverPanel.filmPlayButton.AddComponent<GameEventButton>().eventType = GameEventType.PlayBackVideo;
         EventButtons(menus.preGameOverPanel.gameObject, GameEventType.PlayBackVideo, GameEventType.GoToMap, GameEventType.Restart);
+    }
+
+    // The wings panel: the video offer with its button, the refill with its countdown, the full-wings text (anchored)
+    // and the wing indicator on its widget.
+    static void LifeStatus(LifeStatusPanel panel)
+    {
+        panel.watchAdButton.transform.parent = panel.videoAdsElements.transform;
+        panel.adRewardLabel.transform.parent = panel.videoAdsElements.transform;
+        panel.refillButton.transform.parent = panel.notFullLifesElements.transform;
+        panel.timeToNextCountLabel.transform.parent = panel.notFullLifesElements.transform;
+        var fullText = new GameObject("FullText");
+        fullText.transform.parent = panel.fullLifesElements.transform;
+        fullText.AddComponent<UIAnchor>();
+        var indicator = new GameObject("LifeIndicator");
+        indicator.transform.parent = panel.transform;
+        indicator.AddComponent<UISprite>();
+        panel.lifeIndicatorTween.transform.parent = indicator.transform;
     }
 
     // The settings: sensitivity, the skill button's side, the Google Play sign-in, the sign-in platforms, the language

@@ -101,4 +101,75 @@ public class MenuTests
         Assert.Contains("[creditsPanel]", screens[1]);
         Assert.DoesNotContain("[creditsPanel]", screens[2]);
     }
+
+    // After a first flight past 250 experience, each flight costs a wing; out of wings, a video gives two.
+    [Fact]
+    public void FlightsSpendWingsAndAVideoGivesMoreWhenTheyRunOut()
+    {
+        string folder = ReturningPlayer();
+        Run(folder, OpenTropic + "\ntap playButton\nwait 2s\ntap BirdCard_Franky\nwait 2s\ntap Continue\nwait 75\nwait 5s\ntap dialogButton\nwait 1s\n" +
+            "tap dialogButton\nwait 2s\ntouch down 900 300\nwait 3s\ntouch move 900 450\nwait 2s\ntouch up 900 450\nwait 45s\nstatus");
+        const string Flight = "wait 5s\ntap Tropic\nwait 2s\ntap playButton\nwait 2s\ntap BirdCard_Franky\nwait 2s\ntap Continue\nwait 3s\npause\nwait 5\ntap GoToMap\nwait 2s\n";
+        string output = Run(folder, "wait 2s\nscreen\n" + Flight + "screen\n" + Flight + Flight + Flight + Flight +
+            "wait 5s\ntap Tropic\nwait 2s\ntap playButton\nwait 2s\ntap BirdCard_Franky\nwait 2s\ntap Continue\nwait 30\nscreen\ntap watchAdButton\nwait 3s\nscreen");
+        Assert.Contains("label lifeCount: 5", output);
+        Assert.Contains("label lifeCount: 4", output);
+        Assert.Contains("label titleLabel: Out of wings!", output);
+        string afterVideo = output.Substring(output.LastIndexOf("Out of wings!"));
+        Assert.Contains("label titleLabel: Next wing in", afterVideo);
+        Assert.Contains("label lifeCount: 2", afterVideo);
+    }
+
+    [Fact]
+    public void TheDailyRewardIsOfferedOnceADayWhenTheServerEnablesIt()
+    {
+        string server = HostRun.NewDataFolder();
+        File.WriteAllText(Path.Combine(server, "clientConfig.json"), "{\"dailyRewardConfiguration\": {}}");
+        string[] options = { "--server", server };
+        string folder = HostRun.NewDataFolder();
+        HostRun.RunWith(folder, options, "wait 60");
+        Assert.Contains("[dailyRewardPanel]", HostRun.RunWith(folder, options, "wait 3s", "screen"));
+        Assert.DoesNotContain("[dailyRewardPanel]", HostRun.RunWith(folder, options, "wait 3s", "screen"));
+    }
+
+    // With the server's bottle settings, bottles come onto the map over time (one a second here); one tapped gives coins or keys.
+    [Fact]
+    public void BottlesComeOntoTheMapOverTimeAndGiveCoinsOrKeys()
+    {
+        string server = HostRun.NewDataFolder();
+        File.WriteAllText(Path.Combine(server, "clientConfig.json"), "{\"bottlesConfiguration\": {\"bottleGenerationTime\": 1, \"maxBottlesInMap\": 3, " +
+            "\"meanKeysPerDay\": 86400, \"maxKeysPerBottle\": 3, \"minKeysPerBottle\": 1, \"keysRewardProbability\": 0.5, \"coinsPerXpLevel\": 10}}");
+        string[] options = { "--server", server };
+        string folder = HostRun.NewDataFolder();
+        HostRun.RunWith(folder, options, "wait 60");
+        HostRun.RunWith(folder, options, "wait 3s", "tap dialogButton", "wait 3s", "tap buyLevelButton", "wait 3s");
+        System.Threading.Thread.Sleep(2000);
+        string output = HostRun.RunWith(folder, options, "wait 3s", "tap Tropic", "wait 2s", "tap playButton", "wait 2s", "tap GoToMap", "wait 3s",
+            "screen", "status", "tap MapBottle(Clone)", "wait 3s", "status");
+        Assert.Contains("button MapBottle(Clone)", output);
+        MatchCollection statuses = Regex.Matches(output, @"coins (\d+), keys (\d+)");
+        Assert.True(int.Parse(statuses[1].Groups[1].Value) + int.Parse(statuses[1].Groups[2].Value) > int.Parse(statuses[0].Groups[1].Value), output);
+        Assert.DoesNotContain("Exception", output);
+    }
+
+    // Keys from bottles buy two more birds; with three birds the map offers the new-user offer for a limited time.
+    [Fact]
+    public void BirdsBoughtWithKeysAndThenATimeLimitedOffer()
+    {
+        string server = HostRun.NewDataFolder();
+        File.WriteAllText(Path.Combine(server, "clientConfig.json"), "{\"bottlesConfiguration\": {\"bottleGenerationTime\": 1, \"maxBottlesInMap\": 3, " +
+            "\"meanKeysPerDay\": 777600, \"maxKeysPerBottle\": 10, \"minKeysPerBottle\": 8, \"keysRewardProbability\": 1, \"coinsPerXpLevel\": 10}}");
+        string[] options = { "--server", server };
+        string folder = HostRun.NewDataFolder();
+        HostRun.RunWith(folder, options, "wait 60");
+        HostRun.RunWith(folder, options, "wait 3s", "tap dialogButton", "wait 3s", "tap buyLevelButton", "wait 3s");
+        System.Threading.Thread.Sleep(3500);
+        string output = HostRun.RunWith(folder, options, "wait 3s", "tap Tropic", "wait 2s", "tap playButton", "wait 2s", "tap GoToMap", "wait 3s",
+            "tap MapBottle(Clone)", "wait 3s", "tap MapBottle(Clone)", "wait 3s", "tap MapBottle(Clone)", "wait 3s", "status", "tap Tropic", "wait 2s",
+            "tap playButton", "wait 2s", "tap BirdCard_Frida", "wait 2s", "tap BirdCard_Brainy", "wait 2s", "status", "tap GoToMap", "wait 3s", "screen");
+        MatchCollection keys = Regex.Matches(output, @"keys (\d+)\n");
+        Assert.Equal(15, int.Parse(keys[0].Groups[1].Value) - int.Parse(keys[1].Groups[1].Value));
+        Assert.Matches(@"button limitedOfferPanel: \$4\.99 \| 45000 coins and 50 keys \| 2\d:\d\d:\d\d", output);
+        Assert.DoesNotContain("Exception", output);
+    }
 }
