@@ -307,12 +307,13 @@ static class UserInterface
         PlaceButtons(menuManager);
         menuManager.specialPowerButton.transform.parent = menuManager.gameplayPanel.specialSkillLeftPosition;
         // Each world's island on the map, under the clouds that part when its endless level is revealed.
+        var islands = new GameObject("Islands").transform;
+        islands.parent = menuManager.map3D.transform;
         foreach (Generation.World world in GameAssets.Worlds)
         {
-            var clouds = new GameObject("Clouds").AddComponent<IslandClouds>();
-            clouds.transform.parent = new GameObject(world + "_Endless").transform;
-            clouds.transform.parent.parent = (menuManager.map3D.transform.Find("Islands") ?? new GameObject("Islands").transform);
-            clouds.transform.parent.parent.parent = menuManager.map3D.transform;
+            var island = new GameObject(world + "_Endless").transform;
+            island.parent = islands;
+            new GameObject("Clouds").AddComponent<IslandClouds>().transform.parent = island;
         }
         // The fonts of the names over the ghosts and over the player in a race, whose atlas the game copies.
         menuManager.replayBirdUserInterface.replayBirdNamePrefab.GetComponent<UILabel>().trueTypeFont = new Font { name = "ReplayBirdNames" };
