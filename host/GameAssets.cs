@@ -162,7 +162,8 @@ static class GameAssets
             LevelParameters endless = Level(Worlds[i] + "_Endless", Worlds[i], LevelType.Endless, 10 + i);
             if (i == 0)
             {
-                // Power-ups placed by hand high up, along a steep climb from the start.
+                // Placed by hand near the start: power-ups high up along a steep climb, with a black hole where the
+                // climb stalls and falls back; bombs across a held level flight; a poison sprayer under a shallow dive.
                 Place(endless, BandAidType.Shield, 115f, 65.4f);
                 Place(endless, BandAidType.SlowMotion, 135f, 69.9f);
                 Place(endless, BandAidType.Teleport, 186f, 120.5f);
@@ -170,7 +171,6 @@ static class GameAssets
                 Place(endless, BandAidType.Coin, 236f, 160f, 240f, 156f);
                 Place(endless, BandAidType.Energy, 245f, 149f);
                 Place(endless, BandAidType.BlackHole, 246.5f, 128f);
-                // Hazards along a held level flight.
                 Place(endless, BandAidType.Bombs, 168f, 16.5f);
                 Place(endless, BandAidType.Poison, 120f, 0f);
             }
@@ -266,7 +266,7 @@ static class GameAssets
         prefabs.airbomb = prefabs.homingbomb = Hazard<Airbomb>("Airbomb", blast, new Vector3(2f, 2f, 2f));
         prefabs.rollingHazard = Hazard<RollingHazard>("RollingHazard", blast, Vector3.one);
         prefabs.blackHole = Hazard<BlackHole>("BlackHole", blast, new Vector3(4f, 4f, 4f));
-        // A sprayer on the ground and the spray above it.
+        // A sprayer on the ground and its spray, 16 units up (tuning: it reaches a bird diving low over it).
         prefabs.poisonSprayer = Hazard<PoisonSprayer>("PoisonSprayer", blast, new Vector3(2f, 16f, 4f));
         prefabs.poisonSprayer.GetComponent<BoxCollider>().center = new Vector3(0f, 8f, 0f);
         // Rows of cubes: the soft ones break as the bird flies through, the hard ones throw it back.
