@@ -35,6 +35,8 @@ static class Screens
             text.AppendLine("[" + panel.name + "]");
             foreach (UILabel label in panel.GetComponentsInChildren<UILabel>())
                 text.AppendLine("  label " + label.name + ": " + label.text);
+            foreach (UIProgressBar bar in panel.GetComponentsInChildren<UIProgressBar>())
+                text.AppendLine("  bar " + bar.name + ": " + bar.value.ToString("0.00", CultureInfo.InvariantCulture));
             foreach (GameObject button in Buttons(panel))
                 text.AppendLine("  button " + button.name + (Caption(button) != "" ? ": " + Caption(button) : ""));
             // A result's stars, lit or dark, and the stars each stunt level on the map shows.

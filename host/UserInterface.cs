@@ -123,6 +123,7 @@ static class UserInterface
         { "friendName", new[] { typeof(TextHandler) } },
         { "gameplayPanel", new[] { typeof(LowEnergyIndicators) } },
         { "targetBar", new[] { typeof(UISlider), typeof(DistanceMeter2) } },
+        { "energyBar", new[] { typeof(UISlider), typeof(EnergyBar) } },
         { "weldingEffect", new[] { typeof(TweenScale) } },
         { "glowSprite", new[] { typeof(TweenRotation) } },
         { "goalText", new[] { typeof(TextHandler) } },

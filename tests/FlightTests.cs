@@ -245,6 +245,7 @@ public class FlightTests
         Assert.Contains("stage 1", Regex.Match(flight, "state Gameplay.*").Value);
         Assert.Contains("label promptText: Stage complete!", flight);
         Assert.Contains("label labelNextTargetNumber: 750 m", flight);
+        Assert.Matches(@"bar energyBar: 0\.\d\d\n  bar targetBar: 0\.\d\d", flight);
         Assert.Contains("stage 2", Regex.Match(flight, "state GameOver.*").Value);
         Assert.DoesNotContain("Exception", flight);
         string map = HostRun.Run(CopyOf(folder), "wait 4s", "screen");
