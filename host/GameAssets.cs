@@ -163,7 +163,8 @@ static class GameAssets
             if (i == 0)
             {
                 // Placed by hand near the start: power-ups high up along a steep climb, with a black hole where the
-                // climb stalls and falls back; bombs across a held level flight; a poison sprayer under a shallow dive.
+                // climb stalls and falls back; bombs across a held level flight; a poison sprayer under a shallow dive; two
+                // big coins (50 coins, what the game over panel's coin doubler asks for) on the dive after a short climb.
                 Place(endless, BandAidType.Shield, 115f, 65.4f);
                 Place(endless, BandAidType.SlowMotion, 135f, 69.9f);
                 Place(endless, BandAidType.Teleport, 186f, 120.5f);
@@ -173,6 +174,7 @@ static class GameAssets
                 Place(endless, BandAidType.BlackHole, 246.5f, 128f);
                 Place(endless, BandAidType.Bombs, 168f, 16.5f);
                 Place(endless, BandAidType.Poison, 120f, 0f);
+                Place(endless, BandAidType.BigCoin, 206f, 25f, 215f, 17f);
             }
             LevelParameters stunt = Level(Worlds[i] + "_Stunt1", Worlds[i], LevelType.Stunt, 20 + i,
                 new GoalDefinition { type = GoalType.ReachFinishLine },

@@ -306,15 +306,32 @@ static class UserInterface
             Wiring.Children(behaviour, 1, shared, IsPrefab, Dress);
         PlaceButtons(menuManager);
         menuManager.specialPowerButton.transform.parent = menuManager.gameplayPanel.specialSkillLeftPosition;
-        // Each world's island on the map, under the clouds that part when its endless level is revealed.
+        // Each world's island on the map, under the clouds that part when its endless level is revealed; tapped before
+        // the player's level reveals it, they offer the island for keys (the instant unlock panel, hidden until then).
         var islands = new GameObject("Islands").transform;
         islands.parent = menuManager.map3D.transform;
         foreach (Generation.World world in GameAssets.Worlds)
         {
             var island = new GameObject(world + "_Endless").transform;
             island.parent = islands;
-            new GameObject("Clouds").AddComponent<IslandClouds>().transform.parent = island;
+            var clouds = new GameObject("Clouds");
+            clouds.transform.parent = island;
+            clouds.transform.localPosition = new Vector3((int)world * 100f, 0f, 0f);
+            clouds.AddComponent<BoxCollider>();
+            clouds.AddComponent<IslandClouds>();
         }
+        menuManager.mapPanel.instantIslandUnlockPanel.gameObject.SetActive(false);
+        // The level preview's backgrounds, one for each look a level's preview names, which the instant unlock panel shows too.
+        MapDialogPreview preview = menuManager.mapPanel.mapDialog.mapDialogPreviewPrefab.GetComponent<MapDialogPreview>();
+        EngineHost.CreatingAssets = true;
+        for (int i = 0; i < 4; i++)
+        {
+            var background = new GameObject("previewBackground" + i);
+            background.transform.parent = preview.transform;
+            background.AddComponent<UISprite>().spriteName = "PreviewBackground" + i;
+            preview.previewBackgrounds.Add(background.transform);
+        }
+        EngineHost.CreatingAssets = false;
         // The fonts of the names over the ghosts and over the player in a race, whose atlas the game copies.
         menuManager.replayBirdUserInterface.replayBirdNamePrefab.GetComponent<UILabel>().trueTypeFont = new Font { name = "ReplayBirdNames" };
         menuManager.playerNamePrefab.GetComponent<UILabel>().trueTypeFont = new Font { name = "PlayerName" };
@@ -367,9 +384,22 @@ static class UserInterface
         EventButtons(menus.pausePanel.gameObject, GameEventType.ShowSettings, GameEventType.GoToMap, GameEventType.Restart, GameEventType.Continue);
         EventButtons(menus.gameOverPanel.endlessLevelNavigationButtons, GameEventType.SelectBird, GameEventType.GoToMap, GameEventType.Restart);
         EventButtons(menus.gameOverPanel.stuntLevelNavigationButtons, GameEventType.SelectBird, GameEventType.GoToMap);
-        menus.gameOverPanel.stuntRestartNavigationButton.AddComponent<GameEventButton>().eventType = GameEventType.Restart;
+        // A stunt level's restart, one of the results' navigation buttons, and the one after a crash: each with the count
+        // of retries left before a retry costs a wing (then the wing's icon).
+        GameObject stuntRestart = menus.gameOverPanel.stuntRestartNavigationButton;
+        stuntRestart.transform.parent = menus.gameOverPanel.stuntLevelNavigationButtons.transform;
+        stuntRestart.AddComponent<GameEventButton>().eventType = GameEventType.Restart;
+        Wiring.Children(stuntRestart.AddComponent<StuntLevelRestartButton>(), 1, shared, IsPrefab, Dress);
         menus.gameOverPanel.filmPlayButton.AddComponent<GameEventButton>().eventType = GameEventType.PlayBackVideo;
+        // The coin doubler's video: its first child, with the sprite, takes the click.
+        GameObject doubler = menus.gameOverPanel.coinDoublerAdButton.transform.GetChild(0).gameObject;
+        doubler.name = "WatchVideoDoubleCoins";
+        doubler.AddComponent<BoxCollider>();
+        menus.gameOverPanel.coinDoublerSprite.transform.parent = doubler.transform;
         EventButtons(menus.preGameOverPanel.gameObject, GameEventType.PlayBackVideo, GameEventType.GoToMap, GameEventType.Restart);
+        GameObject restart = menus.preGameOverPanel.transform.Find("Restart").gameObject;
+        restart.AddComponent<UIButton>();
+        Wiring.Children(restart.AddComponent<StuntLevelRestartButton>(), 1, shared, IsPrefab, Dress);
     }
 
     // The wings panel: the video offer with its button, the refill with its countdown, the full-wings text (anchored)

@@ -32,7 +32,7 @@ public class FlightTests
         return HostRun.Run(ReturningPlayer(), (FlyTropic + "\n" + commands).Split('\n'));
     }
 
-    static string CopyOf(string folder)
+    internal static string CopyOf(string folder)
     {
         string copy = HostRun.NewDataFolder();
         foreach (string file in System.IO.Directory.GetFiles(folder, "*", System.IO.SearchOption.AllDirectories))
@@ -48,7 +48,7 @@ public class FlightTests
 
     // A returning player's steady climb in the Tropic endless level: past the checkpoints at 500 and 750 m until the
     // bar is empty (845 m), then, past the new level's reward, to the map, which reveals Mountains first (the flight raised the player's level).
-    static readonly System.Lazy<(string folder, string output)> StageTwoPlayer = new System.Lazy<(string, string)>(() =>
+    internal static readonly System.Lazy<(string folder, string output)> StageTwoPlayer = new System.Lazy<(string, string)>(() =>
     {
         string folder = ReturningPlayer();
         string output = HostRun.Run(folder, (FlyTropic + "\n" + SteadyClimb + "\nwait 22s\nstatus\nscreen\nwait 60s\nstatus\ntap GoToMap\nwait 1s\ntap GoToMap\nwait 6s").Split('\n'));

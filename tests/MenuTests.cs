@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -171,5 +172,60 @@ public class MenuTests
         Assert.Equal(15, int.Parse(keys[0].Groups[1].Value) - int.Parse(keys[1].Groups[1].Value));
         Assert.Matches(@"button limitedOfferPanel: \$4\.99 \| 45000 coins and 50 keys \| 2\d:\d\d:\d\d", output);
         Assert.DoesNotContain("Exception", output);
+    }
+
+    // A flight that brings home 50 coins or more (two big coins, 25 each, along the ground hit's dive) offers the coin
+    // doubler's video on the game over panel once the distance is counted; watched, it pays the flight's coins again.
+    [Fact]
+    public void TheCoinDoublerVideoDoublesAFlightsCoins()
+    {
+        string taps = string.Concat(Enumerable.Repeat("wait 5s\ntap WatchVideoDoubleCoins\nscreen\n", 12));
+        string output = Run(ReturningPlayer(), OpenTropic + "\ntap playButton\nwait 2s\ntap BirdCard_Franky\nwait 2s\ntap Continue\nwait 75\nwait 5s\n" +
+            "tap dialogButton\nwait 1s\ntap dialogButton\nwait 2s\nstatus\ntouch down 900 300\nwait 3s\ntouch move 900 450\nwait 2s\ntouch move 900 300\n" +
+            "wait 2s\ntouch up 900 300\nwait 30s\nstatus\n" + taps + "status");
+        MatchCollection statuses = Regex.Matches(output, @"state (\w+), .*coins (\d+), keys");
+        Assert.Equal("GameOver", statuses[1].Groups[1].Value);
+        int[] coins = statuses.Select(m => int.Parse(m.Groups[2].Value)).ToArray();
+        Assert.True(coins[1] - coins[0] >= 50, output);
+        Assert.Contains("button WatchVideoDoubleCoins", output);
+        Assert.Equal(coins[1] - coins[0], coins[2] - coins[1]);
+    }
+
+    // An island under clouds, which the player's level does not reveal yet, is offered for keys when its clouds are
+    // tapped: Mountains (level 2) for 50 keys from three bottles, unlocked at once.
+    [Fact]
+    public void AnIslandUnderCloudsIsUnlockedAtOnceWithKeys()
+    {
+        string server = HostRun.NewDataFolder();
+        File.WriteAllText(Path.Combine(server, "clientConfig.json"), "{\"bottlesConfiguration\": {\"bottleGenerationTime\": 1, \"maxBottlesInMap\": 3, " +
+            "\"meanKeysPerDay\": 1641600, \"maxKeysPerBottle\": 20, \"minKeysPerBottle\": 18, \"keysRewardProbability\": 1, \"coinsPerXpLevel\": 10}}");
+        string[] options = { "--server", server };
+        string folder = HostRun.NewDataFolder();
+        HostRun.RunWith(folder, options, "wait 60");
+        HostRun.RunWith(folder, options, "wait 3s", "tap dialogButton", "wait 3s", "tap buyLevelButton", "wait 3s");
+        System.Threading.Thread.Sleep(3500);
+        string output = HostRun.RunWith(folder, options, "wait 3s", "tap Tropic", "wait 2s", "tap playButton", "wait 2s", "tap GoToMap", "wait 3s",
+            "tap MapBottle(Clone)", "wait 3s", "tap MapBottle(Clone)", "wait 3s", "tap MapBottle(Clone)", "wait 3s", "status", "tap Clouds", "wait 1s",
+            "screen", "tap buyButton", "wait 5s", "status", "screen");
+        Assert.Contains("label reachXpInfoLabel: Reach level 2 to unlock this island", output);
+        Assert.Contains("button buyButton: 50", output);
+        MatchCollection keys = Regex.Matches(output, @"keys (\d+)\n");
+        Assert.Equal(50, int.Parse(keys[0].Groups[1].Value) - int.Parse(keys[1].Groups[1].Value));
+        Assert.Contains("button Mountains: Mountains", output);
+        Assert.DoesNotContain("Exception", output);
+    }
+
+    // A crashed stunt run offers its restart with the count of free retries left (three, then two, then one); with none
+    // left the restart costs a wing.
+    [Fact]
+    public void AStuntRestartCountsItsFreeRetriesThenCostsAWing()
+    {
+        string dives = string.Concat(Enumerable.Repeat("touch move 900 150\nwait 2s\ntouch move 900 450\nwait 1s\n", 6));
+        string crash = "touch down 900 300\n" + dives + "touch up 900 450\nwait 5s\nscreen\ntap Restart\n";
+        string output = Run(FlightTests.CopyOf(FlightTests.StageTwoPlayer.Value.folder), "wait 4s\ntap Tropic_Stunt1\nwait 2s\ntap playButton\nwait 2s\n" +
+            "tap BirdCard_Franky\nwait 2s\ntap Continue\nwait 3s\n" + crash + "wait 3s\n" + crash + "wait 3s\n" + crash + "wait 3s\n" + crash + "wait 1\nscreen");
+        Assert.Equal(new[] { "button Restart: 3", "button Restart: 2", "button Restart: 1", "button Restart", "button Restart" },
+            Regex.Matches(output, @"button Restart.*").Select(m => m.Value));
+        Assert.Equal("44443", string.Concat(Regex.Matches(output, @"label lifeCount: (\d)").Select(m => m.Groups[1].Value)));
     }
 }
