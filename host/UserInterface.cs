@@ -320,7 +320,9 @@ static class UserInterface
             clouds.AddComponent<BoxCollider>();
             clouds.AddComponent<IslandClouds>();
         }
-        menuManager.mapPanel.instantIslandUnlockPanel.gameObject.SetActive(false);
+        MapInstantIslandUnlockPanel instantUnlock = menuManager.mapPanel.instantIslandUnlockPanel;
+        instantUnlock.gameObject.SetActive(false);
+        Button<UIButton>(instantUnlock.gameObject, "CloseInstantUnlock").onClick.Add(new EventDelegate(instantUnlock.Hide));
         // The level preview's backgrounds, one for each look a level's preview names, which the instant unlock panel shows too.
         MapDialogPreview preview = menuManager.mapPanel.mapDialog.mapDialogPreviewPrefab.GetComponent<MapDialogPreview>();
         EngineHost.CreatingAssets = true;
