@@ -63,6 +63,8 @@ public class MenuManager : MonoBehaviour
 		settingsPanel.SetActive(false);
 		lifeStatusPanel.gameObject.SetActive(false);
 		lifeLevelIndicator.Show(view != View.Gameplay && view != View.Collided);
+		if (view == View.Gameplay)
+			gameplayPanel.goals.Refresh();
 	}
 
 	private GameObject OverlayPanel(View view)

@@ -253,16 +253,20 @@ public class FlightTests
         Assert.Contains("stars Tropic_Stunt1: 0 of 3", map);
     }
 
-    const string PlayStunt1 = "wait 4s\ntap Tropic_Stunt1\nwait 2s\ntap playButton\nwait 2s\ntap BirdCard_Franky\nwait 2s\ntap Continue\nwait 3s";
+    // The first challenge level flown opens with the goals' bubble, which holds the game until it is closed.
+    const string PlayStunt1 = "wait 4s\ntap Tropic_Stunt1\nwait 2s\ntap playButton\nwait 2s\ntap BirdCard_Franky\nwait 2s\ntap Continue\nwait 3s\ntap dialogButton";
 
-    // The first stunt level's goals: the finish line, its four coins (the last low over the ground) and 40 seconds.
-    // A steady climb takes three coins and finishes in 26 seconds: two stars of three, on the results and the map.
+    // The first stunt level's goals, listed in flight: the finish line, its four coins (the last low over the ground)
+    // and 40 seconds.
+    // After the goals' bubble, a steady climb takes one coin and finishes in 25 seconds: two stars of three, on the results
+    // and the map.
     [Fact]
     public void AStuntLevelsStarsAreTheGoalsMetAtTheFinishLine()
     {
-        string output = HostRun.Run(CopyOf(StageTwoPlayer.Value.folder), (PlayStunt1 + "\n" + SteadyClimb + "\nwait 26s\nstatus\nwait 5s\nscreen\ntap GoToMap\nwait 3s\nscreen").Split('\n'));
+        string output = HostRun.Run(CopyOf(StageTwoPlayer.Value.folder), (PlayStunt1 + "\nscreen\n" + SteadyClimb + "\nwait 26s\nstatus\nwait 5s\nscreen\ntap GoToMap\nwait 3s\nscreen").Split('\n'));
+        Assert.Contains("label goalText: Collect all items\n  label countLabel: 0/4", output);
         Assert.Contains("state: Finished", output);
-        Assert.Contains("goal CollectAllItems not met 3/4, goal FinishWithinTime met", output);
+        Assert.Contains("goal CollectAllItems not met 1/4, goal FinishWithinTime met", output);
         Assert.Contains("star lit: Reach the finish line", output);
         Assert.Contains("star lit: Time under 00:40.00", output);
         Assert.Contains("star dark: Collect all coins", output);
@@ -286,7 +290,8 @@ public class FlightTests
     }
 
     // The server's client configuration gives the first race its trophies (for 40, 30 and 25 seconds): the race, revealed
-    // by the second stage after the first stunt level, is unlocked on the map and flown in 27.7 s, two trophies.
+    // by the second stage after the first stunt level, is unlocked on the map and flown, after the goals' bubble, in
+    // 26.3 s: two trophies.
     [Fact]
     public void ARaceWinsTheTrophiesOfTheTimesItBeats()
     {
@@ -295,9 +300,9 @@ public class FlightTests
             "{\"raceConfigurations\":[{\"level\":\"Tropic_Race1\",\"trophies\":[{\"time\":40,\"xp\":50},{\"time\":30,\"xp\":100},{\"time\":25,\"xp\":200}]}]}");
         HostRun.Run(folder, "wait 4s");
         string output = HostRun.Run(folder, ("wait 4s\ntap Tropic_Race1\nwait 2s\ntap unlockButton\nwait 3s\ntap Tropic_Race1\nwait 2s\ntap playButton\nwait 2s\n" +
-            "tap BirdCard_Franky\nwait 2s\ntap Continue\nwait 3s\n" + SteadyClimb + "\nwait 32s\nscreen\ntap GoToMap\nwait 3s\nscreen").Split('\n'));
+            "tap BirdCard_Franky\nwait 2s\ntap Continue\nwait 3s\ntap dialogButton\nwait 2s\n" + SteadyClimb + "\nwait 32s\nscreen\ntap GoToMap\nwait 3s\nscreen").Split('\n'));
         Assert.Contains("state: Finished", output);
-        Assert.Contains("label timeLabel: 00:27.", output);
+        Assert.Contains("label timeLabel: 00:26.", output);
         Assert.Contains("label helperText: You won a trophy!", output);
         Assert.Contains("button Tropic_Race1: 2", output);
         Assert.DoesNotContain("Exception", output);

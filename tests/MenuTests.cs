@@ -223,7 +223,7 @@ public class MenuTests
         string dives = string.Concat(Enumerable.Repeat("touch move 900 150\nwait 2s\ntouch move 900 450\nwait 1s\n", 6));
         string crash = "touch down 900 300\n" + dives + "touch up 900 450\nwait 5s\nscreen\ntap Restart\n";
         string output = Run(FlightTests.CopyOf(FlightTests.StageTwoPlayer.Value.folder), "wait 4s\ntap Tropic_Stunt1\nwait 2s\ntap playButton\nwait 2s\n" +
-            "tap BirdCard_Franky\nwait 2s\ntap Continue\nwait 3s\n" + crash + "wait 3s\n" + crash + "wait 3s\n" + crash + "wait 3s\n" + crash + "wait 1\nscreen");
+            "tap BirdCard_Franky\nwait 2s\ntap Continue\nwait 3s\ntap dialogButton\nwait 2s\n" + crash + "wait 3s\n" + crash + "wait 3s\n" + crash + "wait 3s\n" + crash + "wait 1\nscreen");
         Assert.Equal(new[] { "button Restart: 3", "button Restart: 2", "button Restart: 1", "button Restart", "button Restart" },
             Regex.Matches(output, @"button Restart.*").Select(m => m.Value));
         Assert.Equal("44443", string.Concat(Regex.Matches(output, @"label lifeCount: (\d)").Select(m => m.Groups[1].Value)));
