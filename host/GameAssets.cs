@@ -211,7 +211,9 @@ static class GameAssets
         Hazards(parameters, world);
         var area = new GameObject("Area").AddComponent<AreaDefinition>();
         area.areaDefinitionData.type = AreaTypeTag.TypeA;
-        area.areaDefinitionData.ascensionWithDelta = new DeltableParam(0.05f, 0);
+        // Tuning: the tutorial's cave descends, as the hand-made tutorial level did, to its energy bubble at (675, -103)
+        // (EnergyTutorial), some 15 units over the ground there.
+        area.areaDefinitionData.ascensionWithDelta = new DeltableParam(type == LevelType.Tutorial ? -0.175f : 0.05f, 0);
         area.areaDefinitionData.generators.Add(new GeneratorDefinition { enabled = true, wavelength = new GeneratorParamDelta(60, 0, false) });
         area.areaDefinitionData.islandParameters.enabled = type != LevelType.Tutorial;
         // The tutorial flies through a cave, 50 high, above the bird's start: its rewind puts the bird back between
@@ -257,6 +259,8 @@ static class GameAssets
         prefabs.superMagnet = Item<GenericCollectible>("SuperMagnet", AbstractCollectible.Type.SuperMagnet);
         prefabs.teleport = Item<GenericCollectible>("Teleport", AbstractCollectible.Type.Teleport);
         prefabs.energy = Item<GenericCollectible>("Energy", AbstractCollectible.Type.Energy);
+        // The energy tutorial loads its bubble by itself.
+        Resources.Register("Energy", prefabs.energy);
         prefabs.key = Item<GenericCollectible>("Key", AbstractCollectible.Type.Key);
         prefabs.balloon = Item<GenericCollectible>("Balloon", AbstractCollectible.Type.Balloon);
         prefabs.checkpoint = Checkpoint("Checkpoint");

@@ -129,11 +129,37 @@ class GameHost
         TouchPhase touchPhase = phase == "down" ? TouchPhase.Began : phase == "up" ? TouchPhase.Ended : TouchPhase.Moved;
         Input.SetTouches(new UnityEngine.Touch { fingerId = 0, position = position, phase = touchPhase });
         Input.SetMouse(position, touchPhase != TouchPhase.Ended);
+        // NGUI presses the widget under the finger, and releases it with the finger.
+        if (touchPhase == TouchPhase.Began)
+            pressedWidget = WidgetAt(position);
+        if (pressedWidget != null && touchPhase != TouchPhase.Moved)
+            pressedWidget.SendMessage("OnPress", touchPhase == TouchPhase.Began, SendMessageOptions.DontRequireReceiver);
+        if (touchPhase == TouchPhase.Ended)
+            pressedWidget = null;
         Frame();
         if (touchPhase == TouchPhase.Ended)
             Input.SetTouches();
         else
             Input.SetTouches(new UnityEngine.Touch { fingerId = 0, position = position, phase = TouchPhase.Stationary });
+    }
+
+    GameObject pressedWidget;
+
+    // The widgets have no places on the screen here, but those anchored to its edges (the tutorial's touch box): the one
+    // of those under a point.
+    static GameObject WidgetAt(Vector2 point)
+    {
+        if (!SingletonManager.Initialized || SingletonManager.StateManager.MenuManager == null)
+            return null;
+        foreach (UIWidget widget in SingletonManager.StateManager.MenuManager.GetComponentsInChildren<UIWidget>())
+        {
+            if (widget.leftAnchor.target == null || widget.leftAnchor.target.GetComponent<UICamera>() == null)
+                continue;
+            if (point.x >= widget.leftAnchor.absolute && point.x <= Screen.width + widget.rightAnchor.absolute &&
+                point.y >= widget.bottomAnchor.absolute && point.y <= Screen.height + widget.topAnchor.absolute)
+                return widget.gameObject;
+        }
+        return null;
     }
 
     // A finger drags the thumb of a slider or scroll bar to a value (0 to 1); NGUI hands the change on.
