@@ -156,7 +156,8 @@ static class GameAssets
     static void Levels()
     {
         CommonSettings();
-        Level("Tutorial", World.Tropic, LevelType.Tutorial, 1);
+        // The coins that the coins tutorial points at, in the end tunnel (past 560) on the way down to the energy bubble.
+        Place(Level("Tutorial", World.Tropic, LevelType.Tutorial, 1), BandAidType.Coin, 584f, 31f, 600f, 26f, 616f, 21f, 632f, 26f);
         for (int i = 0; i < Worlds.Length; i++)
         {
             LevelParameters endless = Level(Worlds[i] + "_Endless", Worlds[i], LevelType.Endless, 10 + i);

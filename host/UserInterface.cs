@@ -349,13 +349,6 @@ static class UserInterface
         foreach (MapRaceLevelPanel panel in root.GetComponentsInChildren<MapRaceLevelPanel>(true))
             panel.unlockButton.transform.parent = panel.levelLockedItems.transform;
         LifeStatus(menuManager.lifeStatusPanel);
-        // Tuning: the speech bubbles come and go in a quarter of a second each way, so that the tutorial level's first
-        // bubble can be answered before the special skill's comes two seconds into the flight.
-        foreach (SpeechBubbleDialog speech in root.GetComponentsInChildren<SpeechBubbleDialog>(true))
-        {
-            foreach (UITweener tween in new UITweener[] { speech.charPositionTweener, speech.bubbleScaleTweener, speech.charPositionTweenerBack, speech.bubbleScaleTweenerBack })
-                tween.duration = 0.25f;
-        }
         menuManager.dialogs.bigDialogAnchor.transform.parent = menuManager.dialogs.bigDialog.transform;
         // Where bottles may land: the first island's part of the map.
         menuManager.map3D.bottlePositions.AddRange(new[] { new Vector3(10f, 0f, 10f), new Vector3(30f, 0f, 20f), new Vector3(50f, 0f, 40f), new Vector3(70f, 0f, 60f) });

@@ -2,7 +2,7 @@
 /// Coins tutorial, the second lesson of the tutorial level (after the controls tutorial):
 ///
 /// * Time is slowed down and Franky points at the coins of the end tunnel; then the joystick tutorial goes on with the
-///   coins message.
+///   coins message and the touch box, which a new touch on it answers.
 /// * The tutorial is considered finished when the bird has passed the coins, short of the energy field.
 /// </summary>
 public class CoinsTutorial : Tutorial
@@ -61,6 +61,8 @@ public class CoinsTutorial : Tutorial
                 {
                     joystickTutorial.gameObject.SetActive(true);
                     joystickTutorial.ShowMessage(MainMessageKey, SubMessageKey);
+                    // Time stays slowed until a touch on the touch box.
+                    joystickTutorial.EnableTeaching();
                 },
                 new TextKey("tutorial.coins.bubble"));
             return false;

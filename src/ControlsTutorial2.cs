@@ -14,6 +14,7 @@ public class ControlsTutorial2 : Tutorial
 
     private JoystickTutorial joystickTutorial;
     private bool dialogShown;
+    private bool answered;
 
     public TutorialType type
     {
@@ -34,6 +35,7 @@ public class ControlsTutorial2 : Tutorial
         joystickTutorial = SingletonManager.StateManager.MenuManager.gameplayPanel.joystickTutorial;
         joystickTutorial.Initialize();
         dialogShown = false;
+        answered = false;
     }
 
     public void Clean()
@@ -57,12 +59,22 @@ public class ControlsTutorial2 : Tutorial
                 UIScreenPosition.Left,
                 (eventType) =>
                 {
+                    answered = true;
                     TouchArea.touchEnabled = true;
                     joystickTutorial.ShowMessage(ControlsMainMessageKey, ControlsSubMessageKey);
                     joystickTutorial.EnableTeaching();
                 },
                 new TextKey("tutorial.controls.learntofly"));
             return false;
+        }
+
+        // The special skill's bubble, two seconds into the flight, takes the place of one not answered yet (and its
+        // answer): the player flies on without the touch box, with the message; the coins tutorial teaches the box.
+        if (!answered && SingletonManager.StateManager.MenuManager.dialogs.currentDialogType == DialogManager.DialogType.None)
+        {
+            answered = true;
+            TouchArea.touchEnabled = true;
+            joystickTutorial.ShowMessage(ControlsMainMessageKey, ControlsSubMessageKey);
         }
 
         return SingletonManager.Player.transform.position.x > EndTunnelDistance;
