@@ -193,15 +193,11 @@ namespace Connection
         // conflict with the stored progress's summary.
         public ServerAnswer UpdateProgress(string deviceId, string authToken, JSONObject progress)
         {
-            JSONObject device = ReadDevice(deviceId, authToken);
-            if (device == null)
+            JSONObject account;
+            ServerAnswer refused = SignedInAccount(deviceId, authToken, out account);
+            if (refused != null)
             {
-                return UnknownDevice();
-            }
-            JSONObject account = DeviceAccount(device);
-            if (account == null)
-            {
-                return NoAccount();
+                return refused;
             }
 
             if ((progress.GetField("version").str ?? string.Empty) != VersionOf(account))
@@ -219,15 +215,11 @@ namespace Connection
         // progress the account has then.
         public ServerAnswer ResolveConflict(string deviceId, string authToken, JSONObject request)
         {
-            JSONObject device = ReadDevice(deviceId, authToken);
-            if (device == null)
+            JSONObject account;
+            ServerAnswer refused = SignedInAccount(deviceId, authToken, out account);
+            if (refused != null)
             {
-                return UnknownDevice();
-            }
-            JSONObject account = DeviceAccount(device);
-            if (account == null)
-            {
-                return NoAccount();
+                return refused;
             }
 
             string resolution = request.GetField("resolution").str;
@@ -252,15 +244,11 @@ namespace Connection
         // Forgets the progress of the device's account (its platform ids stay).
         public ServerAnswer ResetProgress(string deviceId, string authToken)
         {
-            JSONObject device = ReadDevice(deviceId, authToken);
-            if (device == null)
+            JSONObject account;
+            ServerAnswer refused = SignedInAccount(deviceId, authToken, out account);
+            if (refused != null)
             {
-                return UnknownDevice();
-            }
-            JSONObject account = DeviceAccount(device);
-            if (account == null)
-            {
-                return NoAccount();
+                return refused;
             }
 
             account.RemoveField("progress");
@@ -276,15 +264,11 @@ namespace Connection
         // are listed as removed.
         public ServerAnswer GetFriendScores(string deviceId, string authToken, JSONObject request)
         {
-            JSONObject device = ReadDevice(deviceId, authToken);
-            if (device == null)
+            JSONObject account;
+            ServerAnswer refused = SignedInAccount(deviceId, authToken, out account);
+            if (refused != null)
             {
-                return UnknownDevice();
-            }
-            JSONObject account = DeviceAccount(device);
-            if (account == null)
-            {
-                return NoAccount();
+                return refused;
             }
 
             var entries = new JSONObject(JSONObject.Type.OBJECT);
@@ -434,6 +418,14 @@ namespace Connection
         private static ServerAnswer UnknownDevice()
         {
             return ServerAnswer.Failure(ServerAnswer.Unauthorized, "unknown device or wrong auth token");
+        }
+
+        // The account the device is signed in to, or the answer that refuses the request (unknown device, no account).
+        private ServerAnswer SignedInAccount(string deviceId, string authToken, out JSONObject account)
+        {
+            JSONObject device = ReadDevice(deviceId, authToken);
+            account = device != null ? DeviceAccount(device) : null;
+            return device == null ? UnknownDevice() : account == null ? NoAccount() : null;
         }
 
         private static ServerAnswer NoAccount()
