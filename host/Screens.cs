@@ -38,7 +38,10 @@ static class Screens
             foreach (UIProgressBar bar in panel.GetComponentsInChildren<UIProgressBar>())
                 text.AppendLine("  bar " + bar.name + ": " + bar.value.ToString("0.00", CultureInfo.InvariantCulture));
             foreach (GameObject button in Buttons(panel))
-                text.AppendLine("  button " + button.name + (Caption(button) != "" ? ": " + Caption(button) : ""));
+            {
+                string caption = Caption(button);
+                text.AppendLine("  button " + button.name + (caption != "" ? ": " + caption : ""));
+            }
             // A result's stars, lit or dark, and the stars each stunt level on the map shows.
             foreach (GameOverStar star in panel.GetComponentsInChildren<GameOverStar>().Where(star => star.goalText.text != ""))
                 text.AppendLine("  star " + (star.starTween.gameObject.activeSelf ? "lit" : "dark") + ": " + star.goalText.text);
