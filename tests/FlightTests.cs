@@ -111,11 +111,17 @@ public class FlightTests
         Assert.True(flight[1][0] < flight[0][0], "the restart starts over: " + output);
     }
 
+    // The README's runs in a row: the tutorial level, the first endless level flown by a returning player (the input
+    // ends in flight), then a flight that dives onto the ground, regains altitude after the ground hit and, once out of
+    // energy, crashes.
     [Fact]
     public void CoinsAndAGroundHitThenAnEmptyBarEndOnTheGameOverPanelWithTheResults()
     {
-        string output = Run("status\ntouch down 900 300\nwait 3s\ntouch move 900 450\nwait 2s\ntouch move 900 300\nwait 2s\ntouch up 900 300\n" +
-            "wait 3s\nstatus\nwait 20s\nscreen\nstatus");
+        string folder = HostRun.NewDataFolder();
+        HostRun.Run(folder, StartTests.TutorialLevel.Split('\n'));
+        HostRun.Run(folder, (FlyTropic.Remove(FlyTropic.IndexOf("\nwait 75")) + "\nwait 2s\nstatus").Split('\n'));
+        string output = HostRun.Run(folder, ("wait 2s" + FlyTropic.Substring(FlyTropic.IndexOf("\ntap Tropic")) + "\nstatus\ntouch down 900 300\nwait 3s\n" +
+            "touch move 900 450\nwait 2s\ntouch move 900 300\nwait 2s\ntouch up 900 300\nwait 3s\nstatus\nwait 60s\nscreen\nstatus").Split('\n'));
         float[][] flight = Flight(output);
         Assert.True(flight[1][4] > flight[0][4], "coins collected: " + output);
         Assert.True(flight[1][3] < 0.9f, "the ground hit costs energy: " + output);
@@ -236,6 +242,40 @@ public class FlightTests
         Assert.True(body.angularVelocity.z < 0f, "a positive input turns clockwise");
     }
 
+    class Hits : MonoBehaviour
+    {
+        public int count;
+        void OnCollisionEnter(Collision collision) { count++; }
+    }
+
+    // Contacts push a body at their points, as in Unity: a bird that comes down on its head turns onto its body, whose
+    // collider then starts a contact of its own (a new hit), instead of standing on its head.
+    [Fact]
+    public void ABodyThatLandsOnItsHeadTurnsOntoItsBodyWhichHitsTheGroundToo()
+    {
+        EngineHost.Reset();
+        new GameObject("Ground").AddComponent<BoxCollider>().size = new Vector3(40f, 2f, 4f);
+        var bird = new GameObject("Bird");
+        bird.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationY | RigidbodyConstraints.FreezePositionZ;
+        var hits = new Hits[2];
+        for (int i = 0; i < 2; i++)
+        {
+            var part = new GameObject(i == 0 ? "Head" : "Torso");
+            part.transform.parent = bird.transform;
+            part.transform.localPosition = new Vector3(i == 0 ? 0.7f : 0f, 0f, 0f);
+            part.AddComponent<BoxCollider>().size = new Vector3(i == 0 ? 0.6f : 1.2f, 0.6f, 0.6f);
+            hits[i] = part.AddComponent<Hits>();
+        }
+        bird.transform.position = new Vector3(0f, 2.5f, 0f);
+        bird.transform.rotation = Quaternion.Euler(0f, 0f, -50f);
+        for (int i = 0; i < 120; i++)
+            Step();
+        Assert.NotEqual(0, hits[0].count);
+        Assert.Equal(1, hits[1].count);
+        float angle = bird.transform.rotation.eulerAngles.z;
+        Assert.True(angle < 10f || angle > 350f, "lies flat: " + angle);
+    }
+
     // A checkpoint passed completes a stage ("Stage complete!", the next at 750 m); the stage reached is the endless
     // level's, and the map's next visit reveals the challenge level it opens, the first stunt level, unlocked.
     [Fact]
@@ -274,14 +314,15 @@ public class FlightTests
         Assert.DoesNotContain("Exception", output);
     }
 
-    // Diving into the ground until the bar is empty ends a stunt run; its restart flies the level again at once, on
-    // the same wing (the life spent on the first try).
+    // A steep climb until the bar is empty, then the heart attack's fall, ends a stunt run.
+    internal const string StuntCrash = "wait 2s\ntouch down 900 300\ntouch move 900 450\nwait 55s\ntouch up 900 450";
+
+    // A crashed stunt run's restart flies the level again at once, on the same wing (the life spent on the first try).
     [Fact]
     public void ACrashedStuntRunIsRetriedWithoutSpendingAnotherWing()
     {
-        string dives = string.Concat(Enumerable.Repeat("touch move 900 150\nwait 2s\ntouch move 900 450\nwait 1s\n", 6));
-        string output = HostRun.Run(CopyOf(StageTwoPlayer.Value.folder), (PlayStunt1 + "\ntouch down 900 300\n" + dives + "touch up 900 450\nwait 5s\nscreen\n" +
-            "tap Restart\nwait 3s\nstatus\ntouch down 900 300\n" + dives + "touch up 900 450\nwait 5s\nscreen").Split('\n'));
+        string output = HostRun.Run(CopyOf(StageTwoPlayer.Value.folder), (PlayStunt1 + "\n" + StuntCrash + "\nscreen\n" +
+            "tap Restart\nwait 3s\nstatus\n" + StuntCrash + "\nscreen").Split('\n'));
         Assert.Contains("state: Collided", output);
         Assert.Contains("[preGameOverPanel]", output);
         Assert.Contains("state: GameInitialization\nstate: Gameplay", output.Substring(output.IndexOf("state: Collided")));

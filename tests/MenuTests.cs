@@ -182,7 +182,7 @@ public class MenuTests
         string taps = string.Concat(Enumerable.Repeat("wait 5s\ntap WatchVideoDoubleCoins\nscreen\n", 12));
         string output = Run(ReturningPlayer(), OpenTropic + "\ntap playButton\nwait 2s\ntap BirdCard_Franky\nwait 2s\ntap Continue\nwait 75\nwait 5s\n" +
             "tap dialogButton\nwait 1s\ntap dialogButton\nwait 2s\nstatus\ntouch down 900 300\nwait 3s\ntouch move 900 450\nwait 2s\ntouch move 900 300\n" +
-            "wait 2s\ntouch up 900 300\nwait 30s\nstatus\n" + taps + "status");
+            "wait 2s\ntouch up 900 300\nwait 60s\nstatus\n" + taps + "status");
         MatchCollection statuses = Regex.Matches(output, @"state (\w+), .*coins (\d+), keys");
         Assert.Equal("GameOver", statuses[1].Groups[1].Value);
         int[] coins = statuses.Select(m => int.Parse(m.Groups[2].Value)).ToArray();
@@ -220,8 +220,7 @@ public class MenuTests
     [Fact]
     public void AStuntRestartCountsItsFreeRetriesThenCostsAWing()
     {
-        string dives = string.Concat(Enumerable.Repeat("touch move 900 150\nwait 2s\ntouch move 900 450\nwait 1s\n", 6));
-        string crash = "touch down 900 300\n" + dives + "touch up 900 450\nwait 5s\nscreen\ntap Restart\n";
+        string crash = FlightTests.StuntCrash + "\nscreen\ntap Restart\n";
         string output = Run(FlightTests.CopyOf(FlightTests.StageTwoPlayer.Value.folder), "wait 4s\ntap Tropic_Stunt1\nwait 2s\ntap playButton\nwait 2s\n" +
             "tap BirdCard_Franky\nwait 2s\ntap Continue\nwait 3s\ntap dialogButton\nwait 2s\n" + crash + "wait 3s\n" + crash + "wait 3s\n" + crash + "wait 3s\n" + crash + "wait 1\nscreen");
         Assert.Equal(new[] { "button Restart: 3", "button Restart: 2", "button Restart: 1", "button Restart", "button Restart" },

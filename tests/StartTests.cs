@@ -39,13 +39,15 @@ public class StartTests
 
     // The tutorial level by typed commands: the special skill's bubbles, a held touch steered down the cave; at each
     // lesson's bubble (the coins, the energy, the end) a tap, then a new touch on the touch box to fly on.
+    internal const string TutorialLevel = "wait 120\nwait 3s\ntap dialogButton\nwait 1s\ntap dialogButton\nwait 2s\ntouch down 640 200\nwait 10\n" +
+        "touch move 640 186\nwait 22s\ntap dialogButton\n" + Again + "wait 2s\ntap dialogButton\n" + Again + "wait 5s";
+    const string Again = "wait 3s\ntouch up 640 200\nwait 10\ntouch down 640 200\nwait 5s\ntap dialogButton\n";
+
     [Fact]
     public void AFreshStartPlayedThroughTheTutorialLevelReachesTheMap()
     {
-        string again = "wait 3s\ntouch up 640 200\nwait 10\ntouch down 640 200\nwait 5s\ntap dialogButton\n";
         string folder = HostRun.NewDataFolder();
-        string output = Run(folder, "wait 120\nwait 3s\ntap dialogButton\nwait 1s\ntap dialogButton\nwait 2s\ntouch down 640 200\nwait 10\n" +
-            "touch move 640 186\nwait 22s\ntap dialogButton\n" + again + "wait 2s\ntap dialogButton\n" + again + "wait 5s\nstatus");
+        string output = Run(folder, TutorialLevel + "\nstatus");
         Assert.Contains("state: Gameplay\nstate: Map", output);
         Assert.True(Coins(output) >= 4, output);
         Assert.DoesNotContain("Exception", output);

@@ -2,8 +2,9 @@
 // Each top Rigidbody that is not kinematic gets its velocities from the forces (Rigidbody.ApplyForces) and then moves in
 // substeps, each no longer than half the width of its narrowest collider along the motion, so that it cannot pass
 // through a box.
-// After each substep a body inside a collider that is not a trigger is pushed out along the contact normal and loses the
-// speed it had into the surface (no bounce, Unity's default friction 0.6); two bodies share the push by their masses.
+// After each substep a body inside a collider that is not a trigger is pushed out along the contact normal and its
+// contact point loses the speed it had into the surface (no bounce, Unity's default friction 0.6) by an impulse at that
+// point, which turns the body as well; two bodies share the push by their masses.
 // The colliders of a body are all those on its object and below it, the ragdoll's parts included. As in Unity, a pair
 // counts only if one side has a rigidbody, a pair with a trigger is only reported, and kinematic and static colliders
 // do not collide with each other. After the step, each pair that touches now and did not at the last step is reported:
@@ -236,10 +237,12 @@ namespace UnityEngine
             }
             bool started = Touch(a, b);
             Vector3 velocityA = bodyA.velocity, velocityB = bodyB != null ? bodyB.velocity : Vector3.zero;
-            Resolve(owners[k], bodyB != null ? owners[j] : -1, normal, depth, pushDirection, pushDistance);
+            Separate(owners[k], bodyB != null ? owners[j] : -1, normal, depth, pushDirection, pushDistance);
             // The point is taken once the boxes are apart again, so that it lies on the surfaces.
+            Vector3 point = PhysicsBox.ContactPoint(boxes[k], boxes[j], normal, ContactOffset);
+            Resolve(owners[k], bodyB != null ? owners[j] : -1, point, normal);
             if (started)
-                newCollisions.Add((a, b, PhysicsBox.ContactPoint(boxes[k], boxes[j], normal, ContactOffset), normal, velocityA, velocityB));
+                newCollisions.Add((a, b, point, normal, velocityA, velocityB));
         }
 
         // Records that the pair touches at this step; true if it did not at the last one.
@@ -250,8 +253,8 @@ namespace UnityEngine
             return !touching.Contains((a, b)) && !touching.Contains((b, a));
         }
 
-        // Pushes body ia (and ib, unless -1) out of the overlap and takes away the speed into the contact, with friction.
-        private static void Resolve(int ia, int ib, Vector3 normal, float depth, Vector3 pushDirection, float pushDistance)
+        // Pushes body ia (and ib, unless -1) out of the overlap.
+        private static void Separate(int ia, int ib, Vector3 normal, float depth, Vector3 pushDirection, float pushDistance)
         {
             Rigidbody a = bodies[ia];
             Rigidbody b = ib >= 0 ? bodies[ib] : null;
@@ -265,19 +268,89 @@ namespace UnityEngine
                 Shift(ia, a.FreeMotion(normal * depth * share));
                 Shift(ib, b.FreeMotion(-normal * depth * (1f - share)));
             }
-            Vector3 relative = a.velocity - (b != null ? b.velocity : Vector3.zero);
+        }
+
+        // Takes away the speed of the contact point into the contact, with friction, by an impulse at that point: as in
+        // Unity, it turns each body as well as moving it, by the body's inertia about its position.
+        private static void Resolve(int ia, int ib, Vector3 point, Vector3 normal)
+        {
+            Rigidbody a = bodies[ia];
+            Rigidbody b = ib >= 0 ? bodies[ib] : null;
+            Vector3 armA = point - a.transform.position, armB = b != null ? point - b.transform.position : Vector3.zero;
+            Vector3 relative = PointVelocity(a, armA) - (b != null ? PointVelocity(b, armB) : Vector3.zero);
             float into = Vector3.Dot(relative, normal);
             if (into >= 0f)
                 return;
-            float impulse = -into / (inverseA + inverseB);
+            float impulse = -into / (Resistance(ia, armA, normal) + (b != null ? Resistance(ib, armB, normal) : 0f));
             Vector3 tangent = relative - normal * into;
             float slide = tangent.magnitude;
             Vector3 change = normal * impulse;
             if (slide > 1e-6f)
-                change -= tangent / slide * Mathf.Min(slide / (inverseA + inverseB), Friction * impulse);
-            a.velocity = a.FreeMotion(a.velocity + change * inverseA);
+            {
+                tangent /= slide;
+                float resistance = Resistance(ia, armA, tangent) + (b != null ? Resistance(ib, armB, tangent) : 0f);
+                change -= tangent * Mathf.Min(slide / resistance, Friction * impulse);
+            }
+            Push(ia, armA, change);
             if (b != null)
-                b.velocity = b.FreeMotion(b.velocity - change * inverseB);
+                Push(ib, armB, -change);
+        }
+
+        private static Vector3 PointVelocity(Rigidbody body, Vector3 arm)
+        {
+            return body.velocity + Vector3.Cross(body.angularVelocity, arm);
+        }
+
+        // How much the point's speed along a direction changes for a unit impulse there.
+        private static float Resistance(int i, Vector3 arm, Vector3 direction)
+        {
+            Rigidbody body = bodies[i];
+            Vector3 turn = Vector3.Scale(InverseInertia(i), Vector3.Cross(arm, direction));
+            return Vector3.Dot(body.FreeMotion(direction), direction) * body.InverseMass + Vector3.Dot(Vector3.Cross(turn, arm), direction);
+        }
+
+        private static void Push(int i, Vector3 arm, Vector3 impulse)
+        {
+            Rigidbody body = bodies[i];
+            body.velocity = body.FreeMotion(body.velocity + impulse * body.InverseMass);
+            Vector3 turn = body.angularVelocity + Vector3.Scale(InverseInertia(i), Vector3.Cross(arm, impulse));
+            body.angularVelocity = Vector3.ClampMagnitude(turn, Mathf.Max(0f, body.maxAngularVelocity));
+        }
+
+        // The inverse of the body's inertia about its position along the world axes (0 along an axis it may not turn
+        // about): its solid boxes share its mass by their volumes, as in Unity's inertia tensor from the colliders.
+        private static Vector3 InverseInertia(int i)
+        {
+            Rigidbody body = bodies[i];
+            Vector3 pivot = body.transform.position, inertia = Vector3.zero;
+            float volume = 0f;
+            foreach (int k in shapes[i])
+            {
+                if (!colliders[k].isTrigger)
+                    volume += boxes[k].extents.x * boxes[k].extents.y * boxes[k].extents.z;
+            }
+            foreach (int k in shapes[i])
+            {
+                if (colliders[k].isTrigger)
+                    continue;
+                PhysicsBox box = boxes[k];
+                Vector3 e = box.extents, d = box.center - pivot;
+                float mass = volume > 0f ? body.mass * e.x * e.y * e.z / volume : body.mass / shapes[i].Count;
+                Vector3 own = new Vector3(e.y * e.y + e.z * e.z, e.x * e.x + e.z * e.z, e.x * e.x + e.y * e.y) * (mass / 3f);
+                for (int n = 0; n < 3; n++)
+                {
+                    Vector3 axis = box.Axis(n);
+                    inertia += Vector3.Scale(axis, axis) * (n == 0 ? own.x : n == 1 ? own.y : own.z);
+                }
+                inertia += (Vector3.one * d.sqrMagnitude - Vector3.Scale(d, d)) * mass;
+            }
+            Vector3 free = body.FreeRotation(Vector3.one);
+            return new Vector3(Inverse(inertia.x) * free.x, Inverse(inertia.y) * free.y, Inverse(inertia.z) * free.z);
+        }
+
+        private static float Inverse(float value)
+        {
+            return value > 1e-6f ? 1f / value : 0f;
         }
 
         private static void Shift(int i, Vector3 delta)
