@@ -136,6 +136,7 @@ static class UserInterface
         { "labelNextTargetText", new[] { typeof(TextHandler) } },
         { "languageButton", new[] { typeof(UISprite) } },
         { "languagePicker", new[] { typeof(LanguagePicker) } },
+        { "lastUpdateLabel", new[] { typeof(TextHandler) } },
         { "levelLabel", new[] { typeof(TweenAlpha) } },
         { "levelNameLabel", new[] { typeof(TextHandler) } },
         { "levelNameTitle", new[] { typeof(TextHandler) } },

@@ -201,8 +201,12 @@ public class AccountTests
         Flown(experienced, "Tropic_Endless", Tropic(100f), 300);
         string chosen = Run(experienced, "alice", "wait 2s\nscreen\ntap SelectCurrentProfile\nwait 2s\nscreen");
         Assert.Contains("Your progress on this device is different from the one in the cloud.", chosen);
+        Assert.DoesNotContain("Exception", chosen);
+        Assert.Matches(@"buttonLabel: Keep this one\n  label lastUpdateLabel: Last update: \d+ seconds? ago\n  label coinCount: 0\n  label keyCount: 0\n  label levelLabel: 1\n" +
+            @"  label buttonLabel: Use the cloud\n  label lastUpdateLabel: Last update: \d+ seconds? ago\n  label coinCount: 20\n", chosen);
         Assert.Contains("button Tropic: 100 m", chosen);
         Assert.Equal(300, (int)Account("alice").GetField("progress").GetField("experience").n);
+        Assert.DoesNotContain("SelectCurrentProfile", Run(experienced, "alice", "wait 2s\nscreen"));
     }
 
     static string FlightJson(string playerId, float score)
