@@ -384,6 +384,16 @@ static class UserInterface
         menus.creditsPanel.AddComponent<UIPanel>().depth = 2;
         menus.settingsPanel.AddComponent<UIPanel>().depth = 1;
         menus.creditsPanel.transform.Find("HideCredits").gameObject.AddComponent<BackButtonHandler>().gameObject.AddComponent<UISprite>();
+        // The panels that open over a screen, each closed by its button as the settings are: the shop (in front of the
+        // others), the wings panel, the daily reward and the level-up reward, whose button also counts the level-up's
+        // keys into the game over panel's total.
+        menus.shopPanel.gameObject.AddComponent<UIPanel>().depth = 2;
+        CloseButton(menus.shopPanel.gameObject, "CloseShop");
+        foreach (GameObject panel in new[] { menus.lifeStatusPanel.gameObject, menus.dailyRewardPanel, menus.newLevelRewardPanel })
+            panel.AddComponent<UIPanel>().depth = 1;
+        CloseButton(menus.lifeStatusPanel.gameObject, "CloseLifeStatus");
+        CloseButton(menus.dailyRewardPanel, "CloseDailyReward");
+        CloseButton(menus.newLevelRewardPanel, "CloseNewLevelReward").AddComponent<UIButton>().onClick.Add(new EventDelegate(menus.gameOverPanel.ReceiveNewLevelRewardKeys));
         EventButtons(menus.gameplayPanel.pauseButton, GameEventType.Pause);
         EventButtons(menus.pausePanel.gameObject, GameEventType.ShowSettings, GameEventType.GoToMap, GameEventType.Restart, GameEventType.Continue);
         EventButtons(menus.gameOverPanel.endlessLevelNavigationButtons, GameEventType.SelectBird, GameEventType.GoToMap, GameEventType.Restart);
@@ -446,11 +456,19 @@ static class UserInterface
         platforms.AddComponent<UITable>();
         Wiring.Children(platforms.AddComponent<PlatformSelector>(), 1, shared, IsPrefab, Dress);
         EventButtons(contents, GameEventType.ShowCredits);
-        var close = Button<UIButtonActivate>(settings.gameObject, "CloseSettings");
-        close.target = settings.gameObject;
+        CloseButton(settings.gameObject, "CloseSettings");
+    }
+
+    // A panel's close button, NGUI's UIButtonActivate, which the back key clicks while the panel is the one in front
+    // (the depth of its UIPanel).
+    static GameObject CloseButton(GameObject panel, string name)
+    {
+        var close = Button<UIButtonActivate>(panel, name);
+        close.target = panel;
         close.state = false;
         close.gameObject.AddComponent<UISprite>();
         close.gameObject.AddComponent<BackButtonHandler>();
+        return close.gameObject;
     }
 
     static T Button<T>(GameObject panel, string name) where T : Component

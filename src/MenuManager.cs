@@ -89,6 +89,9 @@ public class MenuManager : MonoBehaviour
 	{
 		settingsPanel.SetActive(false);
 		shopPanel.gameObject.SetActive(false);
+		lifeStatusPanel.gameObject.SetActive(false);
+		dailyRewardPanel.SetActive(false);
+		newLevelRewardPanel.SetActive(false);
 		HideCredits();
 	}
 

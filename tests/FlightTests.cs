@@ -82,17 +82,22 @@ public class FlightTests
     }
 
     // A steady climb uses up the energy bar; the heart attack drops the bird, the flight's experience raises the
-    // player's level and its distance is the level's record on the map.
+    // player's level and its distance is the level's record on the map. Going on from the game over panel first opens
+    // the level-up's reward panel, whose button adds the level-up's key to the panel's total and closes it.
     [Fact]
     public void AnEmptyBarEndsInAHeartAttackAndTheFlightIsTheLevelsRecord()
     {
         string folder = ReturningPlayer();
-        string output = HostRun.Run(folder, (FlyTropic + "\ntouch down 900 300\ntouch move 900 330\nwait 28s\nstatus\nwait 30s\nscreen").Split('\n'));
+        string output = HostRun.Run(folder, (FlyTropic + "\ntouch down 900 300\ntouch move 900 330\nwait 28s\nstatus\nwait 15s\nscreen\n" +
+            "tap GoToMap\nwait 1s\nscreen\ntap CloseNewLevelReward\nwait 1s\nscreen\ntap GoToMap\nwait 3s\nscreen").Split('\n'));
         float[][] flight = Flight(output);
         Assert.Equal(0f, flight[0][3]);
         Assert.Contains("state: Collided\nstate: GameOver", output);
         Assert.Contains("label levelLabel: 2", output);
         Assert.DoesNotContain("Exception", output);
+        Assert.Contains("label totalKeysCounter: 1", output);
+        Assert.DoesNotContain("[newLevelRewardPanel]", output.Substring(output.LastIndexOf("button CloseNewLevelReward")));
+        Assert.Contains("[mapPanel]", output.Substring(output.IndexOf("state: Map")));
         string distance = Regex.Match(output, @"label distance: (\d+ m)").Groups[1].Value;
         Assert.Contains("label recordLabel: " + distance, HostRun.Run(folder, "wait 2s", "screen"));
     }

@@ -52,13 +52,20 @@ public class MenuTests
         Assert.Contains("25 keys", output);
     }
 
+    // The shop, over the map, closes by its button or by the back key, and the map's buttons are back.
     [Fact]
     public void TheShopListsThePricedProductsAndAPurchaseIsNotPaid()
     {
-        string output = Run(ReturningPlayer(), "wait 2s\ntap OpenShop\nwait 1s\nscreen\ntap 15000 coins\nwait 10\nstatus");
+        string output = Run(ReturningPlayer(), "wait 2s\ntap OpenShop\nwait 1s\nscreen\ntap 15000 coins\nwait 10\nstatus\ntap CloseShop\nwait 1s\nscreen\n" +
+            "tap OpenShop\nwait 1s\nback\nwait 1s\nscreen");
         Assert.Matches(@"button \S+: \$0\.99 \| 15000 coins", output);
         Assert.Matches(@"button \S+: \$31\.99 \| 800 keys", output);
         Assert.Contains("state Map, coins 20, keys 0", output);
+        string[] closed = output.Substring(output.IndexOf("state Map")).Split("[map3D]");
+        Assert.Equal(3, closed.Length);
+        Assert.All(closed.Skip(1), screen => Assert.Contains("button OpenShop", screen));
+        Assert.All(closed.Skip(1), screen => Assert.DoesNotContain("[shopPanel]", screen));
+        Assert.DoesNotContain("Quit", output);
     }
 
     [Fact]
