@@ -277,23 +277,24 @@ namespace UnityEngine
             Rigidbody a = bodies[ia];
             Rigidbody b = ib >= 0 ? bodies[ib] : null;
             Vector3 armA = point - a.transform.position, armB = b != null ? point - b.transform.position : Vector3.zero;
+            Vector3 turnA = InverseInertia(ia), turnB = b != null ? InverseInertia(ib) : Vector3.zero;
             Vector3 relative = PointVelocity(a, armA) - (b != null ? PointVelocity(b, armB) : Vector3.zero);
             float into = Vector3.Dot(relative, normal);
             if (into >= 0f)
                 return;
-            float impulse = -into / (Resistance(ia, armA, normal) + (b != null ? Resistance(ib, armB, normal) : 0f));
+            float impulse = -into / (Resistance(a, turnA, armA, normal) + (b != null ? Resistance(b, turnB, armB, normal) : 0f));
             Vector3 tangent = relative - normal * into;
             float slide = tangent.magnitude;
             Vector3 change = normal * impulse;
             if (slide > 1e-6f)
             {
                 tangent /= slide;
-                float resistance = Resistance(ia, armA, tangent) + (b != null ? Resistance(ib, armB, tangent) : 0f);
+                float resistance = Resistance(a, turnA, armA, tangent) + (b != null ? Resistance(b, turnB, armB, tangent) : 0f);
                 change -= tangent * Mathf.Min(slide / resistance, Friction * impulse);
             }
-            Push(ia, armA, change);
+            Push(a, turnA, armA, change);
             if (b != null)
-                Push(ib, armB, -change);
+                Push(b, turnB, armB, -change);
         }
 
         private static Vector3 PointVelocity(Rigidbody body, Vector3 arm)
@@ -301,19 +302,18 @@ namespace UnityEngine
             return body.velocity + Vector3.Cross(body.angularVelocity, arm);
         }
 
-        // How much the point's speed along a direction changes for a unit impulse there.
-        private static float Resistance(int i, Vector3 arm, Vector3 direction)
+        // How much the point's speed along a direction changes for a unit impulse there (inverseInertia: the body's, from
+        // InverseInertia).
+        private static float Resistance(Rigidbody body, Vector3 inverseInertia, Vector3 arm, Vector3 direction)
         {
-            Rigidbody body = bodies[i];
-            Vector3 turn = Vector3.Scale(InverseInertia(i), Vector3.Cross(arm, direction));
+            Vector3 turn = Vector3.Scale(inverseInertia, Vector3.Cross(arm, direction));
             return Vector3.Dot(body.FreeMotion(direction), direction) * body.InverseMass + Vector3.Dot(Vector3.Cross(turn, arm), direction);
         }
 
-        private static void Push(int i, Vector3 arm, Vector3 impulse)
+        private static void Push(Rigidbody body, Vector3 inverseInertia, Vector3 arm, Vector3 impulse)
         {
-            Rigidbody body = bodies[i];
             body.velocity = body.FreeMotion(body.velocity + impulse * body.InverseMass);
-            Vector3 turn = body.angularVelocity + Vector3.Scale(InverseInertia(i), Vector3.Cross(arm, impulse));
+            Vector3 turn = body.angularVelocity + Vector3.Scale(inverseInertia, Vector3.Cross(arm, impulse));
             body.angularVelocity = Vector3.ClampMagnitude(turn, Mathf.Max(0f, body.maxAngularVelocity));
         }
 
