@@ -119,6 +119,9 @@ public class DialogManager : MonoBehaviour
 		speechDialogFriendsLeft.DisableDialog();
 		speechDialogFriendsRight.DisableDialog();
 
+		currentDialogType = DialogType.None;
+		currentDialogId = DialogId.None;
+
 		if (currentDialogDelegate != null)
 		{
 			currentDialogDelegate(pendingDialogEvent);
@@ -128,8 +131,6 @@ public class DialogManager : MonoBehaviour
 		{
 			StartCoroutine(Cleanup());
 		}
-		currentDialogType = DialogType.None;
-		currentDialogId = DialogId.None;
 
 		ShowNextPendingDialog();
 	}
@@ -309,6 +310,12 @@ public class DialogManager : MonoBehaviour
 
 	public void ShowSmallDialog(TextKey message, TextKey title, DialogId dialogId, int width = 520, int height = 360, DialogDelegate dialogDelegate = null, bool forceUser = false)
 	{
+		if (currentDialogId == DialogId.ProfileChooser)
+		{
+			pendingDialogs.Enqueue(new PendingDialog(() => ShowSmallDialog(message, title, dialogId, width, height, dialogDelegate, forceUser)));
+			return;
+		}
+
 		CreateDialog(DialogType.Small, dialogId != DialogId.Default ? GetDialogContentsPrefab(dialogId) : null);
 
 		smallDialog.GetComponent<SmallDialog>().SetMessage(title, message, dialogId != DialogId.Default);
@@ -392,6 +399,12 @@ public class DialogManager : MonoBehaviour
 		private DialogId id;
 		private DialogDelegate dialogDelegate;
 		private bool forceUser;
+		private System.Action showAction;
+
+		public PendingDialog(System.Action showAction)
+		{
+			this.showAction = showAction;
+		}
 
 		public PendingDialog(DialogType type, DialogId id, DialogDelegate dialogDelegate, bool forceUser)
 		{
@@ -403,6 +416,11 @@ public class DialogManager : MonoBehaviour
 
 		public void Show(DialogManager dialogManager)
 		{
+			if (showAction != null)
+			{
+				showAction();
+				return;
+			}
 			dialogManager.ShowDialog(type, id, dialogDelegate, forceUser);
 		}
 	}
