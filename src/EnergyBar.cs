@@ -23,6 +23,12 @@ public class EnergyBar : MonoBehaviour
 		flashing = false;
 	}
 
+	private void OnDestroy()
+	{
+		State.Messenger.energyUpdated -= OnEnergyUpdated;
+		State.Messenger.softCollision -= EnergyHit;
+	}
+
 	// Update is called once per frame
 	private void Update()
 	{
