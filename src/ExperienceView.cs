@@ -71,7 +71,7 @@ public class ExperienceView : MonoBehaviour
 
 	public void UpdateExperienceInstantly()
 	{
-		targetValue = GetNormalisedLevel(SingletonManager.Progress.Experience);
+		targetValue = SingletonManager.Progress == null ? 0 : GetNormalisedLevel(SingletonManager.Progress.Experience);
 		flash.style = UITweener.Style.Once;
 		StopXPSound();
 		currentValue = targetValue;
