@@ -143,7 +143,10 @@ public class FyberSDKManager : MonoBehaviour
 
 	private void OnSpInterstitialResponseReceived(bool adsAvailable)
 	{
-		this.interstitialRequestHandler(adsAvailable);
+		if (this.interstitialRequestHandler != null)
+		{
+			this.interstitialRequestHandler(adsAvailable);
+		}
 		this.interstitialRequestHandler = null;
 	}
 
