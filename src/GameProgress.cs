@@ -646,6 +646,7 @@ public class GameProgress
         if (!collectedKeys.TryGetValue(levelIdentifier.levelName, out collectedKeysInLevel))
         {
             collectedKeysInLevel = new KeySet();
+            collectedKeys[levelIdentifier.levelName] = collectedKeysInLevel;
         }
 
         int keyValuesRestored = 0;
@@ -1338,7 +1339,7 @@ public class GameProgress
         {
             LevelIdentifier endlessLevelIdentifier =
                 SingletonManager.StateManager.mapDataParameters.GetEndlessLevelFromWorld(world);
-            if (endlessLevelIdentifier.levelType == LevelType.Endless)
+            if (endlessLevelIdentifier.levelType != LevelType.Endless)
             {
                 continue;
             }

@@ -209,6 +209,18 @@ public class AccountTests
         Assert.DoesNotContain("SelectCurrentProfile", Run(experienced, "alice", "wait 2s\nscreen"));
     }
 
+    // Keeping the cloud's side in a flight redoes the flight's keys on it: each key counts once, also when taken again.
+    [Fact]
+    public void KeysRedoneOnTheKeptCloudProgressCountOnce()
+    {
+        UnityEngine.Application.isPlaying = false;
+        var progress = new GameProgress();
+        var level = new LevelIdentifier("Tropic_Endless", 1, LevelType.Endless, World.Tropic);
+        progress.RestoreKeys(level, new[] { 3 });
+        progress.CollectKey(level, 3);
+        Assert.Equal(1, progress.Keys);
+    }
+
     static string FlightJson(string playerId, float score)
     {
         return "{\"ref\":{\"playerId\":\"" + playerId + "\",\"name\":\"" + playerId + "\"},\"levelVersion\":\"1\",\"score\":" + score
