@@ -38,7 +38,7 @@ namespace Generation {
         internal SurfaceVertex SurfaceVertexAtX(float x) {
             // Find indices of two closest path base vertices
             var index = System.Array.BinarySearch(pathBasePositions, x);
-            index = index >= 0 ? index : ~index;
+            index = Mathf.Clamp(index >= 0 ? index : ~index, 1, PathBaseVertices.Length - 1);
 
             var index1 = Mathf.Clamp(index - 1, 0, PathBaseVertices.Length - 1);
             var index2 = Mathf.Clamp(index, 0, PathBaseVertices.Length - 1);
