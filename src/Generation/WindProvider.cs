@@ -55,7 +55,7 @@ public class WindProvider : AbstractProvider<WindData> {
             GroundData groundData = groundProvider.DataFor(0);
             groundVertices = new SurfaceVertex[groundData.vertices.Count * 8];
             segmentVertexCount = groundData.vertices.Count;
-            groundData.vertices.CopyTo(groundVertices, segmentVertexCount);
+            groundData.vertices.CopyTo(groundVertices, 0);
 
             for (int i = 1; i < 8; i++) {
                 GroundData agingGroundData = groundProvider.DataFor(i);
