@@ -101,7 +101,7 @@ public class GeneratorDefinition
 					float num9 = (x / value + phase) * 3.14159274f * 2f;
 					float num10 = (x / value + phase) * extraParam * 3.14159274f * 2f;
 					float num11 = Mathf.Sin(num10);
-					return Mathf.Sin(num9 + num11 * extraAmount / extraParam * 8f) * value2;
+					return Mathf.Sin(num9 + (extraParam != 0f ? num11 * extraAmount / extraParam * 8f : 0f)) * value2;
 				}
 			default:
 				return 0f;
