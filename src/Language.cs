@@ -1023,11 +1023,11 @@ public class Language
 
 		if (timeSpan.Days >= 3) return new TextKey("time.daysago", timeSpan.Days);
 
-		if (timeSpan.Hours >= 3) return new TextKey("time.hoursago", timeSpan.Hours);
+		if (timeSpan.TotalHours >= 3) return new TextKey("time.hoursago", (int) timeSpan.TotalHours);
 
-		if (timeSpan.Minutes >= 3) return new TextKey("time.minutesago", timeSpan.Minutes);
+		if (timeSpan.TotalMinutes >= 3) return new TextKey("time.minutesago", (int) timeSpan.TotalMinutes);
 
-		return new TextKey("time.secondsago", timeSpan.Seconds);
+		return new TextKey("time.secondsago", (int) timeSpan.TotalSeconds);
 
 	}
 

@@ -21,6 +21,7 @@ public class LanguageTests
     {
         Assert.Equal("1 day ago", Language.GetText(new TextKey("time.daysago", 1)));
         Assert.Equal("4 days ago", Language.GetText(Language.GetFriendlyTimeAgo(TimeSpan.FromDays(4))));
+        Assert.Equal("25 hours ago", Language.GetText(Language.GetFriendlyTimeAgo(TimeSpan.FromHours(25))));
         Assert.Equal("0 seconds ago", Language.GetText(Language.GetFriendlyTimeAgo(TimeSpan.FromSeconds(-1))));
     }
 
