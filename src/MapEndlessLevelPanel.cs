@@ -16,6 +16,12 @@ public class MapEndlessLevelPanel : MapLevelPanel
         State.Messenger.levelUnlocked += OnLevelUnlocked;
     }
 
+    [UsedImplicitly]
+    private void OnDestroy()
+    {
+        State.Messenger.levelUnlocked -= OnLevelUnlocked;
+    }
+
     protected override void LevelSelected(LevelIdentifier levelIdentifier, LevelUnlockRequirements unlockRequirements, MapDialogPreview mapDialogPreviewInstance, bool levelUnlocked)
     {
         lastLevelSelected = levelIdentifier;
