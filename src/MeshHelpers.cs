@@ -211,7 +211,7 @@ public class MeshHelpers
 			Vector3 next = wallVertices[(i < len - 1) ? i + 1 : 0];
 			Vector3 after = wallVertices[(i < len - 2) ? i + 2 : i - len + 2];
 
-			if(i > 0 || i < to - 1 || isIsland)
+			if((i > 0 && i < to - 1) || isIsland)
 			{
 				Vector3 tangent = (next - curr).normalized;
 				var turn1 = Vector3.Cross((curr - prev).normalized, tangent).z;
