@@ -281,7 +281,7 @@ namespace PlayerPhysics
             if (velocityDot < minimumSpeedBeforeBeakWeight)
             {
                 float remainder = MathUtils.MapClamped(velocityDot, 0, minimumSpeedBeforeBeakWeight, 1, 0);
-                float torque = remainder * direction.x > 0 ? -beakWeight : beakWeight;
+                float torque = remainder * (direction.x > 0 ? -beakWeight : beakWeight);
                 rigidbody.AddTorque(0, 0, torque, ForceMode.Acceleration);
             }
         }
