@@ -45,6 +45,12 @@ public class PressedArea : MonoBehaviour
         this.pressed = press;
     }
 
+    [UsedImplicitly]
+    void OnDestroy()
+    {
+        Messenger.configurationUpdated -= UpdateAnchors;
+    }
+
     public void UpdateShader()
     {
         Shader.SetGlobalVector("_RealTime", new Vector4(RealTime.time, Mathf.Sin(RealTime.time * 8)));
