@@ -456,7 +456,10 @@ public class ProgressManager : MonoBehaviour
 		if (!SingletonManager.AccountManager.IsAuthenticated)
 		{
 			var menuManager = SingletonManager.StateManager.MenuManager;
-			menuManager.dialogs.CloseIfActive(DialogManager.DialogId.ProfileChooser);
+			if (menuManager != null)
+			{
+				menuManager.dialogs.CloseIfActive(DialogManager.DialogId.ProfileChooser);
+			}
 		}
 	}
 
