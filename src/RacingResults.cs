@@ -335,7 +335,7 @@ public class RacingResults : MonoBehaviour
             yield return null;
 
             long curTime = Stopwatch.GetTimestamp();
-            counterAmount = Mathf.Max(0, counterAmount - (curTime - prevTime) * speed);
+            counterAmount = Mathf.Max(0, counterAmount - (float)(curTime - prevTime) / Stopwatch.Frequency * speed);
             prevTime = curTime;
             label.text = counterAmount.ToString("f0");
         }
