@@ -409,31 +409,38 @@ public class ReplayManager
 
 			BinaryReader reader = new BinaryReader(new MemoryStream(data));
 
-			// Read replay version number.
-			short version = reader.ReadInt16();
-			if (version > /* current */ ReplayVersion || version < /* legacy */ ReplayVersionWithLegacyEvents)
-				return; // Invalid replay.
-
-			// Detect legacy support mode
-			bool skipLegacyEvents = (version == ReplayVersionWithLegacyEvents);
-
-			// Read bird type.
-			this.birdType = (BirdType)reader.ReadInt16();
-
-			// Read level identifier.
-			this.levelIdentifier = LevelManager.GetLevelIdentifier(reader.ReadString());
-
-			// Read replay events.
-			int totalEvents = reader.ReadInt16();
-			for (int i = 0; i < totalEvents; ++i)
+			try
 			{
-				this.events.Add(new ReplayEvent(reader, skipLegacyEvents));
+				// Read replay version number.
+				short version = reader.ReadInt16();
+				if (version > /* current */ ReplayVersion || version < /* legacy */ ReplayVersionWithLegacyEvents)
+					return; // Invalid replay.
+
+				// Detect legacy support mode
+				bool skipLegacyEvents = (version == ReplayVersionWithLegacyEvents);
+
+				// Read bird type.
+				this.birdType = (BirdType)reader.ReadInt16();
+
+				// Read level identifier.
+				this.levelIdentifier = LevelManager.GetLevelIdentifier(reader.ReadString());
+
+				// Read replay events.
+				int totalEvents = reader.ReadInt16();
+				for (int i = 0; i < totalEvents; ++i)
+				{
+					this.events.Add(new ReplayEvent(reader, skipLegacyEvents));
+				}
+
+				// Read replay positions.
+				while (reader.BaseStream.Position < reader.BaseStream.Length)
+				{
+					this.snapshots.Add(new ReplaySnapshot(reader));
+				}
 			}
-
-			// Read replay positions.
-			while (reader.BaseStream.Position < reader.BaseStream.Length)
+			catch (EndOfStreamException)
 			{
-				this.snapshots.Add(new ReplaySnapshot(reader));
+				return; // Invalid replay.
 			}
 
 			// Set player name

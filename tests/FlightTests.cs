@@ -175,7 +175,8 @@ public class FlightTests
         public void Kill() { }
     }
 
-    // A flight as it is saved with the record and played back as a ghost: its path between the samples and its effects.
+    // A flight as it is saved with the record and played back as a ghost: its path between the samples and its effects;
+    // a saved flight cut short is no ghost.
     [Fact]
     public void ASavedFlightReplaysItsPathAndEffects()
     {
@@ -192,6 +193,8 @@ public class FlightTests
         Assert.Equal(50f, view.position.x, 1);
         Assert.Equal(30f, view.position.y, 1);
         Assert.True(view.boost);
+        byte[] saved = flight.Serialize();
+        Assert.Null(new ReplayManager.Replay(saved.Take(saved.Length - 3).ToArray(), "YOU").playerName);
     }
 
     static Rigidbody Body(Vector3 velocity)
