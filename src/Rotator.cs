@@ -18,6 +18,6 @@ public class Rotator : MonoBehaviour
 	{
 		this.currentRotation = Quaternion.Euler (this.currentEuler);
 		this.currentEuler += this.rotationAmount * Time.deltaTime;
-		this.transform.rotation = this.currentRotation;
+		this.transform.rotation = this.originalRotation * this.currentRotation;
 	}
 }
