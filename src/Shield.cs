@@ -10,7 +10,7 @@ public class Shield : AbstractSkillEffect
 		return player.boundingSphereRadius * player.shieldSphereAdjustment + RadiusOffset;
 	}
 
-	private void Start()
+	private void OnEnable()
 	{
 		State.Messenger.teleportStarted += OnTeleportStart;
 		State.Messenger.teleportEnded += OnTeleportEnd;
