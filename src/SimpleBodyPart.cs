@@ -15,12 +15,15 @@ public class SimpleBodyPart : MonoBehaviour
 
 	public bool fatal = true;
 
-	void Start ()
+	void OnEnable ()
 	{
 		State.Messenger.energyUpdated += OnEnergyUpdated;
 		State.Messenger.teleportStarted += OnTeleportStart;
 		State.Messenger.teleportEnded += OnTeleportEnd;
+	}
 
+	void Start ()
+	{
 		this.hitEffect = SingletonManager.LevelManager.currentLevel.Prefabs.terrainHitEffect;
 
 		State.Messenger.initializationCompleted += () => {
