@@ -300,6 +300,7 @@ public class SingletonManager : MonoBehaviour
             if (debug)
                 UnityEngine.Debug.LogError("Previous instance of SingletonManager found. Destroying.");
             Destroy(gameObject);
+            return;
         }
 
         instance = this;
