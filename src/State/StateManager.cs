@@ -182,7 +182,6 @@ namespace State
 		public void RegisterLogCallbacks()
 		{
 			Application.RegisterLogCallback(HandleLog);
-			Application.RegisterLogCallbackThreaded(HandleLog);
 		}
 
 		public void PauseIfInGame()

@@ -29,7 +29,7 @@ namespace UnityEngine
     public static class Application
     {
         private static string dataPath = Path.Combine(Path.GetTempPath(), "UnityEngineStandIn");
-        private static LogCallback mainThreadCallback, anyThreadCallback;
+        private static LogCallback mainThreadCallback;
         [ThreadStatic] private static bool logging;
         internal static int mainThread = Thread.CurrentThread.ManagedThreadId;
 
@@ -71,11 +71,6 @@ namespace UnityEngine
             mainThreadCallback = handler;
         }
 
-        public static void RegisterLogCallbackThreaded(LogCallback handler)
-        {
-            anyThreadCallback = handler;
-        }
-
         internal static void Log(object message, string stackTrace, LogType type)
         {
             string text = message == null ? "Null" : message.ToString();
@@ -92,8 +87,6 @@ namespace UnityEngine
             {
                 if (mainThreadCallback != null && Thread.CurrentThread.ManagedThreadId == mainThread)
                     mainThreadCallback(text, stackTrace ?? "", type);
-                if (anyThreadCallback != null)
-                    anyThreadCallback(text, stackTrace ?? "", type);
             }
             finally
             {
@@ -103,7 +96,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            mainThreadCallback = anyThreadCallback = null;
+            mainThreadCallback = null;
             isPlaying = true;
             systemLanguage = SystemLanguage.English;
             targetFrameRate = -1;
