@@ -98,6 +98,7 @@ namespace State {
 			toState = nextState;
 			fadeColor = transition.fadeColor;
             updatedAlready = false;
+			performStateChange = false;
 			if (SingletonManager.debug) {
 				Debug.Log("StateManager: Starting transition to " + transition.stateId);
 			}
