@@ -19,7 +19,7 @@ public class StuntLevelRestartButton : MonoBehaviour
 		wingsIcon.gameObject.SetActive(count <= 0);
 		counterLabel.gameObject.SetActive(count > 0);
 		counterLabel.text = count.ToString();
-		gameObject.GetComponentInChildren<UIButton>().onClick.Add(new EventDelegate(ButtonClicked));
+		EventDelegate.Add(gameObject.GetComponentInChildren<UIButton>().onClick, ButtonClicked);
 	}
 
 	private void ButtonClicked()
