@@ -71,6 +71,10 @@ public class TeleportEffectLogic : AbstractEffectLogic {
 				actualTeleportDistance = Mathf.Max(0, hit.distance + offset - correctedSafetyMargin);
 				targetPosition = transform.position + transform.right * actualTeleportDistance;
 				emergencyStop = true;
+			} else {
+				actualTeleportDistance = teleportDistance;
+				targetPosition = transform.position + transform.right * teleportDistance;
+				emergencyStop = false;
 			}
 		} else {
 			actualTeleportDistance = teleportDistance;
