@@ -4,7 +4,6 @@ public class ObstacleCube : Hazard
 {
     public bool dangerous;
     const float CollisionStrength = 13;
-    readonly int groundLayer = LayerMask.NameToLayer("Ground");
 
     protected override Type HazardType()
     {
@@ -13,7 +12,7 @@ public class ObstacleCube : Hazard
 
     protected override bool ExplodeOnCollision(string otherTag, int otherLayer)
     {
-        return otherTag != "SoftCube" && otherTag != "HardCube" && otherLayer != groundLayer;
+        return otherTag != "SoftCube" && otherTag != "HardCube" && otherLayer != LayerMask.NameToLayer("Ground");
     }
 
     protected override bool DangerousToPlayer()
