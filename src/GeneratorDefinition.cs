@@ -52,28 +52,28 @@ public class GeneratorDefinition
 	internal float GetHeightAtX(float worldX, float areaX, float limitX)
 	{
 		float x = (!relativeToAreaStart) ? worldX : (worldX - areaX);
-		float value = wavelength.GetValue(x, limitX);
-		float value2 = amplitude.GetValue(x, limitX);
+		float wavelengthAtX = wavelength.GetValue(x, limitX);
+		float amplitudeAtX = amplitude.GetValue(x, limitX);
 		if ( amplitudeBoost )
 		{
-			value2 *= 2f;
+			amplitudeAtX *= 2f;
 		}
 		switch ( type )
 		{
 			case Type.Sine:
 				{
-					float f = (x / value + phase) * 3.14159274f * 2f;
-					return Mathf.Sin(f) * value2;
+					float angle = (x / wavelengthAtX + phase) * Mathf.PI * 2f;
+					return Mathf.Sin(angle) * amplitudeAtX;
 				}
 			case Type.PerlinNoise:
-				return (Mathf.PerlinNoise(x / value, phase) - 0.5f) * value2 * 5f;
+				return (Mathf.PerlinNoise(x / wavelengthAtX, phase) - 0.5f) * amplitudeAtX * 5f;
 			case Type.SineDistorted:
 				{
-					float num3 = x / value + phase;
-					num3 -= Mathf.Floor(num3);
-					num3 = num3 * 2f - 1f;
-					float num4 = Mathf.Abs(num3);
-					if ( extraParam < 0f && num4 < 0.00101f )
+					float cyclePosition = x / wavelengthAtX + phase;
+					cyclePosition -= Mathf.Floor(cyclePosition);
+					cyclePosition = cyclePosition * 2f - 1f;
+					float distanceFromMiddle = Mathf.Abs(cyclePosition);
+					if ( extraParam < 0f && distanceFromMiddle < 0.00101f )
 					{
 						//That's 0.001f in the original implementation, but since we used 
 						//a float to store information we need this to make it consistent
@@ -81,27 +81,27 @@ public class GeneratorDefinition
 					}
 					else
 					{
-						num3 *= Mathf.Pow(num4, extraParam);
+						cyclePosition *= Mathf.Pow(distanceFromMiddle, extraParam);
 					}
-					num3 = (num3 + 1f) * 0.5f;
-					num3 *= 6.28318548f;
-					return Mathf.Sin(num3) * value2;
+					cyclePosition = (cyclePosition + 1f) * 0.5f;
+					cyclePosition *= Mathf.PI * 2f;
+					return Mathf.Sin(cyclePosition) * amplitudeAtX;
 				}
 			case Type.Constant:
-				return value2;
+				return amplitudeAtX;
 			case Type.SineAM:
 				{
-					float num6 = (x / value + phase) * 3.14159274f * 2f;
-					float num7 = (x / value + phase) * extraParam * 2f * 3.14159274f * 2f;
-					float num8 = Mathf.Sin(num7) * extraAmount + (1f - extraAmount);
-					return Mathf.Sin(num6) * num8 * value2;
+					float carrierAngle = (x / wavelengthAtX + phase) * Mathf.PI * 2f;
+					float modulatorAngle = (x / wavelengthAtX + phase) * extraParam * 2f * Mathf.PI * 2f;
+					float envelope = Mathf.Sin(modulatorAngle) * extraAmount + (1f - extraAmount);
+					return Mathf.Sin(carrierAngle) * envelope * amplitudeAtX;
 				}
 			case Type.SineFM:
 				{
-					float num9 = (x / value + phase) * 3.14159274f * 2f;
-					float num10 = (x / value + phase) * extraParam * 3.14159274f * 2f;
-					float num11 = Mathf.Sin(num10);
-					return Mathf.Sin(num9 + (extraParam != 0f ? num11 * extraAmount / extraParam * 8f : 0f)) * value2;
+					float carrierAngle = (x / wavelengthAtX + phase) * Mathf.PI * 2f;
+					float modulatorAngle = (x / wavelengthAtX + phase) * extraParam * Mathf.PI * 2f;
+					float modulator = Mathf.Sin(modulatorAngle);
+					return Mathf.Sin(carrierAngle + (extraParam != 0f ? modulator * extraAmount / extraParam * 8f : 0f)) * amplitudeAtX;
 				}
 			default:
 				return 0f;
