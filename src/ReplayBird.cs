@@ -55,10 +55,10 @@ public class ReplayBird : MonoBehaviour, ReplayManager.IReplayRenderer
 				teleportStartTime = float.NaN;
 				return;
 			}
-			float num = MathUtils.MapClampedTo01(time, teleportStartTime, teleportEndTime);
-			float num2 = Mathf.Abs(0.5f - num) * 2f;
-			float num3 = (1f - num2 * num2) * (1f - num2 * num2);
-			base.transform.localScale = Vector3.Scale(normalScale, new Vector3(1f + num3 * 5f, 1f - num3 * 0.8f, 1f - num3 * 0.8f));
+			float progress = MathUtils.MapClampedTo01(time, teleportStartTime, teleportEndTime);
+			float distanceFromMiddle = Mathf.Abs(0.5f - progress) * 2f;
+			float stretch = (1f - distanceFromMiddle * distanceFromMiddle) * (1f - distanceFromMiddle * distanceFromMiddle);
+			base.transform.localScale = Vector3.Scale(normalScale, new Vector3(1f + stretch * 5f, 1f - stretch * 0.8f, 1f - stretch * 0.8f));
 		}
 	}
 
@@ -79,17 +79,17 @@ public class ReplayBird : MonoBehaviour, ReplayManager.IReplayRenderer
 
 	public void SetHeadTurnFactor(float turnFactor)
 	{
-		float num = ((!(turnFactor > lastTurnFactor)) ? Mathf.Max(turnFactor, lastTurnFactor - 0.1f) : Mathf.Min(turnFactor, lastTurnFactor + 0.1f));
-		lastTurnFactor = num;
-		float num2 = num * 45f;
+		float turn = ((!(turnFactor > lastTurnFactor)) ? Mathf.Max(turnFactor, lastTurnFactor - 0.1f) : Mathf.Min(turnFactor, lastTurnFactor + 0.1f));
+		lastTurnFactor = turn;
+		float angle = turn * 45f;
 		if (neckJointPrimary != null && neckJointSecondary != null)
 		{
-			neckJointPrimary.localEulerAngles = neckJointPrimaryAngles + Vector3.up * num2 * 0.5f;
-			neckJointSecondary.localEulerAngles = neckJointSecondaryAngles + Vector3.up * num2 * 0.5f;
+			neckJointPrimary.localEulerAngles = neckJointPrimaryAngles + Vector3.up * angle * 0.5f;
+			neckJointSecondary.localEulerAngles = neckJointSecondaryAngles + Vector3.up * angle * 0.5f;
 		}
 		else if (neckJointPrimary != null)
 		{
-			neckJointPrimary.localEulerAngles = neckJointPrimaryAngles + Vector3.up * num2;
+			neckJointPrimary.localEulerAngles = neckJointPrimaryAngles + Vector3.up * angle;
 		}
 	}
 
@@ -128,27 +128,25 @@ public class ReplayBird : MonoBehaviour, ReplayManager.IReplayRenderer
 		MiscUtils.FindChildByName(base.transform, "Armature").gameObject.SetActive(false);
 		Object.Destroy(base.hingeJoint);
 		Object.Destroy(base.rigidbody);
-		if (!translucentMaterials.TryGetValue(birdType, out var value))
+		if (!translucentMaterials.TryGetValue(birdType, out var material))
 		{
-			value = new Material(Resources.Load<Material>("ReplayBirdMaterial"));
-			translucentMaterials[birdType] = value;
+			material = new Material(Resources.Load<Material>("ReplayBirdMaterial"));
+			translucentMaterials[birdType] = material;
 		}
-		float num = 0f;
-		SkinnedMeshRenderer[] componentsInChildren = GetComponentsInChildren<SkinnedMeshRenderer>();
-		foreach (SkinnedMeshRenderer skinnedMeshRenderer in componentsInChildren)
+		float bodySize = 0f;
+		foreach (SkinnedMeshRenderer skinnedMeshRenderer in GetComponentsInChildren<SkinnedMeshRenderer>())
 		{
-			if (value.mainTexture == null)
+			if (material.mainTexture == null)
 			{
-				value.mainTexture = skinnedMeshRenderer.material.mainTexture;
+				material.mainTexture = skinnedMeshRenderer.material.mainTexture;
 			}
-			skinnedMeshRenderer.material = value;
+			skinnedMeshRenderer.material = material;
 			if (skinnedMeshRenderer.name == "body")
 			{
-				num = skinnedMeshRenderer.bounds.extents.magnitude / 2f;
+				bodySize = skinnedMeshRenderer.bounds.extents.magnitude / 2f;
 			}
 		}
-		SimpleBodyPart[] componentsInChildren2 = GetComponentsInChildren<SimpleBodyPart>();
-		foreach (SimpleBodyPart simpleBodyPart in componentsInChildren2)
+		foreach (SimpleBodyPart simpleBodyPart in GetComponentsInChildren<SimpleBodyPart>())
 		{
 			simpleBodyPart.enabled = false;
 		}
@@ -186,10 +184,10 @@ public class ReplayBird : MonoBehaviour, ReplayManager.IReplayRenderer
 		{
 			boostObject = (GameObject)Object.Instantiate(boostPrefab, base.transform.position, base.transform.rotation);
 			boostObject.transform.parent = base.transform;
-			boostObject.transform.localScale = Vector3.one * num * 4f;
-			GameObject gameObject = (GameObject)Object.Instantiate(boostEnginePrefab, base.transform.position, base.transform.rotation);
-			gameObject.transform.parent = base.transform;
-			boostEngineParticles = gameObject.GetComponent<ParticleSystem>();
+			boostObject.transform.localScale = Vector3.one * bodySize * 4f;
+			GameObject boostEngine = (GameObject)Object.Instantiate(boostEnginePrefab, base.transform.position, base.transform.rotation);
+			boostEngine.transform.parent = base.transform;
+			boostEngineParticles = boostEngine.GetComponent<ParticleSystem>();
 			if (trailPrefab == null)
 			{
 				trailPrefab = Resources.Load<GameObject>("Extras/ReplayTrail");
@@ -199,7 +197,7 @@ public class ReplayBird : MonoBehaviour, ReplayManager.IReplayRenderer
 		SetBoostActive(isActive: false);
 		energyWarningObject = (GameObject)Object.Instantiate(energyWarningPrefab, base.transform.position, base.transform.rotation);
 		energyWarningObject.transform.parent = base.transform;
-		energyWarningObject.transform.localScale = Vector3.one * num * 2f;
+		energyWarningObject.transform.localScale = Vector3.one * bodySize * 2f;
 		SetEnergyWarningActive(isActive: false);
 		normalScale = base.transform.localScale;
 		this.nameLabel = nameLabel;
