@@ -173,12 +173,12 @@ public class LazyImage
 
 	public static LazyImage CreateAvatarImage(string key, bool persist, System.Action<System.Action<Texture2D, bool>> asyncTextureProducer)
 	{
-		LazyImage lazyImage = LazyImage.CachedImage(key);
-		if (lazyImage != null)
+		LazyImage cached = LazyImage.CachedImage(key);
+		if (cached != null)
 		{
-			return lazyImage;
+			return cached;
 		}
-		LazyImage lazyImage2 = new LazyImage();
+		LazyImage avatar = new LazyImage();
 		asyncTextureProducer(delegate(Texture2D texture, bool shouldClone)
 		{
 			if (texture != null && IsValidTexture(texture))
@@ -188,41 +188,41 @@ public class LazyImage
 					Texture2D texture2D = new Texture2D(texture.width, texture.height, texture.format, false);
 					texture2D.SetPixels32(texture.GetPixels32());
 					texture2D.Apply();
-					lazyImage2.SetImage(texture2D);
+					avatar.SetImage(texture2D);
 					LazyImage.CacheImage(key, texture2D, persist);
 				}
 				else
 				{
-					lazyImage2.SetImage(texture);
+					avatar.SetImage(texture);
 					LazyImage.CacheImage(key, texture, persist);
 				}
 			}
-			else if (!LazyImage.PersistentCache.TryGetValue(key, out var value))
+			else if (!LazyImage.PersistentCache.TryGetValue(key, out var persistedTexture))
 			{
-				lazyImage2.SetFailed();
+				avatar.SetFailed();
 				LazyImage.IdsWithoutImage.Add(key);
 			}
 			else
 			{
-				lazyImage2.SetImage(value);
+				avatar.SetImage(persistedTexture);
 			}
 		});
-		return lazyImage2;
+		return avatar;
 	}
 
 	private static bool IsValidTexture(Texture2D texture)
 	{
 		try
 		{
-			int num = texture.width / 8;
-			int num2 = texture.height / 8;
-			if (num < 1 || num2 < 1)
+			int stepX = texture.width / 8;
+			int stepY = texture.height / 8;
+			if (stepX < 1 || stepY < 1)
 			{
 				return false;
 			}
-			for (int i = 0; i < texture.width; i += num)
+			for (int i = 0; i < texture.width; i += stepX)
 			{
-				for (int j = 0; j < texture.height; j += num2)
+				for (int j = 0; j < texture.height; j += stepY)
 				{
 					Color pixel = texture.GetPixel(i, j);
 					if (pixel.r + pixel.g + pixel.b > 0.1f)

@@ -25,20 +25,20 @@ public abstract class TimedResourceManager<T> : ISerializeJSON<T>
 		{
 			int systemUptimeInSeconds = RealTimeQuery.SystemUptimeInSeconds;
 			int absoluteTimeInSeconds = RealTimeQuery.AbsoluteTimeInSeconds;
-			int num = systemUptimeInSeconds - lastSystemUptime;
-			int num2 = absoluteTimeInSeconds - lastUtcTime;
-			if (Math.Abs(num - num2) < 10)
+			int uptimeElapsed = systemUptimeInSeconds - lastSystemUptime;
+			int utcTimeElapsed = absoluteTimeInSeconds - lastUtcTime;
+			if (Math.Abs(uptimeElapsed - utcTimeElapsed) < 10)
 			{
-				return UnadjustedResourceAmount(num);
+				return UnadjustedResourceAmount(uptimeElapsed);
 			}
-			if (num > -60)
+			if (uptimeElapsed > -60)
 			{
-				lastResourceAmount = UnadjustedResourceAmount(num);
+				lastResourceAmount = UnadjustedResourceAmount(uptimeElapsed);
 				lastSystemUptime = systemUptimeInSeconds;
-				lastUtcTime = lastUtcTime + num;
+				lastUtcTime = lastUtcTime + uptimeElapsed;
 				return lastResourceAmount;
 			}
-			lastResourceAmount = UnadjustedResourceAmount(num2);
+			lastResourceAmount = UnadjustedResourceAmount(utcTimeElapsed);
 			lastSystemUptime = systemUptimeInSeconds;
 			lastUtcTime = absoluteTimeInSeconds;
 			return lastResourceAmount;
