@@ -28,17 +28,14 @@ public class RagdollAnimationDrive : MonoBehaviour
 			meshInstance = Object.Instantiate(physicsMeshPrefab) as Transform;
 			meshInstance.gameObject.name += "_PhysicsPose";
 			meshInstance.position = Vector3.zero;
-			Renderer componentInChildren = meshInstance.GetComponentInChildren<Renderer>();
-			Object.Destroy(componentInChildren);
-			Joint[] componentsInChildren = meshInstance.GetComponentsInChildren<Joint>();
-			foreach (Joint obj in componentsInChildren)
+			Object.Destroy(meshInstance.GetComponentInChildren<Renderer>());
+			foreach (Joint joint in meshInstance.GetComponentsInChildren<Joint>())
 			{
-				Object.Destroy(obj);
+				Object.Destroy(joint);
 			}
-			Rigidbody[] componentsInChildren2 = meshInstance.GetComponentsInChildren<Rigidbody>();
-			foreach (Rigidbody obj2 in componentsInChildren2)
+			foreach (Rigidbody body in meshInstance.GetComponentsInChildren<Rigidbody>())
 			{
-				Object.Destroy(obj2);
+				Object.Destroy(body);
 			}
 		}
 		sourceTransforms = new List<Transform>(targetTransforms.Count);
@@ -47,8 +44,8 @@ public class RagdollAnimationDrive : MonoBehaviour
 		foreach (Transform targetTransform in targetTransforms)
 		{
 			string pathRelativeTo = MiscUtils.GetPathRelativeTo(targetTransform, meshInPlayer, true);
-			Transform item = meshInstance.Find(pathRelativeTo);
-			sourceTransforms.Add(item);
+			Transform source = meshInstance.Find(pathRelativeTo);
+			sourceTransforms.Add(source);
 			targetConfigurableJoints.Add(targetTransform.GetComponent<ConfigurableJoint>());
 			targetConfigurableJointTargetRotations.Add(targetTransform.GetComponent<ConfigurableJointTargetRotation>());
 		}
@@ -58,7 +55,7 @@ public class RagdollAnimationDrive : MonoBehaviour
 
 	public void OnDisable()
 	{
-		if ((bool)meshInstance)
+		if (meshInstance)
 		{
 			Object.Destroy(meshInstance.gameObject);
 		}
@@ -68,14 +65,14 @@ public class RagdollAnimationDrive : MonoBehaviour
 	{
 		for (int i = 0; i < targetTransforms.Count; i++)
 		{
-			Transform transform = targetTransforms[i];
-			Transform transform2 = sourceTransforms[i];
+			Transform target = targetTransforms[i];
+			Transform source = sourceTransforms[i];
 			ConfigurableJointTargetRotation configurableJointTargetRotation = targetConfigurableJointTargetRotations[i];
 			if (configurableJointTargetRotation == null)
 			{
-				Debug.LogError("ConfigurableJointTargetRotation not defined for " + transform);
+				Debug.LogError("ConfigurableJointTargetRotation not defined for " + target);
 			}
-			configurableJointTargetRotation.SetTargetLocalRotation(transform2.localRotation);
+			configurableJointTargetRotation.SetTargetLocalRotation(source.localRotation);
 		}
 	}
 
