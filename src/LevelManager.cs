@@ -81,10 +81,10 @@ public class LevelManager : MonoBehaviour
                     yield return null;
                     timeout += RealTime.deltaTime;
                     if (SingletonManager.debug)
-                        Debug.Log((object)("Waiting for background thread to stop: " + timeout.ToString("0.00")));
+                        Debug.Log("Waiting for background thread to stop: " + timeout.ToString("0.00"));
                 }
                 if (timeout >= 10f)
-                    Debug.LogWarning((object)"Background thread still running after timeout!");
+                    Debug.LogWarning("Background thread still running after timeout!");
             }
         }
         if (currentLevel == null)
@@ -120,7 +120,7 @@ public class LevelManager : MonoBehaviour
             }
             else
             {
-                Debug.LogError((object)("Unknown level " + levelIdentifier.levelName));
+                Debug.LogError("Unknown level " + levelIdentifier.levelName);
                 yield break;
             }
         }
@@ -195,7 +195,7 @@ public class LevelManager : MonoBehaviour
             return levelIdentifier;
         }
         if (SingletonManager.debug)
-            Debug.LogWarning((object)("Requested non-existent level id " + levelName));
+            Debug.LogWarning("Requested non-existent level id " + levelName);
         return LevelIdentifier.Disabled();
     }
 
@@ -207,20 +207,20 @@ public class LevelManager : MonoBehaviour
 
     public static List<int> CheckpointPositionsInEndlessLevel(World world)
     {
-        List<int> numList;
-        if (!WorldToCheckpointPositions.TryGetValue(world, out numList))
+        List<int> checkpointPositions;
+        if (!WorldToCheckpointPositions.TryGetValue(world, out checkpointPositions))
         {
-            Debug.LogError((object)("Endless level in " + (object)world + " is missing checkpoint positions!"));
+            Debug.LogError("Endless level in " + world + " is missing checkpoint positions!");
             return new List<int>();
         }
         EconomyParameters.LevelEconomyParameters economyParams = ConfigurationManager.EconomyParameters.GetWorldEconomyParams(world);
-        int num = (int)economyParams.targetIncreaseDistance;
-        for (int index = 0; index < numList.Count; ++index)
+        int distanceIncrease = (int)economyParams.targetIncreaseDistance;
+        for (int index = 0; index < checkpointPositions.Count; ++index)
         {
             if (StageAfterLastStunt(index, world) && index > 0)
-                numList[index] = numList[index - 1] + num;
+                checkpointPositions[index] = checkpointPositions[index - 1] + distanceIncrease;
         }
-        return numList;
+        return checkpointPositions;
     }
 
     private static bool StageAfterLastStunt(int stage, World world)
@@ -233,24 +233,24 @@ public class LevelManager : MonoBehaviour
 
     public int StarsAchievedInWorld(World currentWorld)
     {
-        int num = 0;
+        int stars = 0;
         foreach (LevelIdentifier levelIdentifier in LevelIdMapping.Values)
         {
             if (levelIdentifier.world == currentWorld && levelIdentifier.levelType == LevelType.Stunt)
-                num += SingletonManager.Progress.StarsAchievedInLevel(levelIdentifier);
+                stars += SingletonManager.Progress.StarsAchievedInLevel(levelIdentifier);
         }
-        return num;
+        return stars;
     }
 
     public int GetStuntLevelsCompleted()
     {
-        int num = 0;
+        int completed = 0;
         foreach (LevelIdentifier levelIdentifier in LevelIdMapping.Values)
         {
             if (levelIdentifier.levelType == LevelType.Stunt && SingletonManager.Progress.StarsAchievedInLevel(levelIdentifier) == 3)
-                ++num;
+                ++completed;
         }
-        return num;
+        return completed;
     }
 
     public bool AllChallengesUnlockedInWorld(World world)
