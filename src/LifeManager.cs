@@ -72,12 +72,12 @@ public sealed class LifeManager : TimedResourceManager<LifeManager>
 	{
 		get
 		{
-			int num = 0;
+			int extraWings = 0;
 			if (LevelManager.IsPlaying && SingletonManager.ProgressManager != null && SingletonManager.Progress != null)
 			{
-				num = SingletonManager.Progress.ExtraWings;
+				extraWings = SingletonManager.Progress.ExtraWings;
 			}
-			return Config.MaximumLives + num;
+			return Config.MaximumLives + extraWings;
 		}
 	}
 

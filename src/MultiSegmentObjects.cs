@@ -88,13 +88,13 @@ public class MultiSegmentObjects : MonoBehaviour
 			}
 			boxCollider.enabled = false;
 		}
-		for (int num = dynamicObjects.Count - 1; num >= 0; num--)
+		for (int i = dynamicObjects.Count - 1; i >= 0; i--)
 		{
-			Transform transform = dynamicObjects[num];
-			if (transform.position.x < segmentLastX)
+			Transform dynamicObject = dynamicObjects[i];
+			if (dynamicObject.position.x < segmentLastX)
 			{
-				dynamicObjects.RemoveAt(num);
-				RemoveDynamicInternal(transform, false);
+				dynamicObjects.RemoveAt(i);
+				RemoveDynamicInternal(dynamicObject, false);
 			}
 		}
 	}

@@ -202,26 +202,26 @@ public class SerializationUtils
 		}
 		ReverseArray(blob);
 		GZipStream gZipStream = new GZipStream(new MemoryStream(blob), CompressionMode.Decompress);
-		byte[] array = new byte[65536];
-		List<byte> list = new List<byte>();
+		byte[] buffer = new byte[65536];
+		List<byte> bytes = new List<byte>();
 		try
 		{
-			int num;
+			int read;
 			do
 			{
-				num = gZipStream.Read(array, 0, 65536);
-				for (int j = 0; j < num; j++)
+				read = gZipStream.Read(buffer, 0, 65536);
+				for (int j = 0; j < read; j++)
 				{
-					list.Add(array[j]);
+					bytes.Add(buffer[j]);
 				}
 			}
-			while (num > 0);
+			while (read > 0);
 		}
 		catch
 		{
-			list.Clear();
+			bytes.Clear();
 		}
-		return list.ToArray();
+		return bytes.ToArray();
 	}
 
 	public static byte[] JsonToBinary(JSONObject jsonObject)
