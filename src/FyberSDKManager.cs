@@ -204,7 +204,7 @@ public class FyberSDKManager : MonoBehaviour
 		offersAvailable = false;
 		if (this.requestOffersCompletionHandler != null)
 		{
-			this.requestOffersCompletionHandler(obj: false);
+			this.requestOffersCompletionHandler(false);
 			this.requestOffersCompletionHandler = null;
 		}
 	}
