@@ -1,59 +1,58 @@
-using System;
 using UnityEngine;
 
 namespace Generation
 {
-	public class BlackHoleData : AbstractMovableHazardData
-	{
-		public static Color color = new Color(0.2f, 0, 0.4f);
+    public class BlackHoleProvider : AbstractHazardProvider<BlackHoleData>
+    {
+        private BlackHoleData empty = new BlackHoleData(new BlackHoleParameters());
 
-		public BlackHoleData(BlackHoleParameters parameters) : base(parameters.movableParameters, color)
-		{
+        public BlackHoleProvider(CommonParameters commonParameters, GroundProvider groundProvider,
+            IslandProvider islandProvider, CollectiblePointProvider collectibleProvider, CustomizationProvider customizationProvider)
+                : base(commonParameters, groundProvider, islandProvider, collectibleProvider, customizationProvider) { }
 
-		}
-
-        public void AddBlackHole(ProviderPoint blackHole)
+        protected override float GetSize()
         {
-            points.Add(blackHole);
+            return 20;
         }
 
-        protected override void DebugDraw(Color color)
-		{
-			var offset = PathOffset(parameters.startingPoint);
+        protected override float MinimumDistance(Area area)
+        {
+            return area.BlackHoleParameters.minimumDistance;
+        }
 
-			foreach (var bh in points)
-			{
-				DebugUtils.Box(bh.position + offset, color, 6f);
-			}
-		}
-	}
+        protected override IProviderParameters ParametersFor(Area area)
+        {
+            return area.BlackHoleParameters;
+        }
 
-	[Serializable]
-	public class BlackHoleParameters : IProviderParameters, IToggleable, IProbability
-	{
-		public bool             enabled;
-		public ItemPlacement	itemPlacement;
+        protected override bool IsValidPoint(Vector2 point, Area area)
+        {
+            return point.x >= area.areaStart.x + area.BlackHoleParameters.firstBlackHoleAt;
+        }
 
-		public float            firstBlackHoleAt = 0;
+        protected override BlackHoleData NewData(Area area)
+        {
+            return new BlackHoleData(area.BlackHoleParameters);
+        }
 
-		public MovableHazardParameters movableParameters;
+        protected override BlackHoleData EmptyData()
+        {
+            return empty;
+        }
+        protected override void AddHazard(Area area, int segmentIndex, BlackHoleData data, SurfaceVertex vertex)
+        {
+            data.AddBlackHole(new ProviderPoint(vertex.point + vertex.normal * (GetSize() + area.BlackHoleParameters.heightOffset), false));
+        }
 
-		public float heightOffset = 0;
+        protected override void AddHazard(BlackHoleData data, Area area, int segmentIndex, CustomizedPoint point)
+        {
+            data.AddBlackHole(new ProviderPoint(point.AbsolutePoint(), true));
+        }
 
-		[Probability(10, 0, 1)]
-		public float probability = 0.5f;
+        protected override bool ReservesCollectibleSpace(Area area)
+        {
+            return true;
+        }
 
-		public float minimumDistance = 50;
-
-		public float distanceToExistingCollectibles = 10;
-		public float distanceToExistingHazards = 20;
-
-		public BlackHoleParameters() {}
-
-		public float Probability { get { return probability; } }
-		public bool Enabled { get { return enabled; } }
-		public ItemPlacement ItemPlacement { get { return itemPlacement; } }
-		public float DistanceToCollectibles { get { return distanceToExistingCollectibles; } }
-		public float DistanceToHazards { get { return distanceToExistingHazards; } }
-	}
+    }
 }
