@@ -101,9 +101,7 @@ public class MultiSegmentObjects : MonoBehaviour
 
 	private void RemoveStatic(GameObject child)
 	{
-		Poolable[] componentsInChildren = child.GetComponentsInChildren<Poolable>();
-		Poolable[] array = componentsInChildren;
-		foreach (Poolable poolable in array)
+		foreach (Poolable poolable in child.GetComponentsInChildren<Poolable>())
 		{
 			poolable.gameObject.transform.parent = null;
 			SingletonManager.PoolManager.Return(poolable.gameObject, this);

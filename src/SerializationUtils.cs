@@ -185,13 +185,13 @@ public class SerializationUtils
 		{
 			gZipStream.Write(input, 0, input.Length);
 		}
-		byte[] array = memoryStream.ToArray();
-		ReverseArray(array);
-		for (int i = 0; i < array.Length; i++)
+		byte[] blob = memoryStream.ToArray();
+		ReverseArray(blob);
+		for (int i = 0; i < blob.Length; i++)
 		{
-			array[i] ^= (byte)(i * 7919 >> 4);
+			blob[i] ^= (byte)(i * 7919 >> 4);
 		}
-		return array;
+		return blob;
 	}
 
 	public static byte[] DecompressBlob(byte[] blob)
