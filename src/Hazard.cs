@@ -4,7 +4,6 @@ public abstract class Hazard : MonoBehaviour
 {
     public GameObject explosionEffect;
 
-    int playerLayer = -1;
     bool hazardExploded;
     protected abstract Type HazardType();
 
@@ -30,8 +29,7 @@ public abstract class Hazard : MonoBehaviour
     {
         if (!ExplodeOnCollision(otherParty.tag, otherParty.layer)) return;
         if (hazardExploded) return;
-        if (playerLayer < 0) playerLayer = LayerMask.NameToLayer("PlayerMesh");
-        bool player = otherParty.layer == playerLayer;
+        bool player = otherParty.layer == LayerMask.NameToLayer("PlayerMesh");
         SimpleBodyPart otherSimplePart = otherParty.GetComponent<SimpleBodyPart>();
         if (otherSimplePart != null && otherSimplePart.ignoreHazards) player = false;
         if (player && DangerousToPlayer())
