@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using State;
 using UnityEngine;
 
@@ -30,8 +31,16 @@ class GameHost
             Frame();
     }
 
+    // A frame here takes no time, so the level's generator thread, which a device's frames leave time to keep ahead
+    // of the bird, has its jobs done first; and the game over panel, which counts its results by the wall clock, has
+    // its frames take their real time.
     void Frame()
     {
+        Generation.LevelInstance level = SingletonManager.Initialized && SingletonManager.LevelManager != null ? SingletonManager.LevelManager.currentLevel : null;
+        while (level != null && level.generatorThread != null && !level.generatorThread.Idle)
+            Thread.Sleep(1);
+        if (shownState == StateId.GameOver)
+            Thread.Sleep(TimeSpan.FromSeconds(EngineHost.FrameDuration));
         EngineHost.Frame();
         StateManager stateManager = SingletonManager.Initialized ? SingletonManager.StateManager : null;
         if (stateManager != null && stateManager.StateId != shownState)

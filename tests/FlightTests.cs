@@ -82,14 +82,14 @@ public class FlightTests
     }
 
     // A steady climb uses up the energy bar; the heart attack drops the bird, the flight's experience raises the
-    // player's level and its distance is the level's record on the map. Going on from the game over panel first opens
-    // the level-up's reward panel, whose button adds the level-up's key to the panel's total and closes it.
+    // player's level and its distance is the level's record on the map. Once the results are counted, the level-up's
+    // reward panel opens over the game over panel; its button adds the level-up's key to the panel's total and closes it.
     [Fact]
     public void AnEmptyBarEndsInAHeartAttackAndTheFlightIsTheLevelsRecord()
     {
         string folder = ReturningPlayer();
         string output = HostRun.Run(folder, (FlyTropic + "\ntouch down 900 300\ntouch move 900 330\nwait 28s\nstatus\nwait 15s\nscreen\n" +
-            "tap GoToMap\nwait 1s\nscreen\ntap CloseNewLevelReward\nwait 1s\nscreen\ntap GoToMap\nwait 3s\nscreen").Split('\n'));
+            "tap CloseNewLevelReward\nwait 1s\nscreen\ntap GoToMap\nwait 3s\nscreen").Split('\n'));
         float[][] flight = Flight(output);
         Assert.Equal(0f, flight[0][3]);
         Assert.Contains("state: Collided\nstate: GameOver", output);

@@ -16,6 +16,7 @@ namespace Generation
         readonly StringBuilder errors = new StringBuilder();
         readonly Thread thread;
         bool stopping;
+        bool working;
 
         public BackgroundThread(ThreadPriority priority)
         {
@@ -25,6 +26,18 @@ namespace Generation
         public bool Stopped
         {
             get { return !thread.IsAlive; }
+        }
+
+        // No job waits or runs.
+        public bool Idle
+        {
+            get
+            {
+                lock (jobs)
+                {
+                    return stopping || (jobs.Count == 0 && !working);
+                }
+            }
         }
 
         public void Start()
@@ -87,6 +100,7 @@ namespace Generation
                         return;
                     }
                     job = jobs.Dequeue();
+                    working = true;
                 }
                 try
                 {
@@ -102,6 +116,10 @@ namespace Generation
                     {
                         errors.AppendLine(e.ToString());
                     }
+                }
+                lock (jobs)
+                {
+                    working = false;
                 }
             }
         }
