@@ -68,6 +68,7 @@ public class GeneratorDefinition
 			case Type.PerlinNoise:
 				return (Mathf.PerlinNoise(x / wavelengthAtX, phase) - 0.5f) * amplitudeAtX * 5f;
 			case Type.SineDistorted:
+			case Type.SineDistorted2:
 				{
 					float cyclePosition = x / wavelengthAtX + phase;
 					cyclePosition -= Mathf.Floor(cyclePosition);

@@ -73,15 +73,15 @@ public class MapEndlessLevelIcon : MapLevelIcon
             gameObject.SetActive(true);
             revealScaler.tweenFactor = 0;
 
-            if (openDialog)
-            {
-                revealScaler.onFinished.Clear();
-                revealScaler.onFinished.Add(new EventDelegate(() =>
+            revealScaler.onFinished.Clear();
+            revealScaler.onFinished.Add(new EventDelegate(() =>
+                                                          {
+                                                              if (openDialog)
                                                               {
                                                                   OpenLevelPanel();
-                                                                  onFinished.SafeInvoke();
-                                                              }));
-            }
+                                                              }
+                                                              onFinished.SafeInvoke();
+                                                          }));
 
             revealScaler.PlayForward();
         }

@@ -59,14 +59,14 @@ public class MultiSegmentObjects : MonoBehaviour
 		if (component != null)
 		{
 			SingletonManager.PoolManager.Return(component.gameObject, this);
-			if (removeFromList)
-			{
-				dynamicObjects.Remove(obj);
-			}
 		}
 		else
 		{
 			Object.Destroy(obj.gameObject);
+		}
+		if (removeFromList)
+		{
+			dynamicObjects.Remove(obj);
 		}
 	}
 

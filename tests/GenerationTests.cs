@@ -158,6 +158,20 @@ public class GenerationTests : IDisposable
         Assert.Equal(2, areas.Count);
     }
 
+    // A generator of the second distorted sine type, offered with its distortion, lifts and lowers the ground as the first does.
+    [Fact]
+    public void ASecondDistortedSineShapesTheGround()
+    {
+        var flat = TestLevel.Area();
+        flat.areaDefinitionData.generators[0].enabled = false;
+        var distorted = TestLevel.Area();
+        distorted.areaDefinitionData.generators[0].type = GeneratorDefinition.Type.SineDistorted2;
+        distorted.areaDefinitionData.generators[0].extraParam = 1f;
+        var flatGround = TestLevel.Generate(TestLevel.Create(3, flat)).Ground(2);
+        var ground = TestLevel.Generate(TestLevel.Create(3, distorted)).Ground(2);
+        Assert.True(Enumerable.Range(0, 65).Max(k => Mathf.Abs(ground[k].y - flatGround[k].y)) > 2f);
+    }
+
     [Fact]
     public void HandPlacedItemsAppearWhereTheyWerePlaced()
     {
